@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
-using GeoCoordinatePortable;
 using IxneMex;
 using IxneMex.Mavlink;
-using IxneMex.Mavlink.MAVLink;
+using static IxneMex.Mavlink.MAVLink;
 using miriRel;
 using NLog;
 

@@ -3,9 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 using NLog;
 using IxneMex.Mavlink;
-using AcquisitionServiceProxy;
 using WorkflowCore.Interface;
-using GeoCoordinatePortable;
 
 namespace miriRel 
 {

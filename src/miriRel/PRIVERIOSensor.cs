@@ -5,9 +5,7 @@ using System.Diagnostics;
 
 using NLog;
 using IxneMex.Mavlink;
-using AcquisitionServiceProxy;
 using WorkflowCore.Interface;
-using GeoCoordinatePortable;
 
 namespace miriRel 
 {

@@ -368,12 +368,12 @@ namespace miriRel
         /// Exits the whole process with code 1 rather than throwing. Callers never see a failure
         /// return from this method.
         /// </summary>
-        public static void LoadConfiguration(FileInfo proxyconfig, FileInfo mavnetconfig, FileInfo videoconfig)
+        public static void LoadConfiguration(FileInfo proxyconfig, FileInfo taldalixconfig, FileInfo videoconfig)
         {
             Logger logger = LogManager.GetCurrentClassLogger();
 
             // Ensure that we have all our configuration files!
-            if (!proxyconfig.Exists || !mavnetconfig.Exists || !videoconfig.Exists)
+            if (!proxyconfig.Exists || !taldalixconfig.Exists || !videoconfig.Exists)
             {
                 logger.Error("One or more configuration files are missing.");
                 Environment.Exit(1);
@@ -402,7 +402,7 @@ namespace miriRel
                 {
                     // Files are appended in this fixed order: proxy, then taldalix, then video.
                     taldalixConfig.GetInstance().AppendConfigFile(proxyconfig.FullName);
-                    taldalixConfig.GetInstance().AppendConfigFile(mavnetconfig.FullName);
+                    taldalixConfig.GetInstance().AppendConfigFile(taldalixconfig.FullName);
                     taldalixConfig.GetInstance().AppendConfigFile(videoconfig.FullName);
 
                 }
@@ -423,7 +423,7 @@ namespace miriRel
         // This is the top-level entry point when runing the system interactively.
         // We'll load up the config files, create the interface handler to the dsPIC,
         // and create the udp_server to manage network communications.
-        public static int Start(FileInfo proxyconfig, FileInfo mavnetconfig, FileInfo videoconfig)
+        public static int Start(FileInfo proxyconfig, FileInfo taldalixconfig, FileInfo videoconfig)
         {
             Logger logger = LogManager.GetCurrentClassLogger();
             CancellationToken ct = cancellationSource.Token;
@@ -431,7 +431,7 @@ namespace miriRel
             try
             {
                 // First load all the config files we need.
-                LoadConfiguration(proxyconfig, mavnetconfig, videoconfig);
+                LoadConfiguration(proxyconfig, taldalixconfig, videoconfig);
 
                 // When WAIT_FOR_DEBUGGER is true, startup blocks on a line of console input.
                 if (taldalixConfig.GetInstance().GetConfigBool("WAIT_FOR_DEBUGGER", false))
@@ -948,13 +948,13 @@ namespace miriRel
 
         // Send a message to the TaldaLix server with the boot counter and serial number
         // to reset it back to zero for the seq_number field in the platformStatus messages.
-        public static void ResetSequenceCounter(FileInfo proxyconfig, FileInfo mavnetconfig, FileInfo videoconfig)
+        public static void ResetSequenceCounter(FileInfo proxyconfig, FileInfo taldalixconfig, FileInfo videoconfig)
         {
             Logger logger = LogManager.GetCurrentClassLogger();
             var serial_numbers = new List<string>();
             try
             {
-                LoadConfiguration(proxyconfig, mavnetconfig, videoconfig);
+                LoadConfiguration(proxyconfig, taldalixconfig, videoconfig);
                 taldalixConfig cfg = taldalixConfig.GetInstance();
 
                 serial_numbers.Add(cfg.appConfig["TALDALIX_SERIAL_NUMBER"]);
@@ -1372,13 +1372,13 @@ namespace miriRel
             }
         }
 
-        public static int ProcessWorkflows(FileInfo proxyconfig, FileInfo mavnetconfig, FileInfo videoconfig)
+        public static int ProcessWorkflows(FileInfo proxyconfig, FileInfo taldalixconfig, FileInfo videoconfig)
         {
             Logger logger = LogManager.GetCurrentClassLogger();
 
             try
             {
-                LoadConfiguration(proxyconfig, mavnetconfig, videoconfig);
+                LoadConfiguration(proxyconfig, taldalixconfig, videoconfig);
 
                 logger.Info("Starting Workflow Manager");
                 if (taldalixConfig.GetInstance().GetConfigBool("WAIT_FOR_DEBUGGER", false))
@@ -1480,13 +1480,13 @@ namespace miriRel
         }
 
         // Send a single image to the TaldaLix server
-        public static void UploadImage(FileInfo proxyconfig, FileInfo mavnetconfig, FileInfo videoconfig, FileInfo image)
+        public static void UploadImage(FileInfo proxyconfig, FileInfo taldalixconfig, FileInfo videoconfig, FileInfo image)
         {
             Logger logger = LogManager.GetCurrentClassLogger();
 
             try
             {
-                LoadConfiguration(proxyconfig, mavnetconfig, videoconfig);
+                LoadConfiguration(proxyconfig, taldalixconfig, videoconfig);
 
                 if (taldalixConfig.GetInstance().GetConfigBool("WAIT_FOR_DEBUGGER", false))
                 {
@@ -1547,7 +1547,7 @@ namespace miriRel
             }
         }
 
-        public static void UploadImageDirectory(FileInfo proxyconfig, FileInfo mavnetconfig, FileInfo videoconfig,
+        public static void UploadImageDirectory(FileInfo proxyconfig, FileInfo taldalixconfig, FileInfo videoconfig,
             string imagedir, string prefix)
         {
             // Step 1: Enumerate and queue up all images for processing
@@ -1571,7 +1571,7 @@ namespace miriRel
 
             try
             {
-                LoadConfiguration(proxyconfig, mavnetconfig, videoconfig);
+                LoadConfiguration(proxyconfig, taldalixconfig, videoconfig);
 
                 if (taldalixConfig.GetInstance().GetConfigBool("WAIT_FOR_DEBUGGER", false))
                 {
@@ -1656,7 +1656,7 @@ namespace miriRel
         }
 
         // This version of the directory handler is for processed images
-        public static void UploadProcessedImageDirectory(FileInfo proxyconfig, FileInfo mavnetconfig, FileInfo videoconfig,
+        public static void UploadProcessedImageDirectory(FileInfo proxyconfig, FileInfo taldalixconfig, FileInfo videoconfig,
             string imagedir, string prefix)
         {
             // Step 1: Find the labels directory
@@ -1684,7 +1684,7 @@ namespace miriRel
                 WorkflowManager wf = WorkflowManager.GetInstance();
                 ReadImageExif exifreader = new ReadImageExif();
 
-                LoadConfiguration(proxyconfig, mavnetconfig, videoconfig);
+                LoadConfiguration(proxyconfig, taldalixconfig, videoconfig);
 
                 if (!Directory.Exists(imagedir))
                 {
