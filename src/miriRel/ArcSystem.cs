@@ -267,7 +267,7 @@ namespace miriRel
 
         private void send_to_server(TaldalixMessage msg)
         {
-            taldalixCommMgr.GetInstance().SendToTaldalix(new taldalixMessage(commMsgTypes.arcParam_Update) { binMsg = msg.toBytes() });
+            taldalixCommMgr.GetInstance().SendToTaldalix(new taldalixMessage(commMsgTypes.arcParam) { binMsg = msg.toBytes() });
         }
     }
 
