@@ -8,6 +8,7 @@ namespace miriRel
         arcMessage,
         arcRegistration,
         arcState,
+        arcParam,
         sensorBattery_State,
         sensorBattery_ParamUpdate,
         sensorFlow_State,

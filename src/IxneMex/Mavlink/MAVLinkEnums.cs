@@ -35,6 +35,7 @@ namespace IxneMex.Mavlink
             MISSION_REQUEST = 40,
             MISSION_REQUEST_LIST = 43,
             MISSION_COUNT = 44,
+            MISSION_CLEAR_ALL = 45,
             MISSION_ITEM_REACHED = 46,
             MISSION_ACK = 47,
             MISSION_REQUEST_INT = 51,

@@ -85,6 +85,14 @@ namespace IxneMex.Mavlink
             public uint opaque_id;
         }
 
+        public partial class mavlink_mission_clear_all_t
+        {
+            public uint MsgID => (uint)MAVLINK_MSG_ID.MISSION_CLEAR_ALL;
+            public byte target_system;
+            public byte target_component;
+            public byte mission_type;
+        }
+
         public partial class mavlink_mission_item_reached_t
         {
             public uint MsgID => (uint)MAVLINK_MSG_ID.MISSION_ITEM_REACHED;

@@ -54,6 +54,7 @@ namespace IxneMex.Mavlink
             standard(MAVLINK_MSG_ID.MISSION_REQUEST, 230, 4, typeof(mavlink_mission_request_t)),
             standard(MAVLINK_MSG_ID.MISSION_REQUEST_LIST, 132, 2, typeof(mavlink_mission_request_list_t)),
             standard(MAVLINK_MSG_ID.MISSION_COUNT, 221, 4, typeof(mavlink_mission_count_t)),
+            standard(MAVLINK_MSG_ID.MISSION_CLEAR_ALL, 232, 2, typeof(mavlink_mission_clear_all_t)),
             standard(MAVLINK_MSG_ID.MISSION_ITEM_REACHED, 11, 2, typeof(mavlink_mission_item_reached_t)),
             standard(MAVLINK_MSG_ID.MISSION_ACK, 153, 3, typeof(mavlink_mission_ack_t)),
             standard(MAVLINK_MSG_ID.MISSION_REQUEST_INT, 196, 4, typeof(mavlink_mission_request_int_t)),
