@@ -37,6 +37,13 @@ namespace IxneMex.Mavlink
                     int header = 1 + (v2 ? MAVLink.MAVLINK_CORE_HEADER_LEN : MAVLink.MAVLINK_CORE_HEADER_MAVLINK1_LEN);
                     if (buf.Length - pos < header)
                         break;
+                    // A MAVLink 2 frame with an incompatibility flag other than signing cannot be
+                    // read, so this start byte is taken as noise.
+                    if (v2 && (buf[pos + 2] & ~MAVLink.MAVLINK_IFLAG_SIGNED) != 0)
+                    {
+                        pos++;
+                        continue;
+                    }
                     int length = header + buf[pos + 1] + MAVLink.MAVLINK_NUM_CHECKSUM_BYTES;
                     if (v2 && (buf[pos + 2] & MAVLink.MAVLINK_IFLAG_SIGNED) != 0)
                         length += MAVLink.MAVLINK_SIGNATURE_BLOCK_LEN;
