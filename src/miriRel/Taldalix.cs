@@ -56,13 +56,19 @@ namespace miriRel
             log.Info("{0}: TaldaLix sysid {1}, GCS id {2}, FMU over {3}", version, MySysID, MiriRelGCSId, interfaceType);
         }
 
+        /// <summary>
+        /// The instance, or null before GetInstance(Interface_types) created it and after Shutdown.
+        /// </summary>
         public static Taldalix GetInstance()
         {
-            return GetInstance(Interface_types.UDP);
+            lock (_padlock)
+            {
+                return _instance;
+            }
         }
 
         /// <summary>
-        /// The interface type only counts for the call that creates the instance.
+        /// Creates the instance on the first call; the interface type only counts for that call.
         /// </summary>
         public static Taldalix GetInstance(Interface_types interfaceType)
         {

@@ -30,7 +30,11 @@ namespace miriRel
             int port = (int)config.GetConfigInteger("TALDALIX_SERVER_PORT", 14600);
             server = new UDP_Connection(address, port, config.GetConfigString("TALDALIX_SERVER_INTERFACE", ""));
             server.PacketReceived += FromServer;
-            parser.PacketReceived += (sender, msg) => Taldalix.GetInstance().arcsoft.process_packet(msg, lastSource);
+            parser.PacketReceived += (sender, msg) =>
+            {
+                log.Debug("From TaldaLix {0}: {1}", lastSource, msg.message_name);
+                Taldalix.GetInstance()?.arcsoft.process_packet(msg, lastSource);
+            };
             log.Info("TaldaLix server link to {0}:{1}", address, port);
         }
 

@@ -1,5 +1,6 @@
 // Shared by the stand-ins (stands in for no host): MAVLink framing through src/IxneMex, message
 // building from a name and JSON fields, printing of decoded messages.
+using System.Text;
 using IxneMex.Mavlink;
 using Newtonsoft.Json.Linq;
 
@@ -32,9 +33,16 @@ namespace StandIns
             return msg.payload == null ? new JObject() : JObject.FromObject(msg.payload);
         }
 
+        /// <summary>Name, ids and payload fields; byte arrays holding ASCII text are shown as that text.</summary>
         public static string Describe(TaldalixMessage msg)
         {
-            return string.Format("{0} sys {1} comp {2} {3}", msg.message_name, msg.system_id, msg.component_id, msg.toJson());
+            JObject fields = Fields(msg);
+            foreach (var field in msg.payload?.GetType().GetFields() ?? Array.Empty<System.Reflection.FieldInfo>())
+            {
+                if (field.GetValue(msg.payload) is byte[] bytes && bytes.Length > 0 && bytes.All(b => b == 0 || (b >= 32 && b < 127)))
+                    fields[field.Name] = Encoding.ASCII.GetString(bytes).TrimEnd('\0');
+            }
+            return string.Format("{0} sys {1} comp {2} {3}", msg.message_name, msg.system_id, msg.component_id, fields.ToString(Newtonsoft.Json.Formatting.None));
         }
 
         /// <summary>Splits "NAME {json}" into its parts.</summary>
