@@ -310,7 +310,7 @@ namespace miriRel
                     // Tell .NET to not terminate the process
                     ea.Cancel = true;
                     Console.WriteLine("Received SIGINT (Ctrl+C)");
-                    tcs.SetResult();
+                    tcs.TrySetResult();
                     sigintReceived = true;
                 };
                 // On a normal exit only tcs is completed. If SIGINT was already seen, this path
@@ -320,7 +320,7 @@ namespace miriRel
                     if (!sigintReceived)
                     {
                         Console.WriteLine("Exiting Application.");
-                        tcs.SetResult();
+                        tcs.TrySetResult();
                         return;
                     }
                     Console.WriteLine("Received SIGTERM, ignoring it because already processed SIGINT");
@@ -337,13 +337,13 @@ namespace miriRel
                     PosixSignalRegistration.Create(PosixSignal.SIGINT, context =>
                     {
                         logger.Info("Received SIGINT, terminating application");
-                        tcs.SetResult();
+                        tcs.TrySetResult();
                     });
 
                     PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
                     {
                         logger.Info("Received SIGTERM, terminating application");
-                        tcs.SetResult();
+                        tcs.TrySetResult();
                     });
                 }
 

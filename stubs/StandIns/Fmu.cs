@@ -65,16 +65,7 @@ namespace StandIns
 
             new Thread(Telemetry) { IsBackground = true }.Start();
 
-            string line;
-            while ((line = Console.ReadLine()) != null)
-            {
-                if (line.StartsWith("send "))
-                {
-                    var (name, fields) = Mav.ParseCommand(line.Substring(5));
-                    Send(name, fields);
-                }
-            }
-            Thread.Sleep(Timeout.Infinite);
+            Mav.ReadSendLines(() => null, SysId, CompId, (to, packet) => write(packet));
             return 0;
         }
 

@@ -1,5 +1,6 @@
 // Shared by the stand-ins (stands in for no host): MAVLink framing through src/IxneMex, message
 // building from a name and JSON fields, printing of decoded messages.
+using System.Net;
 using System.Text;
 using IxneMex.Mavlink;
 using Newtonsoft.Json.Linq;
@@ -45,14 +46,49 @@ namespace StandIns
             return string.Format("{0} sys {1} comp {2} {3}", msg.message_name, msg.system_id, msg.component_id, fields.ToString(Newtonsoft.Json.Formatting.None));
         }
 
-        /// <summary>Splits "NAME {json}" into its parts.</summary>
-        public static (string name, JObject fields) ParseCommand(string text)
+        /// <summary>
+        /// Splits the text after "send ": an optional "host:port", then "NAME {json}". Without an
+        /// endpoint the message goes to defaultTo.
+        /// </summary>
+        public static (IPEndPoint to, string name, JObject fields) ParseSend(string text, IPEndPoint defaultTo)
         {
             text = text.Trim();
+            IPEndPoint to = defaultTo;
+            string first = text.Split(' ')[0];
+            if (first.Contains(':'))
+            {
+                to = IPEndPoint.Parse(first);
+                text = text.Substring(first.Length).Trim();
+            }
             int space = text.IndexOf(' ');
             if (space < 0)
-                return (text, new JObject());
-            return (text.Substring(0, space), JObject.Parse(text.Substring(space + 1)));
+                return (to, text, new JObject());
+            return (to, text.Substring(0, space), JObject.Parse(text.Substring(space + 1)));
+        }
+
+        /// <summary>
+        /// Reads "send [host:port] NAME {json}" lines from stdin and hands each framed message to
+        /// send; then keeps the process alive when stdin ends.
+        /// </summary>
+        public static void ReadSendLines(Func<IPEndPoint> defaultTo, byte sysid, byte compid, Action<IPEndPoint, byte[]> send)
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (!line.StartsWith("send "))
+                    continue;
+                try
+                {
+                    var (to, name, fields) = ParseSend(line.Substring(5), defaultTo());
+                    send(to, Build(name, fields, sysid, compid));
+                    Print("sent " + name + (to == null ? "" : " to " + to));
+                }
+                catch (Exception e)
+                {
+                    Print("send failed: " + e.Message);
+                }
+            }
+            Thread.Sleep(Timeout.Infinite);
         }
     }
 }

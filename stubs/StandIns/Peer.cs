@@ -74,37 +74,12 @@ namespace StandIns
                 }
             }) { IsBackground = true }.Start();
 
-            string line;
-            while ((line = Console.ReadLine()) != null)
+            Mav.ReadSendLines(() => group ?? lastSender, SysId, CompId, (to, packet) =>
             {
-                if (!line.StartsWith("send "))
-                    continue;
-                try
-                {
-                    string rest = line.Substring(5).Trim();
-                    IPEndPoint to = group ?? lastSender;
-                    string first = rest.Split(' ')[0];
-                    if (first.Contains(':'))
-                    {
-                        to = IPEndPoint.Parse(first);
-                        rest = rest.Substring(first.Length);
-                    }
-                    var (name, fields) = Mav.ParseCommand(rest);
-                    byte[] packet = Mav.Build(name, fields, SysId, CompId);
-                    if (to == null)
-                    {
-                        Mav.Print("no target yet, not sent");
-                        continue;
-                    }
-                    sender.Send(packet, packet.Length, to);
-                    Mav.Print("sent " + name + " to " + to);
-                }
-                catch (Exception e)
-                {
-                    Mav.Print("send failed: " + e.Message);
-                }
-            }
-            Thread.Sleep(Timeout.Infinite);
+                if (to == null)
+                    throw new InvalidOperationException("no target yet");
+                sender.Send(packet, packet.Length, to);
+            });
             return 0;
         }
     }

@@ -1,6 +1,7 @@
 // Stands in for the TaldaLix server: receives the taldalix-dialect MAVLink that miriRel sends over
 // UDP (port TALDALIX_SERVER_PORT of taldalix.conf) and prints each message decoded; sends a command
-// or parameter message typed on stdin ("send TALDALIX_COMMAND {json}") to the last sender; serves
+// or parameter message typed on stdin ("send TALDALIX_COMMAND {json}") to the last sender (or
+// "send host:port NAME {json}" to miriRel's server-link port, shown in its log); serves
 // the HTTP API at SERVER_ADDRESS (reset sequence, image and annotation uploads) and prints what
 // arrives.
 using System.Net;
@@ -47,29 +48,12 @@ namespace StandIns
             }) { IsBackground = true }.Start();
 
             Mav.Print(string.Format("TaldaLix server stand-in: UDP MAVLink on 127.0.0.1:{0}, HTTP API at {1}", udpPort, http));
-            string line;
-            while ((line = Console.ReadLine()) != null)
+            Mav.ReadSendLines(() => lastSender, 255, 0, (to, packet) =>
             {
-                if (!line.StartsWith("send "))
-                    continue;
-                try
-                {
-                    var (name, fields) = Mav.ParseCommand(line.Substring(5));
-                    byte[] packet = Mav.Build(name, fields, 255, 0);
-                    if (lastSender == null)
-                    {
-                        Mav.Print("nothing heard from miriRel yet, not sent");
-                        continue;
-                    }
-                    udp.Send(packet, packet.Length, lastSender);
-                    Mav.Print("sent " + name + " to " + lastSender);
-                }
-                catch (Exception e)
-                {
-                    Mav.Print("send failed: " + e.Message);
-                }
-            }
-            Thread.Sleep(Timeout.Infinite);
+                if (to == null)
+                    throw new InvalidOperationException("nothing heard from miriRel yet");
+                udp.Send(packet, packet.Length, to);
+            });
             return 0;
         }
 
