@@ -49,10 +49,10 @@ namespace miriRel
         {
             var items = new List<mavlink_mission_item_int_t>();
             var home = taldalix.arcsoft?.arc_system?.get_message(typeof(mavlink_home_position_t)) as mavlink_home_position_t;
-            items.Add(home != null ? waypoint(0, home.latitude, home.longitude, home.altitude * 0.001f)
-                                   : waypoint(0, waypoints[0].param5, waypoints[0].param6, waypoints[0].param7 * 0.001f));
+            items.Add(home != null ? waypoint(0, home.latitude, home.longitude, home.altitude / 1000f)
+                                   : waypoint(0, waypoints[0].param5, waypoints[0].param6, waypoints[0].param7 / 1000f));
             foreach (var w in waypoints)
-                items.Add(waypoint((ushort)items.Count, w.param5, w.param6, w.param7 * 0.001f));
+                items.Add(waypoint((ushort)items.Count, w.param5, w.param6, w.param7 / 1000f));
 
             mission_items = items;
             reached_seq = 0;

@@ -105,7 +105,7 @@ namespace miriRel
             send_to_server(get_param_message());
         }
 
-        /// Sends each value that differs from the FMU's to the FMU, then answers with the new values.
+        /// Sends each value that differs from the one the FMU reported to the FMU, then answers with the new values.
         public void process_param_message(TaldalixMessage msg)
         {
             foreach (var p in param_map) {
@@ -115,7 +115,9 @@ namespace miriRel
                 lock (messages) {
                     known = apm_params.TryGetValue(p.Value.name, out current);
                 }
-                if (!known || Math.Abs(current - value) > 1e-4 * Math.Max(1, Math.Abs(value)))
+                if (!known)
+                    log.Warn("{0} not reported by the FMU yet, not set", p.Value.name);
+                else if (Math.Abs(current - value) > 1e-4 * Math.Max(1, Math.Abs(value)))
                     set_parameter(p.Value.name, (float)value, MAV_PARAM_TYPE.REAL32);
             }
             send_to_server(get_param_message());

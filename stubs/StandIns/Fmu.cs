@@ -1,8 +1,8 @@
 // Stands in for the ArduPilot flight controller (FMU) of the vehicle: every second sends HEARTBEAT
 // (quadrotor, ArduPilot, mode STABILIZE), SYS_STATUS, GLOBAL_POSITION_INT (slowly moving) and
 // every fifth second a STATUSTEXT, over UDP to miriRel's FMU port or over a serial pty (socat pair);
-// prints what it gets and answers as an autopilot: PARAM_SET -> PARAM_VALUE, COMMAND_LONG ->
-// COMMAND_ACK, MISSION_COUNT -> MISSION_REQUEST(_INT) per item then MISSION_ACK, MISSION_CLEAR_ALL
+// prints what it gets and answers as an autopilot: PARAM_SET and PARAM_REQUEST_READ -> PARAM_VALUE, COMMAND_LONG ->
+// COMMAND_ACK, MISSION_COUNT -> MISSION_REQUEST per item then MISSION_ACK, MISSION_CLEAR_ALL
 // -> MISSION_ACK. "send NAME {json}" on stdin sends any message.
 using System.Diagnostics;
 using System.Net;
@@ -16,10 +16,14 @@ namespace StandIns
     {
         const byte SysId = 1, CompId = 1;
         static Action<byte[]> write;
-        static readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-        // Mission upload in progress: how many items, and whether the GCS sends the _INT form.
+        // A few parameters at their ArduPilot Copter defaults; PARAM_SET adds or changes any.
+        static readonly Dictionary<string, float> parameters = new Dictionary<string, float> {
+            ["WPNAV_RADIUS"] = 200, ["WPNAV_SPEED"] = 1000, ["RTL_ALT"] = 1500, ["FENCE_ENABLE"] = 0, ["FENCE_ALT_MAX"] = 100,
+            ["FENCE_RADIUS"] = 300, ["BATT_LOW_VOLT"] = 0, ["BATT_FS_LOW_ACT"] = 0, ["FS_THR_ENABLE"] = 1, ["FS_EKF_ACTION"] = 1
+        };
+        // Mission upload in progress: how many items. Like ArduPilot, each item is asked for with
+        // MISSION_REQUEST, whichever form the GCS sends.
         static int missionCount = 0;
-        static bool missionInt = false;
 
         public static int Run(string[] args)
         {
@@ -116,6 +120,11 @@ namespace StandIns
                     parameters[id] = (float)f["param_value"];
                     Send("PARAM_VALUE", new { param_id = id, param_value = parameters[id], param_type = f["param_type"], param_count = parameters.Count, param_index = 0 });
                     break;
+                case "PARAM_REQUEST_READ":
+                    string name = (string)f["param_id"];
+                    if (parameters.ContainsKey(name))
+                        Send("PARAM_VALUE", new { param_id = name, param_value = parameters[name], param_type = 9, param_count = parameters.Count, param_index = parameters.Keys.ToList().IndexOf(name) });
+                    break;
                 case "COMMAND_LONG":
                     Send("COMMAND_ACK", new { command = f["command"], result = 0, target_system = gcsSys, target_component = gcsComp });
                     break;
@@ -125,12 +134,10 @@ namespace StandIns
                     break;
                 case "MISSION_COUNT":
                     missionCount = (int)f["count"];
-                    missionInt = false;
                     RequestItem(0, gcsSys, gcsComp);
                     break;
                 case "MISSION_ITEM":
                 case "MISSION_ITEM_INT":
-                    missionInt = msg.message_name == "MISSION_ITEM_INT";
                     int seq = (int)f["seq"];
                     if (seq + 1 < missionCount)
                         RequestItem(seq + 1, gcsSys, gcsComp);
@@ -145,7 +152,7 @@ namespace StandIns
             if (missionCount == 0)
                 Send("MISSION_ACK", new { target_system = gcsSys, target_component = gcsComp, type = 0 });
             else
-                Send(missionInt ? "MISSION_REQUEST_INT" : "MISSION_REQUEST", new { target_system = gcsSys, target_component = gcsComp, seq = seq });
+                Send("MISSION_REQUEST", new { target_system = gcsSys, target_component = gcsComp, seq = seq });
         }
     }
 }
