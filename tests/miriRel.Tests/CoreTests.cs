@@ -175,6 +175,9 @@ namespace miriRel.Tests
                 proxy: new { FMU_SERIAL = "15150", TELEM_LOS = "lo,127.0.0.1:15160", TELEM_BACKUP = "lo,127.0.0.1:15170", ATAK_HOST = "127.0.0.1", ATAK_PORT = 15169, OnboardSensors = "" },
                 taldalix: new { TALDALIX_SERVER_HOST = "127.0.0.1", TALDALIX_SERVER_PORT = 15190 });
             using UdpClient fmu = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)), los = udp(15160), backup = udp(15170), atak = udp(15169), server = udp(15190);
+            // Server link and platform made afresh from these settings, whatever ran before.
+            Taldalix.Shutdown();
+            taldalixCommMgr.Shutdown();
             Program.cancellationSource = new CancellationTokenSource();
             Task<int> start = Task.Run(() => Program.Start(files[0], files[1], files[2]));
 
@@ -217,10 +220,13 @@ namespace miriRel.Tests
             var info = (mavlink_video_stream_information_t)order.Last().payload;
             Assert.Equal("udp://127.0.0.1:5600", Encoding.ASCII.GetString(info.uri).TrimEnd('\0'));
 
-            // The server link: a message goes out decoded, and a server frame comes back to ArcSoft.
+            // The server link: a message and the registration go out, and a server frame comes back to ArcSoft.
             IPEndPoint link = null;
             Taldalix.GetInstance().SendArcMessage(MAV_SEVERITY.INFO, "core test");
             Assert.Equal("core test", (receive(server, m => m.payload is mavlink_taldalix_message_t, s => link = s)?.payload as mavlink_taldalix_message_t)?.text);
+            Taldalix.GetInstance().RegisterWithServer();
+            var registration = (mavlink_taldalix_comm_registration_t)receive(server, m => m.payload is mavlink_taldalix_comm_registration_t)?.payload;
+            Assert.StartsWith(taldalixConfig.GetInstance().appConfig["TALDALIX_SERIAL_NUMBER"], Encoding.ASCII.GetString(registration.serial_number));
             server.Send(frame(MAVLINK_MSG_ID.TALDALIX_COMMAND, new mavlink_taldalix_command_t { target_system = 42 }, 255, 0), link);
             DateTime end = DateTime.UtcNow + wait;
             while (!logged("From TaldaLix 127.0.0.1:15190: TALDALIX_COMMAND") && DateTime.UtcNow < end)
