@@ -1,0 +1,289 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using IxneMex.Mavlink;
+using Newtonsoft.Json.Linq;
+using NLog;
+using NLog.Targets;
+using Xunit;
+using static IxneMex.Mavlink.MAVLink;
+
+namespace miriRel.Tests
+{
+    /// <summary>
+    /// The vehicle jobs through `start` as a user runs it: a test FMU talks to the FMU port and a
+    /// test server to the TaldaLix link, and ArcSoft drives ArcSystem, commands, parameters and
+    /// missions between them. Then the sequence rule and the mode table. Ports 15400-15499.
+    /// </summary>
+    [Collection("miriRel")]
+    public class VehicleTests
+    {
+        private static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
+        private static readonly ConcurrentQueue<string> log_lines = new ConcurrentQueue<string>();
+
+        static VehicleTests()
+        {
+            var config = LogManager.Configuration ?? new NLog.Config.LoggingConfiguration();
+            config.AddRuleForAllLevels(new MethodCallTarget("vehicletests", (e, p) => log_lines.Enqueue(e.FormattedMessage)));
+            LogManager.Configuration = config;
+        }
+
+        /// <summary>
+        /// `start` on ports from `port` up, with a test FMU that sends `heartbeat` (and a position)
+        /// every 200 ms and a test server that learns miriRel's link address from what arrives.
+        /// </summary>
+        private sealed class Vehicle : IDisposable
+        {
+            public readonly UdpClient fmu = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            public readonly UdpClient server;
+            public IPEndPoint link;
+            public mavlink_heartbeat_t heartbeat;
+            private readonly IPEndPoint fmu_port;
+            private readonly CancellationTokenSource talking = new CancellationTokenSource();
+            private readonly Task<int> start;
+
+            public Vehicle(int port, mavlink_heartbeat_t heartbeat)
+            {
+                this.heartbeat = heartbeat;
+                string dir = Directory.CreateTempSubdirectory("vehicletests").FullName;
+                var overrides = new Dictionary<string, object> {
+                    ["miriRel.conf"] = new { FMU_SERIAL = port.ToString(), TELEM_LOS = "lo,127.0.0.1:" + (port + 1), TELEM_BACKUP = "lo,127.0.0.1:" + (port + 2), ATAK_PORT = port + 3, OnboardSensors = "" },
+                    ["taldalix.conf"] = new { TALDALIX_SERVER_HOST = "127.0.0.1", TALDALIX_SERVER_PORT = port + 4, CELLULAR_STATE_INTERVAL = 300 },
+                    ["video.conf"] = new { }
+                };
+                var files = overrides.Select(o => {
+                    JObject json = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, o.Key)));
+                    json.Merge(JObject.FromObject(o.Value));
+                    File.WriteAllText(Path.Combine(dir, o.Key), json.ToString());
+                    return new FileInfo(Path.Combine(dir, o.Key));
+                }).ToArray();
+                server = new UdpClient(new IPEndPoint(IPAddress.Loopback, port + 4));
+                fmu_port = new IPEndPoint(IPAddress.Loopback, port);
+
+                Taldalix.Shutdown();
+                taldalixCommMgr.Shutdown();
+                Program.cancellationSource = new CancellationTokenSource();
+                start = Task.Run(() => Program.Start(files[0], files[1], files[2]));
+                _ = Task.Run(async () => {
+                    while (!talking.IsCancellationRequested) {
+                        to_fmu(MAVLINK_MSG_ID.HEARTBEAT, this.heartbeat);
+                        to_fmu(MAVLINK_MSG_ID.GLOBAL_POSITION_INT, new mavlink_global_position_int_t { lat = 473977418, lon = 85455938, alt = 488000, relative_alt = 10000 });
+                        await Task.Delay(200);
+                    }
+                });
+            }
+
+            public void to_fmu(MAVLINK_MSG_ID id, object payload)
+            {
+                fmu.Send(new TaldalixMessage().GenerateMAVLinkPacket(id, payload, 1, 1), fmu_port);
+            }
+
+            public void to_mirirel(MAVLINK_MSG_ID id, object payload)
+            {
+                server.Send(new TaldalixMessage().GenerateMAVLinkPacket(id, payload, 255, 0), link);
+            }
+
+            public T at_server<T>(Func<T, bool> match = null) where T : class
+            {
+                return receive(server, match, s => link = s);
+            }
+
+            public T at_fmu<T>(Func<T, bool> match = null) where T : class
+            {
+                return receive(fmu, match, null);
+            }
+
+            /// <summary>The state of the vehicle once ArcSoft made it from the heartbeat.</summary>
+            public mavlink_taldalix_state_copter_t created()
+            {
+                return at_server<mavlink_taldalix_state_copter_t>();
+            }
+
+            public void Dispose()
+            {
+                talking.Cancel();
+                Program.cancellationSource.Cancel();
+                start.Wait(wait);
+                fmu.Dispose();
+                server.Dispose();
+            }
+        }
+
+        /// <summary>Reads datagrams until a message of type T matches; null on timeout.</summary>
+        private static T receive<T>(UdpClient client, Func<T, bool> match, Action<IPEndPoint> sender) where T : class
+        {
+            var parser = new TaldalixParser();
+            T found = null;
+            parser.PacketReceived += (s, m) => { if (found == null && m.payload is T t && (match == null || match(t))) found = t; };
+            DateTime end = DateTime.UtcNow + wait;
+            while (found == null && DateTime.UtcNow < end) {
+                var task = client.ReceiveAsync();
+                if (!task.Wait(end - DateTime.UtcNow))
+                    break;
+                sender?.Invoke(task.Result.RemoteEndPoint);
+                parser.ParseBytes(task.Result.Buffer);
+            }
+            return found;
+        }
+
+        private static mavlink_heartbeat_t heartbeat(MAV_TYPE type, uint mode)
+        {
+            return new mavlink_heartbeat_t { type = type, autopilot = MAV_AUTOPILOT.ARDUPILOTMEGA, custom_mode = mode };
+        }
+
+        private static mavlink_taldalix_command_t command(uint sequence, TALDALIX_CMD cmd, int param1 = 0, int param2 = 0, int param3 = 0)
+        {
+            return new mavlink_taldalix_command_t { command_sequence = sequence, command = cmd, param1 = param1, param2 = param2, param3 = param3, target_system = 42 };
+        }
+
+        private static bool logged(string fragment)
+        {
+            DateTime end = DateTime.UtcNow + wait;
+            while (!log_lines.Any(l => l.Contains(fragment)) && DateTime.UtcNow < end)
+                Thread.Sleep(100);
+            return log_lines.Any(l => l.Contains(fragment));
+        }
+
+        [Fact]
+        public void fmu_heartbeat_creates_the_vehicle_once_it_is_past_initialising()
+        {
+            // A rover still INITIALISING creates nothing; when it reports HOLD the rover is made.
+            using var v = new Vehicle(15400, heartbeat(MAV_TYPE.GROUND_ROVER, 16));
+            Assert.True(logged("FC is still initializing, no ArcSystem created."));
+            Assert.Null(Taldalix.GetInstance().arcsoft.arc_system);
+            v.heartbeat = heartbeat(MAV_TYPE.GROUND_ROVER, 4);
+
+            Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == "Boot: miriRel 0.01"));
+            Assert.NotNull(v.at_server<mavlink_taldalix_comm_registration_t>());
+            Assert.NotNull(v.at_fmu<mavlink_mission_clear_all_t>());
+            Assert.Equal(MAV_TYPE.GROUND_ROVER, v.at_server<mavlink_taldalix_state_rover_t>().system_type);
+        }
+
+        [Fact]
+        public void state_reports_follow_set_interval_and_commands_carry_the_next_sequence()
+        {
+            using var v = new Vehicle(15410, heartbeat(MAV_TYPE.QUADROTOR, 0));
+            uint seq = v.created().command_sequence;
+
+            v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 1, TALDALIX_CMD.SET_INTERVAL, 1, 700000, 90000000));
+            var state = v.at_server<mavlink_taldalix_state_copter_t>(s => s.command_sequence == seq + 1);
+            Assert.Equal((700, 90000), (state.interval_cell, state.interval_sat));
+            Assert.Equal(700, Taldalix.GetInstance().cellular_state_interval);
+
+            v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 2, TALDALIX_CMD.IDENTIFY));
+            Assert.NotNull(v.at_server<mavlink_taldalix_comm_registration_t>());
+            Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == Taldalix.version));
+
+            // The same sequence again is refused: only the first COMPASS_DEC reaches the FMU.
+            v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 3, TALDALIX_CMD.SET_COMPASS_DEC, 250));
+            v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 3, TALDALIX_CMD.SET_COMPASS_DEC, 999));
+            var set = v.at_fmu<mavlink_param_set_t>();
+            Assert.Equal(("COMPASS_DEC", 2.5f), (set.param_id, set.param_value));
+            Assert.True(logged("TaldaLix Command NOT accepted. seq=" + (seq + 3)));
+            Assert.Equal(seq + 3, Taldalix.GetInstance().arcsoft.command_sequence);
+        }
+
+        [Fact]
+        public void fmu_statustext_below_warning_reaches_the_server()
+        {
+            using var v = new Vehicle(15420, heartbeat(MAV_TYPE.QUADROTOR, 0));
+            v.created();
+
+            v.to_fmu(MAVLINK_MSG_ID.STATUSTEXT, new mavlink_statustext_t { severity = MAV_SEVERITY.INFO, text = "just info" });
+            v.to_fmu(MAVLINK_MSG_ID.STATUSTEXT, new mavlink_statustext_t { severity = MAV_SEVERITY.CRITICAL, text = "PreArm: bad compass" });
+
+            var message = v.at_server<mavlink_taldalix_message_t>(m => m.text != "Boot: miriRel 0.01");
+            Assert.Equal(("PreArm: bad compass", MAV_SEVERITY.CRITICAL), (message.text, message.severity));
+        }
+
+        [Fact]
+        public void parameter_request_is_answered_and_a_changed_value_reaches_the_fmu()
+        {
+            using var v = new Vehicle(15430, heartbeat(MAV_TYPE.QUADROTOR, 0));
+            uint seq = v.created().command_sequence;
+            // The FMU reports the parameters ArcSystem asked for when it was made.
+            foreach (var (name, value) in new[] { ("FENCE_RADIUS", 300f), ("RTL_ALT", 1500f) })
+                v.to_fmu(MAVLINK_MSG_ID.PARAM_VALUE, new mavlink_param_value_t { param_id = name, param_value = value, param_type = MAV_PARAM_TYPE.REAL32 });
+
+            // FMU frames are handled on their own tasks, so ask until both values are in.
+            mavlink_taldalix_param_copter_t param = null;
+            for (int i = 0; i < 50 && !(param?.fence_radius == 300 && param.rtl_alt == 1500); i++) {
+                v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_PARAM_REQUEST_READ, new mavlink_taldalix_param_request_read_t { target_system = 42 });
+                param = v.at_server<mavlink_taldalix_param_copter_t>();
+            }
+            Assert.Equal((300, 1500, seq), (param.fence_radius, param.rtl_alt, param.command_sequence));
+
+            param.fence_radius = 150;
+            v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_PARAM_COPTER, param);
+            var set = v.at_fmu<mavlink_param_set_t>();
+            Assert.Equal(("FENCE_RADIUS", 150f), (set.param_id, set.param_value));
+            Assert.NotNull(v.at_server<mavlink_taldalix_param_copter_t>(p => p.fence_radius == 150 && p.rtl_alt == 1500));
+        }
+
+        [Fact]
+        public void mission_of_three_waypoints_loads_into_the_fmu_and_its_acks_are_reported()
+        {
+            using var v = new Vehicle(15440, heartbeat(MAV_TYPE.QUADROTOR, 3));
+            uint seq = v.created().command_sequence;
+            byte gcs = (byte)Taldalix.GetInstance().MiriRelGCSId;
+
+            v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_MISSION_TRANSFER, new mavlink_taldalix_mission_transfer_t {
+                command_sequence = seq, mission_parts = 3, target_system = 42, mission_id = Encoding.ASCII.GetBytes("M-1".PadRight(32, '\0'))
+            });
+            for (ushort i = 1; i <= 3; i++)
+                v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, new mavlink_taldalix_command_t {
+                    mission_sequence = i, param5 = 473977418 + i, param6 = 85455938 + i, param7 = 20000 * i, target_system = 42
+                });
+
+            // ArduPilot's upload: COUNT (home + 3), one REQUEST per item, then the ACK.
+            Assert.Equal(4, v.at_fmu<mavlink_mission_count_t>().count);
+            var items = new List<mavlink_mission_item_int_t>();
+            for (ushort i = 0; i < 4; i++) {
+                v.to_fmu(MAVLINK_MSG_ID.MISSION_REQUEST, new mavlink_mission_request_t { seq = i, target_system = gcs });
+                items.Add(v.at_fmu<mavlink_mission_item_int_t>());
+            }
+            Assert.Equal(new[] { 0, 1, 2, 3 }, items.Select(i => (int)i.seq));
+            Assert.Equal((473977420, 40f), (items[2].x, items[2].z));
+            v.to_fmu(MAVLINK_MSG_ID.MISSION_ACK, new mavlink_mission_ack_t { target_system = gcs, type = MAV_MISSION_RESULT.MAV_MISSION_ACCEPTED });
+            v.to_fmu(MAVLINK_MSG_ID.MISSION_ITEM_REACHED, new mavlink_mission_item_reached_t { seq = 1 });
+
+            // The state follows: mission loaded, first waypoint reached, flying to the second.
+            var state = v.at_server<mavlink_taldalix_state_copter_t>(s => s.mission_sequence == 1);
+            Assert.Equal((sbyte)APMMissionState.LOADED, state.mission_upload);
+            Assert.Equal("M-1", Encoding.ASCII.GetString(state.mission_id).TrimEnd('\0'));
+            Assert.Equal((473977420, 40000, (byte)1), (state.destination_latitude, state.destination_altitude_ahl, state.fly));
+
+            v.to_fmu(MAVLINK_MSG_ID.MISSION_ACK, new mavlink_mission_ack_t { target_system = gcs, type = MAV_MISSION_RESULT.MAV_MISSION_DENIED });
+            Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == "Mission: Denied"));
+            v.to_fmu(MAVLINK_MSG_ID.MISSION_ACK, new mavlink_mission_ack_t { target_system = gcs, type = MAV_MISSION_RESULT.MAV_MISSION_ERROR });
+            Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == "Geofence Position Breach"));
+        }
+
+        [Theory]
+        [InlineData(7u, 8u)]
+        [InlineData(uint.MaxValue, 0u)]
+        public void a_command_must_carry_one_past_the_current_sequence(uint current, uint next)
+        {
+            Assert.Equal(next, ArcCommands.nextCommandSequence(current, new mavlink_taldalix_command_t { command_sequence = current }));
+        }
+
+        [Theory]
+        [InlineData(MAV_TYPE.QUADROTOR, 3u, "AUTO")]
+        [InlineData(MAV_TYPE.HELICOPTER, 9u, "LAND")]
+        [InlineData(MAV_TYPE.SURFACE_BOAT, 16u, "INITIALISING")]
+        [InlineData(MAV_TYPE.GROUND_ROVER, 15u, "GUIDED")]
+        [InlineData(MAV_TYPE.FIXED_WING, 12u, "LOITER")]
+        [InlineData(MAV_TYPE.VTOL_TILTROTOR, 16u, "INITIALISING")]
+        public void flight_modes_are_named_by_the_vehicle_kind(MAV_TYPE type, uint mode, string name)
+        {
+            Assert.Equal(name, Definitions.Mode_mapping_bynumber((byte)type)[mode]);
+        }
+
+        [Fact]
+        public void a_ground_station_heartbeat_has_no_flight_modes()
+        {
+            Assert.Empty(Definitions.Mode_mapping_bynumber((byte)MAV_TYPE.GCS));
+        }
+    }
+}
