@@ -248,11 +248,11 @@ namespace miriRel.Tests
             v.to_fmu(MAVLINK_MSG_ID.MISSION_ACK, new mavlink_mission_ack_t { target_system = gcs, type = MAV_MISSION_RESULT.MAV_MISSION_ACCEPTED });
             v.to_fmu(MAVLINK_MSG_ID.MISSION_ITEM_REACHED, new mavlink_mission_item_reached_t { seq = 1 });
 
-            // The state follows: mission loaded, first waypoint reached, flying to the second.
-            var state = v.at_server<mavlink_taldalix_state_copter_t>(s => s.mission_sequence == 1);
+            // The state follows (the goal on the next FMU cycle): loaded, waypoint 1 reached, flying to 2.
+            var state = v.at_server<mavlink_taldalix_state_copter_t>(s => s.mission_sequence == 1 && s.fly == 1);
             Assert.Equal((sbyte)APMMissionState.LOADED, state.mission_upload);
             Assert.Equal("M-1", Encoding.ASCII.GetString(state.mission_id).TrimEnd('\0'));
-            Assert.Equal((473977420, 40000, (byte)1), (state.destination_latitude, state.destination_altitude_ahl, state.fly));
+            Assert.Equal((473977420, 40000), (state.destination_latitude, state.destination_altitude_ahl));
 
             v.to_fmu(MAVLINK_MSG_ID.MISSION_ACK, new mavlink_mission_ack_t { target_system = gcs, type = MAV_MISSION_RESULT.MAV_MISSION_DENIED });
             Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == "Mission: Denied"));
