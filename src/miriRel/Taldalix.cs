@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Text;
 using IxneMex.Mavlink;
 using static IxneMex.Mavlink.MAVLink;
@@ -20,7 +19,6 @@ namespace miriRel
         public static string version = "miriRel " + typeof(Taldalix).Assembly.GetName().Version;
 
         public ArcSoft arcsoft;
-        public Interface_types fmuInterface;
 
         /// <summary>The system id of this platform on the TaldaLix network.</summary>
         public int MySysID;
@@ -37,9 +35,8 @@ namespace miriRel
         private Taldalix(Interface_types interfaceType)
         {
             taldalixConfig config = taldalixConfig.GetInstance();
-            fmuInterface = interfaceType;
             MySysID = (int)config.GetConfigInteger("TALDALIX_SYSID", 1);
-            MiriRelGCSId = (int)config.GetConfigInteger("MIRIREL_GCS_SYSID", 191);
+            MiriRelGCSId = (int)config.GetConfigInteger("MIRIREL_GCS_SYSID", 15);
             cellular_state_interval = (int)config.GetConfigInteger("CELLULAR_STATE_INTERVAL", 1000);
             satellite_state_interval = (int)config.GetConfigInteger("SATELLITE_STATE_INTERVAL", 60000);
 
