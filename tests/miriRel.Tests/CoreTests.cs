@@ -223,7 +223,7 @@ namespace miriRel.Tests
             // The server link: a message and the registration go out, and a server frame comes back to ArcSoft.
             IPEndPoint link = null;
             Taldalix.GetInstance().SendArcMessage(MAV_SEVERITY.INFO, "core test");
-            Assert.Equal("core test", (receive(server, m => m.payload is mavlink_taldalix_message_t, s => link = s)?.payload as mavlink_taldalix_message_t)?.text);
+            Assert.NotNull(receive(server, m => (m.payload as mavlink_taldalix_message_t)?.text == "core test", s => link = s));
             Taldalix.GetInstance().RegisterWithServer();
             var registration = (mavlink_taldalix_comm_registration_t)receive(server, m => m.payload is mavlink_taldalix_comm_registration_t)?.payload;
             Assert.StartsWith(taldalixConfig.GetInstance().appConfig["TALDALIX_SERIAL_NUMBER"], Encoding.ASCII.GetString(registration.serial_number));
