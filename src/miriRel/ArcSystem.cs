@@ -27,17 +27,21 @@ namespace miriRel
         private readonly Dictionary<string, float> apm_params = new Dictionary<string, float>();
         private long state_sequence = 0;
 
-        protected abstract MAVLINK_MSG_ID state_msgid { get; }
-        protected abstract MAVLINK_MSG_ID param_msgid { get; }
-        protected abstract object new_state_message();
-        protected abstract object new_param_message();
+        private readonly MAVLINK_MSG_ID state_msgid, param_msgid;
+        private readonly Type state_type, param_type;
         /// Field of the TALDALIX_PARAM_* message -> ArduPilot parameter and scale (field = value * scale).
-        protected abstract Dictionary<string, (string name, double scale)> param_map { get; }
+        private readonly Dictionary<string, (string name, double scale)> param_map;
 
-        protected ArcSystem(TaldalixMessage msg, Taldalix _taldalix, ArcSoft _arcsoft)
+        protected ArcSystem(TaldalixMessage msg, Taldalix _taldalix, ArcSoft _arcsoft, MAVLINK_MSG_ID stateId, Type stateType,
+            MAVLINK_MSG_ID paramId, Type paramType, Dictionary<string, (string name, double scale)> paramMap)
         {
             taldalix = _taldalix;
             arcsoft = _arcsoft;
+            state_msgid = stateId;
+            state_type = stateType;
+            param_msgid = paramId;
+            param_type = paramType;
+            param_map = paramMap;
             system_id = msg.system_id;
             process_apm_message(msg);
         }
@@ -125,7 +129,7 @@ namespace miriRel
 
         private TaldalixMessage get_param_message()
         {
-            object param = new_param_message();
+            object param = Activator.CreateInstance(param_type);
             var values = new Dictionary<string, object> {
                 ["command_sequence"] = arcsoft.command_sequence,
                 ["target_system"] = taldalix.MySysID
@@ -232,7 +236,7 @@ namespace miriRel
                 values["altitude_agl"] = (int)(range.distance * 1000);
             }
 
-            object state = new_state_message();
+            object state = Activator.CreateInstance(state_type);
             set_fields(state, values);
             return new TaldalixMessage() { system_id = (byte)taldalix.MySysID, component_id = 0, payload = state, message_id = (uint)state_msgid };
         }
@@ -288,13 +292,9 @@ namespace miriRel
             ["fs_ekf_action"] = ("FS_EKF_ACTION", 1),
         };
 
-        public ArcCopter(TaldalixMessage msg, Taldalix taldalix, ArcSoft arcsoft) : base(msg, taldalix, arcsoft) { }
-
-        protected override MAVLINK_MSG_ID state_msgid => MAVLINK_MSG_ID.TALDALIX_STATE_COPTER;
-        protected override MAVLINK_MSG_ID param_msgid => MAVLINK_MSG_ID.TALDALIX_PARAM_COPTER;
-        protected override object new_state_message() => new mavlink_taldalix_state_copter_t();
-        protected override object new_param_message() => new mavlink_taldalix_param_copter_t();
-        protected override Dictionary<string, (string name, double scale)> param_map => parameters;
+        public ArcCopter(TaldalixMessage msg, Taldalix taldalix, ArcSoft arcsoft)
+            : base(msg, taldalix, arcsoft, MAVLINK_MSG_ID.TALDALIX_STATE_COPTER, typeof(mavlink_taldalix_state_copter_t),
+                   MAVLINK_MSG_ID.TALDALIX_PARAM_COPTER, typeof(mavlink_taldalix_param_copter_t), parameters) { }
     }
 
     public class ArcRover : ArcSystem
@@ -310,13 +310,9 @@ namespace miriRel
             ["fs_ekf_action"] = ("FS_EKF_ACTION", 1),
         };
 
-        public ArcRover(TaldalixMessage msg, Taldalix taldalix, ArcSoft arcsoft) : base(msg, taldalix, arcsoft) { }
-
-        protected override MAVLINK_MSG_ID state_msgid => MAVLINK_MSG_ID.TALDALIX_STATE_ROVER;
-        protected override MAVLINK_MSG_ID param_msgid => MAVLINK_MSG_ID.TALDALIX_PARAM_ROVER;
-        protected override object new_state_message() => new mavlink_taldalix_state_rover_t();
-        protected override object new_param_message() => new mavlink_taldalix_param_rover_t();
-        protected override Dictionary<string, (string name, double scale)> param_map => parameters;
+        public ArcRover(TaldalixMessage msg, Taldalix taldalix, ArcSoft arcsoft)
+            : base(msg, taldalix, arcsoft, MAVLINK_MSG_ID.TALDALIX_STATE_ROVER, typeof(mavlink_taldalix_state_rover_t),
+                   MAVLINK_MSG_ID.TALDALIX_PARAM_ROVER, typeof(mavlink_taldalix_param_rover_t), parameters) { }
     }
 
     public class ArcPlane : ArcSystem
@@ -333,12 +329,8 @@ namespace miriRel
             ["fs_thr_enable"] = ("THR_FAILSAFE", 1),
         };
 
-        public ArcPlane(TaldalixMessage msg, Taldalix taldalix, ArcSoft arcsoft) : base(msg, taldalix, arcsoft) { }
-
-        protected override MAVLINK_MSG_ID state_msgid => MAVLINK_MSG_ID.TALDALIX_STATE_PLANE;
-        protected override MAVLINK_MSG_ID param_msgid => MAVLINK_MSG_ID.TALDALIX_PARAM_PLANE;
-        protected override object new_state_message() => new mavlink_taldalix_state_plane_t();
-        protected override object new_param_message() => new mavlink_taldalix_param_plane_t();
-        protected override Dictionary<string, (string name, double scale)> param_map => parameters;
+        public ArcPlane(TaldalixMessage msg, Taldalix taldalix, ArcSoft arcsoft)
+            : base(msg, taldalix, arcsoft, MAVLINK_MSG_ID.TALDALIX_STATE_PLANE, typeof(mavlink_taldalix_state_plane_t),
+                   MAVLINK_MSG_ID.TALDALIX_PARAM_PLANE, typeof(mavlink_taldalix_param_plane_t), parameters) { }
     }
 }

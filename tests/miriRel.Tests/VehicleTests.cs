@@ -1,11 +1,8 @@
-using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using IxneMex.Mavlink;
 using Newtonsoft.Json.Linq;
-using NLog;
-using NLog.Targets;
 using Xunit;
 using static IxneMex.Mavlink.MAVLink;
 
@@ -20,14 +17,6 @@ namespace miriRel.Tests
     public class VehicleTests
     {
         private static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
-        private static readonly ConcurrentQueue<string> log_lines = new ConcurrentQueue<string>();
-
-        static VehicleTests()
-        {
-            var config = LogManager.Configuration ?? new NLog.Config.LoggingConfiguration();
-            config.AddRuleForAllLevels(new MethodCallTarget("vehicletests", (e, p) => log_lines.Enqueue(e.FormattedMessage)));
-            LogManager.Configuration = config;
-        }
 
         /// <summary>
         /// `start` on ports from `port` up, with a test FMU that sends `heartbeat` (and a position)
@@ -110,20 +99,15 @@ namespace miriRel.Tests
             }
         }
 
-        /// <summary>Reads datagrams until a message of type T matches; null on timeout.</summary>
+        /// <summary>Reads datagrams until a message of type T matches; throws after 20 s of silence.</summary>
         private static T receive<T>(UdpClient client, Func<T, bool> match, Action<IPEndPoint> sender) where T : class
         {
+            client.Client.ReceiveTimeout = (int)wait.TotalMilliseconds;
             var parser = new TaldalixParser();
             T found = null;
-            parser.PacketReceived += (s, m) => { if (found == null && m.payload is T t && (match == null || match(t))) found = t; };
-            DateTime end = DateTime.UtcNow + wait;
-            while (found == null && DateTime.UtcNow < end) {
-                var task = client.ReceiveAsync();
-                if (!task.Wait(end - DateTime.UtcNow))
-                    break;
-                sender?.Invoke(task.Result.RemoteEndPoint);
-                parser.ParseBytes(task.Result.Buffer);
-            }
+            parser.PacketReceived += (s, m) => found ??= m.payload is T t && (match == null || match(t)) ? t : null;
+            for (IPEndPoint from = null; found == null; sender?.Invoke(from))
+                parser.ParseBytes(client.Receive(ref from));
             return found;
         }
 
@@ -137,21 +121,15 @@ namespace miriRel.Tests
             return new mavlink_taldalix_command_t { command_sequence = sequence, command = cmd, param1 = param1, param2 = param2, param3 = param3, target_system = 42 };
         }
 
-        private static bool logged(string fragment)
-        {
-            DateTime end = DateTime.UtcNow + wait;
-            while (!log_lines.Any(l => l.Contains(fragment)) && DateTime.UtcNow < end)
-                Thread.Sleep(100);
-            return log_lines.Any(l => l.Contains(fragment));
-        }
-
         [Fact]
         public void fmu_heartbeat_creates_the_vehicle_once_it_is_past_initialising()
         {
             // A rover still INITIALISING creates nothing; when it reports HOLD the rover is made.
             using var v = new Vehicle(15400, heartbeat(MAV_TYPE.GROUND_ROVER, 16));
-            Assert.True(logged("FC is still initializing, no ArcSystem created."));
-            Assert.Null(Taldalix.GetInstance().arcsoft.arc_system);
+            Assert.True(SpinWait.SpinUntil(() => Taldalix.GetInstance() != null, wait));
+            ArcSoft arcsoft = Taldalix.GetInstance().arcsoft;
+            arcsoft.process_packet(new TaldalixMessage { system_id = 1, payload = v.heartbeat }, "apm");
+            Assert.Null(arcsoft.arc_system);
             v.heartbeat = heartbeat(MAV_TYPE.GROUND_ROVER, 4);
 
             Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == "Boot: miriRel 0.01"));
@@ -175,13 +153,12 @@ namespace miriRel.Tests
             Assert.NotNull(v.at_server<mavlink_taldalix_comm_registration_t>());
             Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == Taldalix.version));
 
-            // The same sequence again is refused: only the first COMPASS_DEC reaches the FMU.
+            // The same sequence again is refused: the FMU gets the 1st and 3rd COMPASS_DEC only.
             v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 3, TALDALIX_CMD.SET_COMPASS_DEC, 250));
             v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 3, TALDALIX_CMD.SET_COMPASS_DEC, 999));
-            var set = v.at_fmu<mavlink_param_set_t>();
-            Assert.Equal(("COMPASS_DEC", 2.5f), (set.param_id, set.param_value));
-            Assert.True(logged("TaldaLix Command NOT accepted. seq=" + (seq + 3)));
-            Assert.Equal(seq + 3, Taldalix.GetInstance().arcsoft.command_sequence);
+            v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 4, TALDALIX_CMD.SET_COMPASS_DEC, -120));
+            var sets = new[] { v.at_fmu<mavlink_param_set_t>(), v.at_fmu<mavlink_param_set_t>() };
+            Assert.Equal(new[] { ("COMPASS_DEC", 2.5f), ("COMPASS_DEC", -1.2f) }, sets.Select(p => (p.param_id, p.param_value)));
         }
 
         [Fact]
