@@ -109,11 +109,12 @@ namespace miriRel
             send_to_server(get_param_message());
         }
 
-        /// Sends each value that differs from the one the FMU reported to the FMU, then answers with the new values.
+        /// Sends each value that differs (in the message's units) from the one the FMU reported to the FMU, then
+        /// answers with the new values.
         public void process_param_message(TaldalixMessage msg)
         {
             foreach (var p in param_map) {
-                double value = Convert.ToDouble(msg.payload.GetType().GetField(p.Key).GetValue(msg.payload)) / p.Value.scale;
+                double field = Convert.ToDouble(msg.payload.GetType().GetField(p.Key).GetValue(msg.payload));
                 bool known;
                 float current;
                 lock (messages) {
@@ -121,8 +122,8 @@ namespace miriRel
                 }
                 if (!known)
                     log.Warn("{0} not reported by the FMU yet, not set", p.Value.name);
-                else if (Math.Abs(current - value) > 1e-4 * Math.Max(1, Math.Abs(value)))
-                    set_parameter(p.Value.name, (float)value, MAV_PARAM_TYPE.REAL32);
+                else if (Math.Round(current * p.Value.scale) != field)
+                    set_parameter(p.Value.name, (float)(field / p.Value.scale), MAV_PARAM_TYPE.REAL32);
             }
             send_to_server(get_param_message());
         }
