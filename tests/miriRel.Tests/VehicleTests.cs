@@ -99,15 +99,18 @@ namespace miriRel.Tests
             }
         }
 
-        /// <summary>Reads datagrams until a message of type T matches; throws after 20 s of silence.</summary>
+        /// <summary>Reads datagrams until a message of type T matches; fails after 20 s.</summary>
         private static T receive<T>(UdpClient client, Func<T, bool> match, Action<IPEndPoint> sender) where T : class
         {
             client.Client.ReceiveTimeout = (int)wait.TotalMilliseconds;
             var parser = new TaldalixParser();
             T found = null;
             parser.PacketReceived += (s, m) => found ??= m.payload is T t && (match == null || match(t)) ? t : null;
-            for (IPEndPoint from = null; found == null; sender?.Invoke(from))
+            DateTime end = DateTime.UtcNow + wait;
+            for (IPEndPoint from = null; found == null; sender?.Invoke(from)) {
+                Assert.True(DateTime.UtcNow < end, "no matching " + typeof(T).Name);
                 parser.ParseBytes(client.Receive(ref from));
+            }
             return found;
         }
 
