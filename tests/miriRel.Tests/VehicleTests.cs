@@ -11,7 +11,8 @@ namespace miriRel.Tests
     /// <summary>
     /// The vehicle jobs through `start` as a user runs it: a test FMU talks to the FMU port and a
     /// test server to the TaldaLix link, and ArcSoft drives ArcSystem, commands, parameters and
-    /// missions between them. Then the sequence rule and the mode table. Ports 15400-15499.
+    /// missions between them. Then the sequence rule and the mode table. Ports are free ones, so runs
+    /// of these tests in other checkouts do not collide.
     /// </summary>
     [Collection("miriRel")]
     public class VehicleTests
@@ -19,7 +20,7 @@ namespace miriRel.Tests
         private static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
 
         /// <summary>
-        /// `start` on ports from `port` up, with a test FMU that sends `heartbeat` (and a position)
+        /// `start` on free ports, with a test FMU that sends `heartbeat` (and a position)
         /// every 200 ms and a test server that learns miriRel's link address from what arrives.
         /// </summary>
         private sealed class Vehicle : IDisposable
@@ -32,13 +33,15 @@ namespace miriRel.Tests
             private readonly CancellationTokenSource talking = new CancellationTokenSource();
             private readonly Task<int> start;
 
-            public Vehicle(int port, mavlink_heartbeat_t heartbeat)
+            public Vehicle(mavlink_heartbeat_t heartbeat)
             {
                 this.heartbeat = heartbeat;
+                server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                int[] port = Enumerable.Range(0, 4).Select(i => free_port()).ToArray();
                 string dir = Directory.CreateTempSubdirectory("vehicletests").FullName;
                 var overrides = new Dictionary<string, object> {
-                    ["miriRel.conf"] = new { FMU_SERIAL = port.ToString(), TELEM_LOS = "lo,127.0.0.1:" + (port + 1), TELEM_BACKUP = "lo,127.0.0.1:" + (port + 2), ATAK_PORT = port + 3, OnboardSensors = "" },
-                    ["taldalix.conf"] = new { TALDALIX_SERVER_HOST = "127.0.0.1", TALDALIX_SERVER_PORT = port + 4, CELLULAR_STATE_INTERVAL = 300 },
+                    ["miriRel.conf"] = new { FMU_SERIAL = port[0].ToString(), TELEM_LOS = "lo,127.0.0.1:" + port[1], TELEM_BACKUP = "lo,127.0.0.1:" + port[2], ATAK_PORT = port[3], OnboardSensors = "" },
+                    ["taldalix.conf"] = new { TALDALIX_SERVER_HOST = "127.0.0.1", TALDALIX_SERVER_PORT = ((IPEndPoint)server.Client.LocalEndPoint).Port, CELLULAR_STATE_INTERVAL = 300 },
                     ["video.conf"] = new { }
                 };
                 var files = overrides.Select(o => {
@@ -47,8 +50,7 @@ namespace miriRel.Tests
                     File.WriteAllText(Path.Combine(dir, o.Key), json.ToString());
                     return new FileInfo(Path.Combine(dir, o.Key));
                 }).ToArray();
-                server = new UdpClient(new IPEndPoint(IPAddress.Loopback, port + 4));
-                fmu_port = new IPEndPoint(IPAddress.Loopback, port);
+                fmu_port = new IPEndPoint(IPAddress.Loopback, port[0]);
 
                 Taldalix.Shutdown();
                 taldalixCommMgr.Shutdown();
@@ -99,6 +101,12 @@ namespace miriRel.Tests
             }
         }
 
+        private static int free_port()
+        {
+            using var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
+
         /// <summary>Reads datagrams until a message of type T matches; fails after 20 s.</summary>
         private static T receive<T>(UdpClient client, Func<T, bool> match, Action<IPEndPoint> sender) where T : class
         {
@@ -128,7 +136,7 @@ namespace miriRel.Tests
         public void fmu_heartbeat_creates_the_vehicle_once_it_is_past_initialising()
         {
             // A rover still INITIALISING creates nothing; when it reports HOLD the rover is made.
-            using var v = new Vehicle(15400, heartbeat(MAV_TYPE.GROUND_ROVER, 16));
+            using var v = new Vehicle(heartbeat(MAV_TYPE.GROUND_ROVER, 16));
             Assert.True(SpinWait.SpinUntil(() => Taldalix.GetInstance() != null, wait));
             ArcSoft arcsoft = Taldalix.GetInstance().arcsoft;
             arcsoft.process_packet(new TaldalixMessage { system_id = 1, payload = v.heartbeat }, "apm");
@@ -144,7 +152,7 @@ namespace miriRel.Tests
         [Fact]
         public void state_reports_follow_set_interval_and_commands_carry_the_next_sequence()
         {
-            using var v = new Vehicle(15410, heartbeat(MAV_TYPE.QUADROTOR, 0));
+            using var v = new Vehicle(heartbeat(MAV_TYPE.QUADROTOR, 0));
             uint seq = v.created().command_sequence;
 
             v.to_mirirel(MAVLINK_MSG_ID.TALDALIX_COMMAND, command(seq + 1, TALDALIX_CMD.SET_INTERVAL, 1, 700000, 90000000));
@@ -167,7 +175,7 @@ namespace miriRel.Tests
         [Fact]
         public void fmu_statustext_below_warning_reaches_the_server()
         {
-            using var v = new Vehicle(15420, heartbeat(MAV_TYPE.QUADROTOR, 0));
+            using var v = new Vehicle(heartbeat(MAV_TYPE.QUADROTOR, 0));
             v.created();
 
             v.to_fmu(MAVLINK_MSG_ID.STATUSTEXT, new mavlink_statustext_t { severity = MAV_SEVERITY.INFO, text = "just info" });
@@ -180,7 +188,7 @@ namespace miriRel.Tests
         [Fact]
         public void parameter_request_is_answered_and_a_changed_value_reaches_the_fmu()
         {
-            using var v = new Vehicle(15430, heartbeat(MAV_TYPE.QUADROTOR, 0));
+            using var v = new Vehicle(heartbeat(MAV_TYPE.QUADROTOR, 0));
             uint seq = v.created().command_sequence;
             // The FMU reports the parameters ArcSystem asked for when it was made.
             foreach (var (name, value) in new[] { ("FENCE_RADIUS", 300f), ("RTL_ALT", 1500f) })
@@ -204,7 +212,7 @@ namespace miriRel.Tests
         [Fact]
         public void mission_of_three_waypoints_loads_into_the_fmu_and_its_acks_are_reported()
         {
-            using var v = new Vehicle(15440, heartbeat(MAV_TYPE.QUADROTOR, 3));
+            using var v = new Vehicle(heartbeat(MAV_TYPE.QUADROTOR, 3));
             uint seq = v.created().command_sequence;
             byte gcs = (byte)Taldalix.GetInstance().MiriRelGCSId;
 
