@@ -248,6 +248,19 @@ namespace miriRel.Tests
             Assert.NotNull(v.at_server<mavlink_taldalix_message_t>(m => m.text == "Geofence Position Breach"));
         }
 
+        [Fact]
+        public void the_parameter_hash_depends_on_the_values_not_their_order()
+        {
+            var a = new Dictionary<string, object> { ["fence_radius"] = 300, ["rtl_alt"] = 1500.0, ["mavpackettype"] = "TALDALIX_PARAM_COPTER" };
+            var b = new Dictionary<string, object> { ["mavpackettype"] = "TALDALIX_PARAM_COPTER", ["rtl_alt"] = 1500, ["fence_radius"] = 300 };
+            byte[] hash = TaldalixParams.ArcParameters.hashParameter(a);
+
+            Assert.Equal(16, hash.Length);
+            Assert.Equal(hash, TaldalixParams.ArcParameters.hashParameter(b));
+            b["fence_radius"] = 150;
+            Assert.NotEqual(hash, TaldalixParams.ArcParameters.hashParameter(b));
+        }
+
         [Theory]
         [InlineData(7u, 8u)]
         [InlineData(uint.MaxValue, 0u)]
