@@ -1,9 +1,9 @@
 // Stands in for the ArduPilot flight controller (FMU) of the vehicle: every second sends HEARTBEAT
 // (quadrotor, ArduPilot, mode STABILIZE), SYS_STATUS, GLOBAL_POSITION_INT (slowly moving) and
 // every fifth second a STATUSTEXT, over UDP to miriRel's FMU port or over a serial pty (socat pair);
-// prints what it gets and answers as an autopilot: PARAM_SET and PARAM_REQUEST_READ -> PARAM_VALUE, COMMAND_LONG ->
-// COMMAND_ACK, MISSION_COUNT -> MISSION_REQUEST per item then MISSION_ACK, MISSION_CLEAR_ALL
-// -> MISSION_ACK. "send NAME {json}" on stdin sends any message.
+// prints what it gets and answers as an autopilot: PARAM_SET and PARAM_REQUEST_READ -> PARAM_VALUE,
+// COMMAND_LONG -> COMMAND_ACK, MISSION_COUNT -> MISSION_REQUEST per item then MISSION_ACK,
+// MISSION_CLEAR_ALL -> MISSION_ACK. "send NAME {json}" on stdin sends any message.
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
