@@ -363,9 +363,11 @@ namespace miriRel
             set_gimbal_mode(SENSOR_CAMERAGIMBAL_MODE_FLAG.SENSOR_CAMERAGIMBAL_MODE_FORWARD);
             DoCameraCmd(NvCommands.Set_FOV, 65);
             set_gimbal_videomode(SENSOR_CAMERAGIMBAL_VIDEO_FLAG.SENSOR_CAMERAGIMBAL_VIDEO_EO);
+            MavlinkHeartbeatTimer.Enabled = true;
         }
         public override void StopSensor()
         {
+            MavlinkHeartbeatTimer.Enabled = false;
             set_gimbal_mode(SENSOR_CAMERAGIMBAL_MODE_FLAG.SENSOR_CAMERAGIMBAL_MODE_STOWED);
             isStreamingVideo = false;
             SetVideoStreamState();
@@ -698,7 +700,7 @@ namespace miriRel
             finally
             {
                 // In finally so that an exception while sending never stops the periodic timer.
-                MavlinkHeartbeatTimer.Enabled = true;
+                MavlinkHeartbeatTimer.Enabled = Initialized;
             }
         }
 
@@ -1092,6 +1094,7 @@ namespace miriRel
                     orientation = (mavlink_mount_orientation_t)msg.payload;
                 }
                 else if (msg.payload is mavlink_v2_extension_t) {
+                    report_buffer[((mavlink_v2_extension_t)msg.payload).message_type.ToString()] = msg;
                 }
                 else {
                     log.Warn("Unhandled Gimbal Payload of type {0}", msg.payload.GetType());
