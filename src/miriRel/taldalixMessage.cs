@@ -26,6 +26,8 @@ namespace miriRel
         sensorSwitch_ParamUpdate,
         sensorCameraGimbal_State,
         sensorCameraGimbal_ParamUpdate,
+        sensorCamera_State,
+        sensorCamera_ParamUpdate,
     }
 
     /// <summary>
