@@ -20,6 +20,8 @@ namespace StandIns
         /// <summary>Frames the message NAME (e.g. COMMAND_LONG) with the fields of the JSON object.</summary>
         public static byte[] Build(string name, JObject fields, byte sysid, byte compid)
         {
+            if (name == "SYSREPORT")
+                return GimbalReport.Build(fields, sysid, compid);
             var id = Enum.Parse<MAVLink.MAVLINK_MSG_ID>(name, true);
             Type type = typeof(MAVLink).GetNestedType("mavlink_" + name.ToLowerInvariant() + "_t");
             if (type == null)

@@ -1,5 +1,5 @@
 // Stands in for a ground control station, an ATAK client or the camera gimbal on the network: a
-// UDP peer that listens on a port (or joins a multicast group on an interface) and prints what
+// UDP peer that listens on a port, on host:port (the gimbal on [::1]) (or joins a multicast group on an interface) and prints what
 // arrives, MAVLink decoded, anything else as text (e.g. CoT XML). "send NAME {json}" on stdin
 // answers the last sender; "send host:port NAME {json}" sends to that endpoint.
 using System.Net;
@@ -18,14 +18,15 @@ namespace StandIns
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: StandIns peer <port | group:port> [interface]");
+                Console.Error.WriteLine("usage: StandIns peer <port | host:port | group:port> [interface]");
                 return 2;
             }
             UdpClient udp, sender;
             IPEndPoint group = null;
-            if (args[0].Contains(':'))
+            IPEndPoint at = args[0].Contains(':') ? IPEndPoint.Parse(args[0]) : new IPEndPoint(IPAddress.Loopback, int.Parse(args[0]));
+            if (at.Address.IsIPv6Multicast || (at.Address.AddressFamily == AddressFamily.InterNetwork && at.Address.GetAddressBytes()[0] / 16 == 14))
             {
-                group = IPEndPoint.Parse(args[0]);
+                group = at;
                 string ifname = args.Length > 1 ? args[1] : "lo";
                 IPAddress local = NetworkInterface.GetAllNetworkInterfaces().First(n => n.Name == ifname)
                     .GetIPProperties().UnicastAddresses.First(u => u.Address.AddressFamily == AddressFamily.InterNetwork).Address;
@@ -41,9 +42,9 @@ namespace StandIns
             }
             else
             {
-                udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(args[0])));
+                udp = new UdpClient(at);
                 sender = udp;
-                Mav.Print("peer listening on 127.0.0.1:" + args[0]);
+                Mav.Print("peer listening on " + at);
             }
 
             IPEndPoint lastSender = null;

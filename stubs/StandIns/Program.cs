@@ -1,8 +1,8 @@
 // Entry of the stand-ins for the hosts miriRel talks to; the first argument picks one:
 //   server [taldalix.conf]                    TaldaLix server (UDP MAVLink + HTTP API)
 //   fmu [host:port | /dev/pty]                ArduPilot flight controller (FMU)
-//   peer <port | group:port> [interface]      ground station, ATAK or gimbal UDP peer
-// Lines typed on stdin: "send NAME {json}" sends that MAVLink message (peer: "send host:port NAME {json}" too).
+//   peer <port | host:port | group:port> [interface]  ground station, ATAK or gimbal UDP peer
+// Lines typed on stdin: "send NAME {json}" sends that MAVLink message (peer: "send host:port NAME {json}" too; "send SYSREPORT {json}" a gimbal system report).
 namespace StandIns
 {
     public static class Program
@@ -17,7 +17,7 @@ namespace StandIns
                 case "fmu": return Fmu.Run(rest);
                 case "peer": return Peer.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: StandIns server [taldalix.conf] | fmu [host:port | /dev/pty] | peer <port | group:port> [interface]");
+                    Console.Error.WriteLine("usage: StandIns server [taldalix.conf] | fmu [host:port | /dev/pty] | peer <port | host:port | group:port> [interface]");
                     return 2;
             }
         }
