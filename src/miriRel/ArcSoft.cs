@@ -386,10 +386,10 @@ namespace miriRel
                 }
                 switch ((SENSORMGR_CMDS) arc_command.param1) {
                     case SENSORMGR_CMDS.SensorState:
-                        command = arc_command.param2 == 1 ? SensorCommands.Enable : SensorCommands.Disable;
+                        command = arc_command.param3 == 1 ? SensorCommands.Enable : SensorCommands.Disable;
                         break;
                     case SENSORMGR_CMDS.StreamVideo:
-                        command = arc_command.param2 == 1 ? SensorCommands.StartStream : SensorCommands.StopStream;
+                        command = arc_command.param3 == 1 ? SensorCommands.StartStream : SensorCommands.StopStream;
                         break;
                     default:
                         break;
