@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
+using NLog;
 using WorkflowCore.Interface;
 using WorkflowCore.Models;
 
@@ -44,6 +45,7 @@ namespace miriRel
     /// </summary>
     public class TelemetryDbPersistenceProvider : IPersistenceProvider
     {
+        private static readonly Logger log = LogManager.GetCurrentClassLogger();
         private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
 
         public bool SupportsScheduledCommands => false;
@@ -108,8 +110,11 @@ namespace miriRel
         {
             using var conn = TelemetryDb.Open();
             foreach (var error in errors)
+            {
+                log.Warn("Workflow {0} failed, tried again later: {1}", error.WorkflowId, error.Message);
                 TelemetryDb.Command(conn, "INSERT INTO WorkflowError (WorkflowId, ExecutionPointerId, ErrorTime, Message) VALUES ($wf, $ptr, $time, $msg)",
                     ("$wf", error.WorkflowId), ("$ptr", error.ExecutionPointerId), ("$time", error.ErrorTime.ToString("o")), ("$msg", error.Message)).ExecuteNonQuery();
+            }
             return Task.CompletedTask;
         }
 
