@@ -121,6 +121,7 @@ namespace miriRel.Tests
         [InlineData("SWITCH", typeof(mavlink_taldalix_sensor_switch_t), "SN-Swit")]
         [InlineData("FIREBIRDSWITCH", typeof(mavlink_taldalix_sensor_switch_t), "SN-Fire")]
         [InlineData("VIDEOCAMERA", typeof(mavlink_taldalix_sensor_camera_t), "SN-Vide")]
+        [InlineData("PRIVERIO", typeof(mavlink_taldalix_sensor_priverio_t), "SN-PRIV")]
         [InlineData("ISSMS", typeof(mavlink_taldalix_sensor_issms_t), "SN-ISSM")]
         [InlineData("BATTERY", typeof(mavlink_taldalix_sensor_battery_t), "SN-Batt")]
         [InlineData("GIMBAL", typeof(mavlink_taldalix_sensor_cameragimbal_t), "SN-Came")]
@@ -179,6 +180,23 @@ namespace miriRel.Tests
                 Thread.Sleep(100);
             Assert.Contains(log_lines, l => l.Contains("/usr/local/bin/gst-client"));
             Assert.False(((VideoCameraSensor)SensorManager.GetInstance().GetSensorByType(SensorType.Camera)).IsStreaming);
+        }
+
+        [Fact]
+        public void priverio_turns_on_pauses_unpauses_and_off()
+        {
+            start("PRIVERIO");
+            SensorManager manager = SensorManager.GetInstance();
+            var priverio = (PRIVERIOSensor)manager.GetSensorByType(SensorType.PRIVERIO);
+
+            manager.ProcessCommand(SensorCommands.SensorStateOn);
+            Assert.NotNull(receive(server, m => (m.payload as mavlink_taldalix_sensor_priverio_t)?.state == 1));
+            manager.ProcessCommand(SensorCommands.Pause);
+            Assert.True(priverio.PayloadPaused);
+            manager.ProcessCommand(SensorCommands.Unpause);
+            Assert.False(priverio.PayloadPaused);
+            manager.ProcessCommand(SensorCommands.SensorStateOff);
+            Assert.NotNull(receive(server, m => (m.payload as mavlink_taldalix_sensor_priverio_t)?.state == 0));
         }
 
         [Fact]
