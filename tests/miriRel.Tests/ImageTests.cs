@@ -15,11 +15,11 @@ namespace miriRel.Tests
     /// The test plays the server's HTTP API and the ML detector. Ports 15640-15659.
     /// </summary>
     [Collection("miriRel")]
-    public class ImageTests
+    public class ImageTests : IDisposable
     {
         private static readonly ConcurrentQueue<string> log_lines = new ConcurrentQueue<string>();
         private static readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
-        private static readonly string work_dir = Directory.CreateTempSubdirectory("imagetests").FullName;
+        private readonly string work_dir = Directory.CreateTempSubdirectory("imagetests").FullName;
 
         static ImageTests()
         {
@@ -28,13 +28,20 @@ namespace miriRel.Tests
             LogManager.Configuration = config;
         }
 
+        // The settings files stay: the settings keep reading every file they were given.
+        public void Dispose()
+        {
+            foreach (string file in Directory.GetFiles(work_dir, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".conf")))
+                File.Delete(file);
+        }
+
         /// <summary>
         /// The three settings files of the build in a fresh folder, taldalix.conf with overrides;
         /// the server at the port given, the workflow database and detector folders in the folder.
         /// </summary>
-        private static FileInfo[] settings(int port, object changes = null)
+        private FileInfo[] settings(int port, object changes = null)
         {
-            string dir = Directory.CreateTempSubdirectory("imagetests").FullName;
+            string dir = Directory.CreateDirectory(Path.Combine(work_dir, "settings" + port)).FullName;
             JObject overrides = JObject.FromObject(new
             {
                 SERVER_ADDRESS = "http://127.0.0.1:" + port,
@@ -61,9 +68,9 @@ namespace miriRel.Tests
         /// <summary>
         /// A copy of a test image in a fresh folder.
         /// </summary>
-        private static string image(string name, string as_name = "P0430048.JPG")
+        private string image(string name, string as_name = "P0430048.JPG")
         {
-            string dir = Directory.CreateTempSubdirectory("imagetests").FullName;
+            string dir = Directory.CreateDirectory(Path.Combine(work_dir, "images" + Directory.GetDirectories(work_dir).Length)).FullName;
             File.Copy(Path.Combine(data, name), Path.Combine(dir, as_name));
             return Path.Combine(dir, as_name);
         }
