@@ -98,14 +98,6 @@ namespace miriRel
             return Task.FromResult(json == null ? null : JsonConvert.DeserializeObject<WorkflowInstance>(json, settings));
         }
 
-        public async Task<IEnumerable<WorkflowInstance>> GetWorkflowInstances(IEnumerable<string> ids, CancellationToken cancellationToken = default)
-        {
-            var result = new List<WorkflowInstance>();
-            foreach (var id in ids)
-                result.Add(await GetWorkflowInstance(id, cancellationToken));
-            return result;
-        }
-
         public Task PersistErrors(IEnumerable<ExecutionError> errors, CancellationToken cancellationToken = default)
         {
             using var conn = TelemetryDb.Open();
@@ -118,7 +110,14 @@ namespace miriRel
             return Task.CompletedTask;
         }
 
+        // The poller asks for due events; none is ever stored.
+        public Task<IEnumerable<string>> GetRunnableEvents(DateTime asAt, CancellationToken cancellationToken = default)
+        {
+            return Task.FromResult<IEnumerable<string>>(new List<string>());
+        }
+
         // Queries of the workflow API, events, subscriptions and scheduled commands: not used here.
+        public Task<IEnumerable<WorkflowInstance>> GetWorkflowInstances(IEnumerable<string> ids, CancellationToken cancellationToken = default) => throw Unused();
         public Task<IEnumerable<WorkflowInstance>> GetWorkflowInstances(WorkflowStatus? status, string type, DateTime? createdFrom, DateTime? createdTo, int skip, int take) => throw Unused();
         public Task<string> CreateEventSubscription(EventSubscription subscription, CancellationToken cancellationToken = default) => throw Unused();
         public Task<IEnumerable<EventSubscription>> GetSubscriptions(string eventName, string eventKey, DateTime asOf, CancellationToken cancellationToken = default) => throw Unused();
@@ -129,7 +128,6 @@ namespace miriRel
         public Task ClearSubscriptionToken(string eventSubscriptionId, string token, CancellationToken cancellationToken = default) => throw Unused();
         public Task<string> CreateEvent(Event newEvent, CancellationToken cancellationToken = default) => throw Unused();
         public Task<Event> GetEvent(string id, CancellationToken cancellationToken = default) => throw Unused();
-        public Task<IEnumerable<string>> GetRunnableEvents(DateTime asAt, CancellationToken cancellationToken = default) => throw Unused();
         public Task<IEnumerable<string>> GetEvents(string eventName, string eventKey, DateTime asOf, CancellationToken cancellationToken = default) => throw Unused();
         public Task MarkEventProcessed(string id, CancellationToken cancellationToken = default) => throw Unused();
         public Task MarkEventUnprocessed(string id, CancellationToken cancellationToken = default) => throw Unused();

@@ -21,12 +21,7 @@ namespace miriRel
         {
             IServiceCollection services = new ServiceCollection();
             services.AddLogging();
-            services.AddWorkflow(x =>
-            {
-                x.UsePersistence(sp => new TelemetryDbPersistenceProvider());
-                // no workflow waits for an event
-                x.EnableEvents = false;
-            });
+            services.AddWorkflow(x => x.UsePersistence(sp => new TelemetryDbPersistenceProvider()));
             host = services.BuildServiceProvider().GetService<IWorkflowHost>();
             host.RegisterWorkflow<ImgUploadWorkflow, ImgUploadObject>();
             host.RegisterWorkflow<PRIVERIOWorkflow, PRIVERIOImage>();
