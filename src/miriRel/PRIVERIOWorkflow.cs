@@ -43,29 +43,26 @@ namespace miriRel
 
 		public void Build(IWorkflowBuilder<PRIVERIOImage> builder)
 		{
-			builder
-				.StartWith(context =>
-				{
-					var img = (PRIVERIOImage)context.Workflow.Data;
-					if (img.Exit || File.Exists(LabelsFile(img)))
-						return ExecutionResult.Next();
-					// hand the image to the detector, again if its folder was emptied meanwhile
-					string input = Path.Combine(InputDir, Path.GetFileName(img.ImageFile));
-					if (!File.Exists(input))
-					{
-						Directory.CreateDirectory(InputDir);
-						File.Copy(img.ImageFile, input, true);
-						log.Info("Image {0} handed to the detector", img.ImageFile);
-					}
-					return ExecutionResult.Sleep(TimeSpan.FromSeconds(2), null);
-				})
-				.Then(context =>
-				{
-					var img = (PRIVERIOImage)context.Workflow.Data;
-					if (!img.Exit)
-						UploadResults(img);
+			// One step, so that labels gone before their upload (the folders emptied) mean detecting again.
+			builder.StartWith(context =>
+			{
+				var img = (PRIVERIOImage)context.Workflow.Data;
+				if (img.Exit)
 					return ExecutionResult.Next();
-				});
+				if (File.Exists(LabelsFile(img)))
+				{
+					UploadResults(img);
+					return ExecutionResult.Next();
+				}
+				string input = Path.Combine(InputDir, Path.GetFileName(img.ImageFile));
+				if (!File.Exists(input))
+				{
+					Directory.CreateDirectory(InputDir);
+					File.Copy(img.ImageFile, input, true);
+					log.Info("Image {0} handed to the detector", img.ImageFile);
+				}
+				return ExecutionResult.Sleep(TimeSpan.FromSeconds(2), null);
+			});
 		}
 
 		static void UploadResults(PRIVERIOImage img)
