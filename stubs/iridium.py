@@ -8,7 +8,7 @@ It keeps the modem's state: the mobile-terminated (MT) buffer, MOMSN/MTMSN, the 
 and the queue of MT messages waiting at the gateway. Each --queue TEXT and each line typed on
 stdin queues one MT message at the gateway and raises a ring alert (SBDRING).
 
-    python3 stubs/iridium.py --link /tmp/miriRel-iridium [--queue "hello"] [--csq 4]
+    python3 stubs/iridium.py --link /tmp/iridium1 [--queue "hello"] [--csq 4]
 """
 import argparse
 import os
@@ -18,7 +18,7 @@ import sys
 import tty
 
 p = argparse.ArgumentParser(description=__doc__.splitlines()[0])
-p.add_argument("--link", default="/tmp/miriRel-iridium", help="path linked to the modem's pty")
+p.add_argument("--link", default="/tmp/iridium1", help="path linked to the modem's pty")
 p.add_argument("--imei", default="300434063839690")
 p.add_argument("--csq", type=int, default=4, help="signal strength 0..5 (0: no network service)")
 p.add_argument("--queue", action="append", default=[], help="MT message waiting at the gateway")
