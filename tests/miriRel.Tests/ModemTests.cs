@@ -81,7 +81,8 @@ namespace miriRel.Tests
             Assert.ThrowsAny<Exception>(() => s.Start());
         }
 
-        // The mmcli job: Update against the mmcli stand-in, then with no mmcli on PATH.
+        // The mmcli job: Update against the mmcli stand-in, then with no mmcli on PATH (these
+        // machines have no ModemManager). PATH only ever gains stubs/ for the other tests.
         [Fact]
         public void Mmcli_UpdateReadsModemStatus_AndSurvivesMissingMmcli()
         {
@@ -97,7 +98,7 @@ namespace miriRel.Tests
                 Assert.Equal("Stand-in Mobile", msm.OperatorName);
                 Assert.Equal("lte", msm.AccessTechnology);
 
-                Environment.SetEnvironmentVariable("PATH", Path.GetTempPath());
+                Environment.SetEnvironmentVariable("PATH", path);
                 msm.Update();
                 Assert.Null(msm.State);
                 Assert.Equal(-1, msm.SignalQuality);
