@@ -140,6 +140,7 @@ namespace SatelliteManager
                 int[] session = ReadFields(SendCommand("AT+SBDIX", SESSION_TIMEOUT_MS), "+SBDIX:");
                 log.Info("Satellite SBD session: MO status {0}, MT status {1}, MTMSN {2}, MT length {3}, MT queued {4}",
                     session[0], session[2], session[3], session[4], session[5]);
+                // MT status 2: the mailbox check failed (e.g. no network); try again next time
                 if (session[2] == 2)
                     return;
                 raFlag = 0;
