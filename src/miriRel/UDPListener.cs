@@ -21,10 +21,18 @@ namespace miriRel
         public UDPListener(int port)
         {
             client = new UdpClient(port);
-            Task.Run(ReceiveLoop);
+            Task.Run(() => ReceiveLoop(client, r =>
+            {
+                lastPeer = r.RemoteEndPoint;
+                PacketReceived?.Invoke(r.RemoteEndPoint, r.Buffer);
+            }));
         }
 
-        private async Task ReceiveLoop()
+        /// <summary>
+        /// Receives until the client is closed and hands each datagram to handle. A failure in
+        /// one datagram is logged and the loop goes on. Shared by the UDP connection classes.
+        /// </summary>
+        internal static async Task ReceiveLoop(UdpClient client, Action<UdpReceiveResult> handle)
         {
             while (true)
             {
@@ -39,14 +47,13 @@ namespace miriRel
                 }
                 catch (SocketException e)
                 {
-                    // A previous Send to a closed port shows up here on some platforms.
+                    // ICMP port unreachable from an earlier send while the peer is not up yet.
                     log.Debug("UDP receive on {0}: {1}", client.Client.LocalEndPoint, e.Message);
                     continue;
                 }
-                lastPeer = result.RemoteEndPoint;
                 try
                 {
-                    PacketReceived?.Invoke(result.RemoteEndPoint, result.Buffer);
+                    handle(result);
                 }
                 catch (Exception e)
                 {

@@ -44,40 +44,14 @@ namespace miriRel
                 client.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, localAddress.GetAddressBytes());
             }
             log.Debug("Joined multicast group {0} on {1} ({2})", group, interfaceName, localAddress);
-            Task.Run(ReceiveLoop);
+            Task.Run(() => UDPListener.ReceiveLoop(client, r =>
+            {
+                // Our own datagram, looped back to the group members on this host.
+                if (r.RemoteEndPoint.Port != group.Port || !r.RemoteEndPoint.Address.Equals(localAddress))
+                    PacketReceived?.Invoke(r.RemoteEndPoint, r.Buffer);
+            }));
         }
 
-        private async Task ReceiveLoop()
-        {
-            while (true)
-            {
-                UdpReceiveResult result;
-                try
-                {
-                    result = await client.ReceiveAsync();
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (SocketException e)
-                {
-                    log.Debug("Multicast receive on {0}: {1}", group, e.Message);
-                    continue;
-                }
-                // Our own datagram, looped back to the group members on this host.
-                if (result.RemoteEndPoint.Port == group.Port && result.RemoteEndPoint.Address.Equals(localAddress))
-                    continue;
-                try
-                {
-                    PacketReceived?.Invoke(result.RemoteEndPoint, result.Buffer);
-                }
-                catch (Exception e)
-                {
-                    log.Warn("Ignoring {0} in multicast PacketReceived. {1}", e.GetType(), e.Message);
-                }
-            }
-        }
 
         public void SendMulticast(byte[] data)
         {

@@ -26,7 +26,7 @@ namespace miriRel
             client = new UdpClient(new IPEndPoint(InterfaceAddress(interfaceName, address.AddressFamily), 0));
             client.EnableBroadcast = true;
             log.Debug("UDP connection {0} -> {1}", client.Client.LocalEndPoint, remote);
-            Task.Run(ReceiveLoop);
+            Task.Run(() => UDPListener.ReceiveLoop(client, r => PacketReceived?.Invoke(r.RemoteEndPoint, r.Buffer)));
         }
 
         /// <summary>
@@ -43,35 +43,6 @@ namespace miriRel
                 .FirstOrDefault(a => a.AddressFamily == family) ?? any;
         }
 
-        private async Task ReceiveLoop()
-        {
-            while (true)
-            {
-                UdpReceiveResult result;
-                try
-                {
-                    result = await client.ReceiveAsync();
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (SocketException e)
-                {
-                    // ICMP port unreachable from an earlier send while the peer is not up yet.
-                    log.Debug("UDP receive from {0}: {1}", remote, e.Message);
-                    continue;
-                }
-                try
-                {
-                    PacketReceived?.Invoke(result.RemoteEndPoint, result.Buffer);
-                }
-                catch (Exception e)
-                {
-                    log.Warn("Ignoring {0} in UDP PacketReceived. {1}", e.GetType(), e.Message);
-                }
-            }
-        }
 
         public void Send(byte[] data)
         {

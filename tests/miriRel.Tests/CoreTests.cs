@@ -7,8 +7,6 @@ using System.Reflection;
 using System.Text;
 using IxneMex.Mavlink;
 using Newtonsoft.Json.Linq;
-using NLog;
-using NLog.Targets;
 using Xunit;
 using static IxneMex.Mavlink.MAVLink;
 
@@ -22,14 +20,8 @@ namespace miriRel.Tests
     public class CoreTests
     {
         private static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
-        private static readonly ConcurrentQueue<string> log_lines = new ConcurrentQueue<string>();
+        private static ConcurrentQueue<string> log_lines => TestLog.log_lines;
 
-        static CoreTests()
-        {
-            var config = LogManager.Configuration ?? new NLog.Config.LoggingConfiguration();
-            config.AddRuleForAllLevels(new MethodCallTarget("coretests", (e, p) => log_lines.Enqueue(e.FormattedMessage)));
-            LogManager.Configuration = config;
-        }
 
         private static bool logged(string fragment)
         {

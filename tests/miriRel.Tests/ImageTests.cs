@@ -2,8 +2,6 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using NLog;
-using NLog.Targets;
 using Xunit;
 using static IxneMex.Mavlink.MAVLink;
 
@@ -17,16 +15,10 @@ namespace miriRel.Tests
     [Collection("miriRel")]
     public class ImageTests : IDisposable
     {
-        private static readonly ConcurrentQueue<string> log_lines = new ConcurrentQueue<string>();
+        private static ConcurrentQueue<string> log_lines => TestLog.log_lines;
         private static readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
         private readonly string work_dir = Directory.CreateTempSubdirectory("imagetests").FullName;
 
-        static ImageTests()
-        {
-            var config = LogManager.Configuration ?? new NLog.Config.LoggingConfiguration();
-            config.AddRuleForAllLevels(new MethodCallTarget("imagetests", (e, p) => log_lines.Enqueue(e.FormattedMessage)));
-            LogManager.Configuration = config;
-        }
 
         // The settings files stay: the settings keep reading every file they were given.
         public void Dispose()

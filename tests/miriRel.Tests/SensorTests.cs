@@ -6,8 +6,6 @@ using System.Text;
 using IxneMex.Mavlink;
 using miriRel.Devices;
 using Newtonsoft.Json.Linq;
-using NLog;
-using NLog.Targets;
 using Xunit;
 using static IxneMex.Mavlink.MAVLink;
 
@@ -23,17 +21,11 @@ namespace miriRel.Tests
     {
         const int ServerPort = 16400, FmuPort = 16401, GimbalPort = 16402;
         static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
-        static readonly ConcurrentQueue<string> log_lines = new ConcurrentQueue<string>();
+        static ConcurrentQueue<string> log_lines => TestLog.log_lines;
         static bool fmu_link = false;
         // A GimbalSensor keeps its port after Shutdown, so each one gets the next port.
         static int gimbal_port = 16410;
 
-        static SensorTests()
-        {
-            var config = LogManager.Configuration ?? new NLog.Config.LoggingConfiguration();
-            config.AddRuleForAllLevels(new MethodCallTarget("sensortests", (e, p) => log_lines.Enqueue(e.FormattedMessage)));
-            LogManager.Configuration = config;
-        }
 
         UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, ServerPort));
         UdpClient fmu = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
