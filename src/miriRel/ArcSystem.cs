@@ -176,8 +176,8 @@ namespace miriRel
                 ["system_type"] = system_type,
                 ["transmit_interface"] = taldalixCommMgr.GetInstance().CurrentCOMMMode,
                 ["system_temperature"] = new short[6],
-                ["param_hash"] = full_width(param_hash(), 32),
-                ["mission_id"] = full_width(arcsoft.mission_executor?.mission_id, 32),
+                ["param_hash"] = serialize_array(param_hash(), 32, 1),
+                ["mission_id"] = serialize_array(arcsoft.mission_executor?.mission_id, 32, 1),
                 ["mission_upload"] = (int)apm.current_state,
                 ["mission_sequence"] = apm.reached_seq,
             };
@@ -256,15 +256,6 @@ namespace miriRel
                 else
                     field.SetValue(message, Convert.ChangeType(v.Value, field.FieldType));
             }
-        }
-
-        /// Arrays marshal at their full declared width, so pad (or cut) to it.
-        private static byte[] full_width(byte[] data, int width)
-        {
-            byte[] result = new byte[width];
-            if (data != null)
-                Array.Copy(data, result, Math.Min(width, data.Length));
-            return result;
         }
 
         private void send_to_apm(MAVLINK_MSG_ID id, object payload)
