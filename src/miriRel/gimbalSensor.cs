@@ -299,10 +299,9 @@ namespace miriRel
                     set_ROI(data as taldalixPosition);
                     break;
                 case SensorCommands.TakePicture:
-                    // Unboxing requires data to be a boxed float. A double or int throws
-                    // InvalidCastException, and null throws NullReferenceException. Neither is
-                    // caught in this method.
-                    float param = (float)data;
+                    // A boxed float is sent as the snapshot parameter; any other data (the FMU's
+                    // taldalixImagePosition, null) sends 0, as set_gimbal_record does.
+                    float param = data is float f ? f : 0;
                     DoCameraCmd(NvCommands.Take_Snapshot, param);
                     break;
                 case SensorCommands.PanLeft:

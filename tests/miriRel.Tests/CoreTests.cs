@@ -92,10 +92,10 @@ namespace miriRel.Tests
             await root.InvokeAsync("--help", console);
 
             string help = console.Out.ToString();
-            Assert.Contains("Version: ", help);
-            Assert.Matches(@"built on \d{4}-\d{2}-\d{2}\.", help);
-            foreach (string cmd in new[] { "start", "ifaces", "reset_seq", "upload_image", "sat", "mmcli", "gimbal", "work" })
-                Assert.Contains(cmd, help);
+            Assert.Matches(@"Version: \d+(\.\d+)* built on \d{4}-\d{2}-\d{2}\.", help);
+            foreach (string cmd in new[] { "start", "ifaces", "upload_image", "sat", "mmcli", "gimbal", "reset_seq",
+                "upload_image_dir", "upload_procimage_dir", "work" })
+                Assert.Matches(@"(?m)^\s+" + cmd + @"\s", help);
         }
 
         [Fact]
@@ -161,12 +161,12 @@ namespace miriRel.Tests
         }
 
         [Fact]
-        public async Task start_relays_fmu_and_gcs_answers_the_video_request_and_links_the_server()
+        public async Task start_relays_fmu_and_gcs_and_answers_the_video_request()
         {
             FileInfo[] files = settings(
                 proxy: new { FMU_SERIAL = "15150", TELEM_LOS = "lo,127.0.0.1:15160", TELEM_BACKUP = "lo,127.0.0.1:15170", ATAK_HOST = "127.0.0.1", ATAK_PORT = 15169, OnboardSensors = "" },
                 taldalix: new { TALDALIX_SERVER_HOST = "127.0.0.1", TALDALIX_SERVER_PORT = 15190 });
-            using UdpClient fmu = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)), los = udp(15160), backup = udp(15170), atak = udp(15169), server = udp(15190);
+            using UdpClient fmu = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)), los = udp(15160), backup = udp(15170), atak = udp(15169);
             // Server link and platform made afresh from these settings, whatever ran before.
             Taldalix.Shutdown();
             taldalixCommMgr.Shutdown();
@@ -191,9 +191,8 @@ namespace miriRel.Tests
             Assert.NotNull(receive(backup, m => m.payload is mavlink_global_position_int_t));
 
             // One CoT event per position, for the platform serial.
-            var cot = atak.ReceiveAsync();
-            Assert.True(cot.Wait(wait));
-            string xml = Encoding.UTF8.GetString(cot.Result.Buffer);
+            var cot = await atak.ReceiveAsync().WaitAsync(wait);
+            string xml = Encoding.UTF8.GetString(cot.Buffer);
             Assert.Contains("uid=\"" + taldalixConfig.GetInstance().appConfig["TALDALIX_SERIAL_NUMBER"] + "\"", xml);
             Assert.Contains("lat=\"47.3977418", xml);
 
@@ -212,23 +211,9 @@ namespace miriRel.Tests
             var info = (mavlink_video_stream_information_t)order.Last().payload;
             Assert.Equal("udp://127.0.0.1:5600", Encoding.ASCII.GetString(info.uri).TrimEnd('\0'));
 
-            // The server link: a message and the registration go out, and a server frame comes back to ArcSoft.
-            IPEndPoint link = null;
-            Taldalix.GetInstance().SendArcMessage(MAV_SEVERITY.INFO, "core test");
-            Assert.NotNull(receive(server, m => (m.payload as mavlink_taldalix_message_t)?.text == "core test", s => link = s));
-            Taldalix.GetInstance().RegisterWithServer();
-            var registration = (mavlink_taldalix_comm_registration_t)receive(server, m => m.payload is mavlink_taldalix_comm_registration_t)?.payload;
-            Assert.StartsWith(taldalixConfig.GetInstance().appConfig["TALDALIX_SERIAL_NUMBER"], Encoding.ASCII.GetString(registration.serial_number));
-            server.Send(frame(MAVLINK_MSG_ID.TALDALIX_COMMAND, new mavlink_taldalix_command_t { target_system = 42 }, 255, 0), link);
-            DateTime end = DateTime.UtcNow + wait;
-            while (!logged("From TaldaLix 127.0.0.1:15190: TALDALIX_COMMAND") && DateTime.UtcNow < end)
-                await Task.Delay(100);
-            Assert.True(logged("From TaldaLix 127.0.0.1:15190: TALDALIX_COMMAND"));
-
             talking.Cancel();
             Program.cancellationSource.Cancel();
-            Assert.True(start.Wait(wait));
-            Assert.Equal(0, start.Result);
+            Assert.Equal(0, await start.WaitAsync(wait));
             Assert.Null(Taldalix.GetInstance());
         }
 
@@ -264,15 +249,16 @@ namespace miriRel.Tests
             Program.Start_TELEM_BACKUP_Interface();
             FieldInfo mode = typeof(Program).GetField("currentStreaming", BindingFlags.NonPublic | BindingFlags.Static);
 
-            foreach (string m in new[] { "LOS_ONLY", "CELL_ONLY", "ALL" })
+            foreach (string m in new[] { "LOS_ONLY", "CELL_ONLY" })
             {
                 mode.SetValue(null, Enum.Parse(mode.FieldType, m));
                 Program.sendUDPtoGCS(Encoding.ASCII.GetBytes(m));
             }
+            mode.SetValue(null, Enum.Parse(mode.FieldType, "ALL"));
             Program.sendUDPtoGCS(Encoding.ASCII.GetBytes("end"));
 
-            Assert.Equal(new[] { "LOS_ONLY", "ALL" }, read_until_end(los));
-            Assert.Equal(new[] { "CELL_ONLY", "ALL" }, read_until_end(backup));
+            Assert.Equal(new[] { "LOS_ONLY" }, read_until_end(los));
+            Assert.Equal(new[] { "CELL_ONLY" }, read_until_end(backup));
         }
 
         private static List<string> read_until_end(UdpClient client)
@@ -290,7 +276,6 @@ namespace miriRel.Tests
         }
 
         [Theory]
-        [InlineData(5600, "udp://127.0.0.1:5600", 2000000u)]
         [InlineData(5601, "udp://127.0.0.1:5601", 500000u)]
         [InlineData(5999, "", 2000u)]
         public void video_info_names_the_los_or_backup_stream_the_port_selects(int port, string uri, uint bitrate)

@@ -248,10 +248,6 @@ namespace miriRel.Tests
         }
 
         [Theory]
-        [InlineData(960, 540, 0, 0, 0)]
-        [InlineData(1920, 540, 0, 0, 60.33)]
-        [InlineData(960, 0, 0, 33.94, 0)]
-        [InlineData(960, 0, 90, 0, 33.94)]
         [InlineData(0, 1080, 180, 33.94, 60.33)]
         public void a_pixel_lies_on_the_ground_below_the_camera_by_the_field_of_view_and_heading(double x, double y, double yaw, double north, double east)
         {

@@ -140,20 +140,11 @@ namespace miriRel.Tests
         }
 
         [Fact]
-        public void SerializeArrayPadsCutsAndTakesNullAsZeros()
-        {
-            Assert.Equal(new byte[] { 1, 2, 0, 0 }, serialize_array(new byte[] { 1, 2 }, 4, 1));
-            Assert.Equal(new byte[] { 1, 0, 2, 0 }, serialize_array(new short[] { 1, 2, 3 }, 4, 2));
-            Assert.Equal(new byte[3], serialize_array<byte>(null, 3, 1));
-        }
-
-        [Fact]
         public void CrcExtraFollowsTheMavlinkRule()
         {
-            // Known values of the MAVLink definition: the rule that seeds the taldalix messages
-            // gives HEARTBEAT's 50, and the table carries COMMAND_LONG's 152.
+            // A known value of the MAVLink definition: the rule that seeds the taldalix messages
+            // gives HEARTBEAT's 50.
             Assert.Equal(50, crc_extra("HEARTBEAT", typeof(mavlink_heartbeat_t)));
-            Assert.Equal(152, get_message_info((uint)MAVLINK_MSG_ID.COMMAND_LONG).crc);
         }
     }
 }

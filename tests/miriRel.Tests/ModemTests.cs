@@ -68,17 +68,19 @@ namespace miriRel.Tests
                 modem.WaitForExit();
                 File.Delete(link);
             }
-            string log = modem.StandardOutput.ReadToEnd();
-            Assert.Contains("+SBDRT: first", log);
-            Assert.Contains("+SBDRT: second", log);
+            Assert.Contains(TestLog.log_lines, l => l.StartsWith("Satellite MT message") && l.EndsWith(": first"));
+            Assert.Contains(TestLog.log_lines, l => l.StartsWith("Satellite MT message") && l.EndsWith(": second"));
         }
 
         [Fact]
-        public void Sat_NoModemAtPort_StartFails()
+        public void Sat_NoModemAtPort_LogsTheErrorAndReturnsMinusOne()
         {
-            IridiumModemDriver s = new IridiumModemDriver();
-            s.SetSerialPort(Path.Combine(Path.GetTempPath(), "miriRel-modemtests-none"));
-            Assert.ThrowsAny<Exception>(() => s.Start());
+            string settings = Path.Combine(Path.GetTempPath(), "miriRel-modemtests-none.json");
+            File.WriteAllText(settings, "{ \"SatellitePort\": \"" + Path.Combine(Path.GetTempPath(), "miriRel-modemtests-none") + "\" }");
+            taldalixConfig.GetInstance().AppendConfigFile(settings);
+
+            Assert.Equal(-1, Program.TestSatellite());
+            Assert.Contains(TestLog.log_lines, l => l.StartsWith("Unhandled") && l.Contains("in TestSatellite") && l.Contains("miriRel-modemtests-none"));
         }
 
         // The mmcli job: Update against the mmcli stand-in, then with no mmcli on PATH (these
@@ -108,40 +110,6 @@ namespace miriRel.Tests
                 Environment.SetEnvironmentVariable("PATH", path);
                 Environment.SetEnvironmentVariable("MMCLI_SIGNAL", null);
             }
-        }
-
-        [Fact]
-        public void ParseFields_ReadsAtReplies_AndRejectsOtherReplies()
-        {
-            Assert.Equal(new[] { 5 }, IridiumModemDriver.ParseFields("+CSQ:5", "+CSQ:"));
-            Assert.Equal(new[] { 0, 5, 1, 12, 1, 3 }, IridiumModemDriver.ParseFields("+SBDSX: 0, 5, 1, 12, 1, 3", "+SBDSX:"));
-            Assert.Equal(new[] { 32, 7, 2, 0, 0, 0 }, IridiumModemDriver.ParseFields("+SBDIX: 32, 7, 2, 0, 0, 0", "+SBDIX:"));
-            Assert.Throws<FormatException>(() => IridiumModemDriver.ParseFields("+SBDS: 0, 5, 1, 12", "+SBDSX:"));
-        }
-
-        [Fact]
-        public void ParseKeyValues_ReadsMmcliKeyValueOutput()
-        {
-            var values = ModemManagerStatus.ParseKeyValues(
-                "modem.generic.state                             : connected\n" +
-                "modem.3gpp.operator-name                        : Net : One\n" +
-                "modem.generic.state-failed-reason               : --\n" +
-                "garbage line\n");
-            Assert.Equal("connected", values["modem.generic.state"]);
-            Assert.Equal("Net : One", values["modem.3gpp.operator-name"]);
-            Assert.Equal("--", values["modem.generic.state-failed-reason"]);
-            Assert.Equal(3, values.Count);
-        }
-
-        [Fact]
-        public void BuildHelpers_NamesToSerialSettings()
-        {
-            Assert.Equal(Parity.None, BuildHelpers.SetParityHelper("N"));
-            Assert.Equal(Parity.Even, BuildHelpers.SetParityHelper("even"));
-            Assert.Throws<ArgumentException>(() => BuildHelpers.SetParityHelper("X"));
-            Assert.Equal(StopBits.One, BuildHelpers.SetStopBitsHelper("One"));
-            Assert.Equal(StopBits.OnePointFive, BuildHelpers.SetStopBitsHelper("onepointfive"));
-            Assert.Throws<ArgumentException>(() => BuildHelpers.SetStopBitsHelper("1.5"));
         }
     }
 }

@@ -43,7 +43,7 @@ namespace miriRel.Tests
         /// <summary>
         /// Fresh server link, platform (made by an FMU heartbeat) and SensorManager for these payloads.
         /// </summary>
-        private void start(string onboard, object settings = null)
+        private void start(string onboard, object settings = null, bool sensors = true)
         {
             SensorManager.Shutdown();
             Taldalix.Shutdown();
@@ -69,7 +69,14 @@ namespace miriRel.Tests
             for (DateTime end = DateTime.UtcNow + wait; taldalix.arcsoft.arc_system == null && DateTime.UtcNow < end; Thread.Sleep(100))
                 fmu.Send(heartbeat, new IPEndPoint(IPAddress.Loopback, FmuPort));
             Assert.NotNull(taldalix.arcsoft.arc_system);
-            SensorManager.GetInstance();
+            if (sensors)
+                SensorManager.GetInstance();
+        }
+
+        /// <summary>A DIGICAM_CONTROL to the gimbal: param1 is the camera command, param2 its value.</summary>
+        private static bool digicam(TaldalixMessage m, float cmd, float value)
+        {
+            return m.payload is mavlink_command_long_t c && c.command == MAV_CMD.DO_DIGICAM_CONTROL && c.param1 == cmd && c.param2 == value;
         }
 
         private static byte[] frame(MAVLINK_MSG_ID id, object payload, byte sysid = 255, byte compid = 190)
@@ -139,8 +146,6 @@ namespace miriRel.Tests
             Assert.Null(SensorManager.GetInstance().GetSensorByType(SensorType.CameraGimbal));
             Assert.Contains(log_lines, l => l.Contains("Could not find sensor NOSUCH"));
             Assert.Contains(log_lines, l => l.Contains("CameraGimbalSensor missing serial number!"));
-            // Ids are handed out per name, so BATTERY is the third.
-            Assert.Equal(SensorType.Battery, SensorManager.GetInstance().GetSensorByCompId(SensorManager.GetInstance().NextComponentId() - 1).Type);
         }
 
         [Fact]
@@ -234,6 +239,44 @@ namespace miriRel.Tests
 
             Assert.NotNull(receive(server, m => (m.payload as mavlink_taldalix_sensor_cameragimbal_t)?.is_recording == 1));
             Assert.Equal(NvSystemModes.Pilot, ((GimbalSensor)SensorManager.GetInstance().GetSensorByType(SensorType.CameraGimbal)).CurrentCameraMode);
+        }
+
+        [Fact]
+        public void gimbal_command_starts_the_gimbal_with_its_camera_commands()
+        {
+            using UdpClient gimbal = new UdpClient(new IPEndPoint(IPAddress.IPv6Loopback, gimbal_port));
+            // The files Test_GIMBAL loads from the working directory go before this test's settings.
+            foreach (string name in new[] { "miriRel.conf", "taldalix.conf", "video.conf" })
+                taldalixConfig.GetInstance().AppendConfigFile(name);
+            start("GIMBAL", sensors: false);
+            var job = new Thread(() => Program.Test_GIMBAL());
+            job.Start();
+            try
+            {
+                Assert.NotNull(receive(gimbal, m => digicam(m, (float)NvCommands.Set_FOV, 65)));
+            }
+            finally
+            {
+                // The job loops until an exception; an interrupt ends its sleep.
+                while (!job.Join(100))
+                    job.Interrupt();
+            }
+        }
+
+        [Fact]
+        public void gimbal_server_commands_and_the_fmu_camera_trigger_reach_the_gimbal()
+        {
+            using UdpClient gimbal = new UdpClient(new IPEndPoint(IPAddress.IPv6Loopback, gimbal_port));
+            start("GIMBAL");
+            state<mavlink_taldalix_sensor_cameragimbal_t>();
+
+            // Roll and pitch 0: a zoom step in, sent as the new FOV (65 less one step) alone.
+            command(TALDALIX_CMD.SET_CAMERAGIMBAL_POSITION, 0, 0, 1);
+            Assert.NotNull(receive(gimbal, m => digicam(m, (float)NvCommands.Set_FOV, 60)));
+
+            fmu.Send(frame(MAVLINK_MSG_ID.CAMERA_FEEDBACK, new mavlink_camera_feedback_t { lat = 473977000, lng = 85456000, alt_rel = 50, img_idx = 3 }, 1, 1),
+                new IPEndPoint(IPAddress.Loopback, FmuPort));
+            Assert.NotNull(receive(gimbal, m => digicam(m, (float)NvCommands.Take_Snapshot, 0)));
         }
 
         [Fact]

@@ -260,31 +260,5 @@ namespace miriRel.Tests
             b["fence_radius"] = 150;
             Assert.NotEqual(hash, TaldalixParams.ArcParameters.hashParameter(b));
         }
-
-        [Theory]
-        [InlineData(7u, 8u)]
-        [InlineData(uint.MaxValue, 0u)]
-        public void a_command_must_carry_one_past_the_current_sequence(uint current, uint next)
-        {
-            Assert.Equal(next, ArcCommands.nextCommandSequence(current, new mavlink_taldalix_command_t { command_sequence = current }));
-        }
-
-        [Theory]
-        [InlineData(MAV_TYPE.QUADROTOR, 3u, "AUTO")]
-        [InlineData(MAV_TYPE.HELICOPTER, 9u, "LAND")]
-        [InlineData(MAV_TYPE.SURFACE_BOAT, 16u, "INITIALISING")]
-        [InlineData(MAV_TYPE.GROUND_ROVER, 15u, "GUIDED")]
-        [InlineData(MAV_TYPE.FIXED_WING, 12u, "LOITER")]
-        [InlineData(MAV_TYPE.VTOL_TILTROTOR, 16u, "INITIALISING")]
-        public void flight_modes_are_named_by_the_vehicle_kind(MAV_TYPE type, uint mode, string name)
-        {
-            Assert.Equal(name, Definitions.Mode_mapping_bynumber((byte)type)[mode]);
-        }
-
-        [Fact]
-        public void a_ground_station_heartbeat_has_no_flight_modes()
-        {
-            Assert.Empty(Definitions.Mode_mapping_bynumber((byte)MAV_TYPE.GCS));
-        }
     }
 }

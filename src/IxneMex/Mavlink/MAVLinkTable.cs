@@ -82,7 +82,7 @@ namespace IxneMex.Mavlink
             taldalix(MAVLINK_MSG_ID.TALDALIX_STATE_ROVER, typeof(mavlink_taldalix_state_rover_t)),
             taldalix(MAVLINK_MSG_ID.TALDALIX_STATE_PLANE, typeof(mavlink_taldalix_state_plane_t)),
             taldalix(MAVLINK_MSG_ID.TALDALIX_STATE_RELAY, typeof(mavlink_taldalix_state_relay_t)),
-            taldalix(MAVLINK_MSG_ID.TALDALIX_STATE_BEACON, typeof(mavlink_taldalix_state_beacon_t), 74, Deserialize_taldalix_state_beacon, Serialize_taldalix_state_beacon),
+            taldalix(MAVLINK_MSG_ID.TALDALIX_STATE_BEACON, typeof(mavlink_taldalix_state_beacon_t), 74, Deserialize_taldalix_state_beacon),
             taldalix(MAVLINK_MSG_ID.TALDALIX_STATE_WEATHERPAK, typeof(mavlink_taldalix_state_weatherpak_t), 114, Deserialize_taldalix_state_weatherpak, Serialize_taldalix_state_weatherpak),
             taldalix(MAVLINK_MSG_ID.TALDALIX_STATE_FRND_COMPACT, typeof(mavlink_taldalix_state_frnd_compact_t), 80, Deserialize_taldalix_state_frnd_compact, Serialize_taldalix_state_frnd_compact),
             taldalix(MAVLINK_MSG_ID.TALDALIX_PARAM_COPTER, typeof(mavlink_taldalix_param_copter_t), 50, Deserialize_taldalix_param_copter, Serialize_taldalix_param_copter),
