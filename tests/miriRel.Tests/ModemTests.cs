@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Ports;
 using System.Threading;
 using miriRel;
 using SatelliteManager;
