@@ -9,6 +9,7 @@ using IxneMex.Mavlink;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static IxneMex.Mavlink.MAVLink;
+using static miriRel.Tests.TestWire;
 
 namespace miriRel.Tests
 {
@@ -19,32 +20,12 @@ namespace miriRel.Tests
     [Collection("miriRel")]
     public class CoreTests
     {
-        private static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
         private static ConcurrentQueue<string> log_lines => TestLog.log_lines;
 
 
         private static bool logged(string fragment)
         {
             return log_lines.Any(l => l.Contains(fragment));
-        }
-
-        /// <summary>
-        /// Copies of the three settings files of the build in a fresh folder, with overrides.
-        /// </summary>
-        private static FileInfo[] settings(object proxy = null, object taldalix = null, object video = null)
-        {
-            string dir = Directory.CreateTempSubdirectory("coretests").FullName;
-            var files = new List<FileInfo>();
-            foreach (var (name, changes) in new[] { ("miriRel.conf", proxy), ("taldalix.conf", taldalix), ("video.conf", video) })
-            {
-                JObject json = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, name)));
-                if (changes != null)
-                    json.Merge(JObject.FromObject(changes));
-                string path = Path.Combine(dir, name);
-                File.WriteAllText(path, json.ToString());
-                files.Add(new FileInfo(path));
-            }
-            return files.ToArray();
         }
 
         private static void append(FileInfo[] files)
@@ -56,31 +37,6 @@ namespace miriRel.Tests
         private static UdpClient udp(int port)
         {
             return new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-        }
-
-        /// <summary>
-        /// Reads datagrams until a MAVLink message matches; returns it (null on timeout).
-        /// </summary>
-        private static TaldalixMessage receive(UdpClient client, Func<TaldalixMessage, bool> match, Action<IPEndPoint> sender = null)
-        {
-            var parser = new TaldalixParser();
-            TaldalixMessage found = null;
-            parser.PacketReceived += (s, m) => { if (found == null && match(m)) found = m; };
-            DateTime end = DateTime.UtcNow + wait;
-            while (found == null && DateTime.UtcNow < end)
-            {
-                var task = client.ReceiveAsync();
-                if (!task.Wait(end - DateTime.UtcNow))
-                    break;
-                sender?.Invoke(task.Result.RemoteEndPoint);
-                parser.ParseBytes(task.Result.Buffer);
-            }
-            return found;
-        }
-
-        private static byte[] frame(MAVLINK_MSG_ID id, object payload, byte sysid = 255, byte compid = 190)
-        {
-            return new TaldalixMessage().GenerateMAVLinkPacket(id, payload, sysid, compid);
         }
 
         [Fact]

@@ -45,16 +45,7 @@ namespace miriRel.Tests
             });
             if (changes != null)
                 overrides.Merge(JObject.FromObject(changes));
-            var files = new List<FileInfo>();
-            foreach (string name in new[] { "miriRel.conf", "taldalix.conf", "video.conf" })
-            {
-                JObject json = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, name)));
-                if (name == "taldalix.conf")
-                    json.Merge(overrides);
-                File.WriteAllText(Path.Combine(dir, name), json.ToString());
-                files.Add(new FileInfo(Path.Combine(dir, name)));
-            }
-            return files.ToArray();
+            return TestWire.settings(taldalix: overrides, dir: dir);
         }
 
         /// <summary>

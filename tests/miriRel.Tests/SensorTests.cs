@@ -8,6 +8,7 @@ using miriRel.Devices;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static IxneMex.Mavlink.MAVLink;
+using static miriRel.Tests.TestWire;
 
 namespace miriRel.Tests
 {
@@ -20,7 +21,6 @@ namespace miriRel.Tests
     public class SensorTests : IDisposable
     {
         const int ServerPort = 16400, FmuPort = 16401, GimbalPort = 16402;
-        static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
         static ConcurrentQueue<string> log_lines => TestLog.log_lines;
         static bool fmu_link = false;
         // A GimbalSensor keeps its port after Shutdown, so each one gets the next port.
@@ -77,27 +77,6 @@ namespace miriRel.Tests
         private static bool digicam(TaldalixMessage m, float cmd, float value)
         {
             return m.payload is mavlink_command_long_t c && c.command == MAV_CMD.DO_DIGICAM_CONTROL && c.param1 == cmd && c.param2 == value;
-        }
-
-        private static byte[] frame(MAVLINK_MSG_ID id, object payload, byte sysid = 255, byte compid = 190)
-        {
-            return new TaldalixMessage().GenerateMAVLinkPacket(id, payload, sysid, compid);
-        }
-
-        private static TaldalixMessage receive(UdpClient client, Func<TaldalixMessage, bool> match, Action<IPEndPoint> sender = null)
-        {
-            var parser = new TaldalixParser();
-            TaldalixMessage found = null;
-            parser.PacketReceived += (s, m) => { if (found == null && match(m)) found = m; };
-            for (DateTime end = DateTime.UtcNow + wait; found == null && DateTime.UtcNow < end;)
-            {
-                var task = client.ReceiveAsync();
-                if (!task.Wait(end - DateTime.UtcNow))
-                    break;
-                sender?.Invoke(task.Result.RemoteEndPoint);
-                parser.ParseBytes(task.Result.Buffer);
-            }
-            return found;
         }
 
         /// <summary>The next state message of this type that the server gets.</summary>

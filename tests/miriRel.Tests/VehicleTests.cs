@@ -2,23 +2,21 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using IxneMex.Mavlink;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using static IxneMex.Mavlink.MAVLink;
+using static miriRel.Tests.TestWire;
 
 namespace miriRel.Tests
 {
     /// <summary>
     /// The vehicle jobs through `start` as a user runs it: a test FMU talks to the FMU port and a
     /// test server to the TaldaLix link, and ArcSoft drives ArcSystem, commands, parameters and
-    /// missions between them. Then the sequence rule and the mode table. Ports are free ones, so runs
-    /// of these tests in other checkouts do not collide.
+    /// missions between them. Then the parameter hash rule. Ports are free ones, so runs of these
+    /// tests in other checkouts do not collide.
     /// </summary>
     [Collection("miriRel")]
     public class VehicleTests
     {
-        private static readonly TimeSpan wait = TimeSpan.FromSeconds(20);
-
         /// <summary>
         /// `start` on free ports, with a test FMU that sends `heartbeat` (and a position)
         /// every 200 ms and a test server that learns miriRel's link address from what arrives.
@@ -38,18 +36,9 @@ namespace miriRel.Tests
                 this.heartbeat = heartbeat;
                 server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
                 int[] port = Enumerable.Range(0, 4).Select(i => free_port()).ToArray();
-                string dir = Directory.CreateTempSubdirectory("vehicletests").FullName;
-                var overrides = new Dictionary<string, object> {
-                    ["miriRel.conf"] = new { FMU_SERIAL = port[0].ToString(), TELEM_LOS = "lo,127.0.0.1:" + port[1], TELEM_BACKUP = "lo,127.0.0.1:" + port[2], ATAK_PORT = port[3], OnboardSensors = "" },
-                    ["taldalix.conf"] = new { TALDALIX_SERVER_HOST = "127.0.0.1", TALDALIX_SERVER_PORT = ((IPEndPoint)server.Client.LocalEndPoint).Port, CELLULAR_STATE_INTERVAL = 300 },
-                    ["video.conf"] = new { }
-                };
-                var files = overrides.Select(o => {
-                    JObject json = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, o.Key)));
-                    json.Merge(JObject.FromObject(o.Value));
-                    File.WriteAllText(Path.Combine(dir, o.Key), json.ToString());
-                    return new FileInfo(Path.Combine(dir, o.Key));
-                }).ToArray();
+                FileInfo[] files = settings(
+                    proxy: new { FMU_SERIAL = port[0].ToString(), TELEM_LOS = "lo,127.0.0.1:" + port[1], TELEM_BACKUP = "lo,127.0.0.1:" + port[2], ATAK_PORT = port[3], OnboardSensors = "" },
+                    taldalix: new { TALDALIX_SERVER_HOST = "127.0.0.1", TALDALIX_SERVER_PORT = ((IPEndPoint)server.Client.LocalEndPoint).Port, CELLULAR_STATE_INTERVAL = 300 });
                 fmu_port = new IPEndPoint(IPAddress.Loopback, port[0]);
 
                 Taldalix.Shutdown();
@@ -67,12 +56,12 @@ namespace miriRel.Tests
 
             public void to_fmu(MAVLINK_MSG_ID id, object payload)
             {
-                fmu.Send(new TaldalixMessage().GenerateMAVLinkPacket(id, payload, 1, 1), fmu_port);
+                fmu.Send(frame(id, payload, 1, 1), fmu_port);
             }
 
             public void to_mirirel(MAVLINK_MSG_ID id, object payload)
             {
-                server.Send(new TaldalixMessage().GenerateMAVLinkPacket(id, payload, 255, 0), link);
+                server.Send(frame(id, payload, 255, 0), link);
             }
 
             public T at_server<T>(Func<T, bool> match = null) where T : class
@@ -110,15 +99,8 @@ namespace miriRel.Tests
         /// <summary>Reads datagrams until a message of type T matches; fails after 20 s.</summary>
         private static T receive<T>(UdpClient client, Func<T, bool> match, Action<IPEndPoint> sender) where T : class
         {
-            client.Client.ReceiveTimeout = (int)wait.TotalMilliseconds;
-            var parser = new TaldalixParser();
-            T found = null;
-            parser.PacketReceived += (s, m) => found ??= m.payload is T t && (match == null || match(t)) ? t : null;
-            DateTime end = DateTime.UtcNow + wait;
-            for (IPEndPoint from = null; found == null; sender?.Invoke(from)) {
-                Assert.True(DateTime.UtcNow < end, "no matching " + typeof(T).Name);
-                parser.ParseBytes(client.Receive(ref from));
-            }
+            T found = TestWire.receive(client, m => m.payload is T t && (match == null || match(t)), sender)?.payload as T;
+            Assert.True(found != null, "no matching " + typeof(T).Name);
             return found;
         }
 
