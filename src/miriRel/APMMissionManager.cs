@@ -38,7 +38,7 @@ namespace miriRel
             mission_items = new List<mavlink_mission_item_int_t>();
             reached_seq = 0;
             current_state = APMMissionState.CLEAR;
-            send_to_apm(MAVLINK_MSG_ID.MISSION_CLEAR_ALL, new mavlink_mission_clear_all_t() {
+            taldalix.SendToAPM(MAVLINK_MSG_ID.MISSION_CLEAR_ALL, new mavlink_mission_clear_all_t() {
                 target_system = target_system, target_component = 0
             });
         }
@@ -58,7 +58,7 @@ namespace miriRel
             reached_seq = 0;
             current_state = APMMissionState.LOADING;
             Utils.WriteLog("Loading mission into the FMU, items: " + items.Count, true);
-            send_to_apm(MAVLINK_MSG_ID.MISSION_COUNT, new mavlink_mission_count_t() {
+            taldalix.SendToAPM(MAVLINK_MSG_ID.MISSION_COUNT, new mavlink_mission_count_t() {
                 count = (ushort)items.Count, target_system = target_system, target_component = 0
             });
         }
@@ -69,7 +69,7 @@ namespace miriRel
                 log.Warn("MISSION_REQUEST for item {0} with no such item loading", msg.seq);
                 return;
             }
-            send_to_apm(MAVLINK_MSG_ID.MISSION_ITEM_INT, mission_items[msg.seq]);
+            taldalix.SendToAPM(MAVLINK_MSG_ID.MISSION_ITEM_INT, mission_items[msg.seq]);
         }
 
         public void Process_mission_ack(mavlink_mission_ack_t msg)
@@ -94,11 +94,6 @@ namespace miriRel
                 seq = seq, command = (MAV_CMD)16, frame = 6, autocontinue = 1,
                 x = latitude, y = longitude, z = altitude, target_system = target_system, target_component = 0
             };
-        }
-
-        private void send_to_apm(MAVLINK_MSG_ID id, object payload)
-        {
-            taldalix.SendToAPM(new TaldalixMessage().GenerateMAVLinkPacket(id, payload, (byte)taldalix.MiriRelGCSId));
         }
     }
 }

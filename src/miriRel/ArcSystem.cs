@@ -69,7 +69,7 @@ namespace miriRel
         public void MavLinkInitiated()
         {
             foreach (var p in param_map.Values) {
-                send_to_apm(MAVLINK_MSG_ID.PARAM_REQUEST_READ, new mavlink_param_request_read_t() {
+                taldalix.SendToAPM(MAVLINK_MSG_ID.PARAM_REQUEST_READ, new mavlink_param_request_read_t() {
                     param_index = -1, param_id = p.name, target_system = (byte)system_id, target_component = 0
                 });
             }
@@ -81,7 +81,7 @@ namespace miriRel
             lock (messages) {
                 apm_params[name] = value;
             }
-            send_to_apm(MAVLINK_MSG_ID.PARAM_SET, new mavlink_param_set_t() {
+            taldalix.SendToAPM(MAVLINK_MSG_ID.PARAM_SET, new mavlink_param_set_t() {
                 param_id = name, param_value = value, param_type = type, target_system = (byte)system_id, target_component = 0
             });
         }
@@ -99,7 +99,7 @@ namespace miriRel
         /// MAV_CMD_DO_GRIPPER (211) for gripper 1: param2 1 grabs, 0 releases.
         private void send_gripper(float action)
         {
-            send_to_apm(MAVLINK_MSG_ID.COMMAND_LONG, new mavlink_command_long_t() {
+            taldalix.SendToAPM(MAVLINK_MSG_ID.COMMAND_LONG, new mavlink_command_long_t() {
                 command = (MAV_CMD)211, param1 = 1, param2 = action, target_system = (byte)system_id, target_component = 0
             });
         }
@@ -256,11 +256,6 @@ namespace miriRel
                 else
                     field.SetValue(message, Convert.ChangeType(v.Value, field.FieldType));
             }
-        }
-
-        private void send_to_apm(MAVLINK_MSG_ID id, object payload)
-        {
-            taldalix.SendToAPM(new TaldalixMessage().GenerateMAVLinkPacket(id, payload, (byte)taldalix.MiriRelGCSId));
         }
 
         private void send_to_server(TaldalixMessage msg)

@@ -124,6 +124,12 @@ namespace miriRel
             Program.WriteDatatoFMU(packet);
         }
 
+        /// <summary>A message to the FMU from miriRel's GCS id.</summary>
+        public void SendToAPM(MAVLINK_MSG_ID id, object payload)
+        {
+            SendToAPM(new TaldalixMessage().GenerateMAVLinkPacket(id, payload, (byte)MiriRelGCSId));
+        }
+
         private void SendToTaldalix(commMsgTypes type, byte[] packet)
         {
             taldalixMessage m = new taldalixMessage(type);
