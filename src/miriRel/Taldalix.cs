@@ -195,9 +195,7 @@ namespace miriRel
 
         private static byte[] FixedBytes(string text, int length)
         {
-            byte[] bytes = new byte[length];
-            Encoding.ASCII.GetBytes(text, 0, Math.Min(text.Length, length), bytes, 0);
-            return bytes;
+            return serialize_array(Encoding.ASCII.GetBytes(text), length, 1);
         }
 
         private static string FixedString(byte[] bytes)
