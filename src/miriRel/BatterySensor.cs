@@ -49,6 +49,7 @@ namespace miriRel
 
 		public override void Shutdown() 
 		{
+			Initialized = false;
 		}
 		public override void StartSensor() 
 		{
@@ -58,8 +59,7 @@ namespace miriRel
 		}
 		public override bool IsShutdown()
 		{
-			// Shutdown state comes only from Initialized. Shutdown() never clears it, so this
-			// stays false once initialised.
+			// Shutdown state comes only from Initialized, which Shutdown() clears.
 			return !Initialized;
 		}
 		public override List<SensorCommands> SupportedCommands()
@@ -95,6 +95,7 @@ namespace miriRel
 				loc_msg.param_hash = ParameterHash();
 				if (loc_msg.param_hash == null) {
 					log.Warn("Invalid Param hash for Battery, skipping sensor message");
+					return null;
 				}
 
 				return new TaldalixMessage

@@ -64,6 +64,7 @@ namespace miriRel
 					if( !Initialized )
 					{
 						log.Warn("SensorStateOn ignored, payload not initialized.");
+						break;
 					}
 					SetSwitchState(true);
 					break;
@@ -72,6 +73,7 @@ namespace miriRel
 					if( !Initialized )
 					{
 						log.Warn("SensorStateOff ignored, payload not initialized.");
+						break;
 					}
 					SetSwitchState(false);
 				break;
@@ -81,6 +83,7 @@ namespace miriRel
 
 		public override void Shutdown() 
 		{
+			Initialized = false;
 		}
 		public override void StartSensor() 
 		{
@@ -140,6 +143,7 @@ namespace miriRel
 				loc_msg.param_hash = ParameterHash();
 				if (loc_msg.param_hash == null) {
 					log.Warn("Invalid Param hash for FirebireSwitchSensor, skipping sensor message");
+					return null;
 				}
 
 				return new TaldalixMessage

@@ -56,6 +56,7 @@ namespace miriRel
 			if (flowSensor != null) {
 				flowSensor.ResetDevice();
 			}
+			Initialized = false;
 		}
 
 		public override void StartSensor()
@@ -105,6 +106,7 @@ namespace miriRel
 				loc_msg.param_hash = ParameterHash();
 				if (loc_msg.param_hash == null) {
 					log.Warn("Invalid Param hash for Flow, skipping sensor message");
+					return null;
 				}
 
 				return new TaldalixMessage

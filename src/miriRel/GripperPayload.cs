@@ -48,16 +48,20 @@ namespace miriRel
             switch(cmd)
                 {
                 case SensorCommands.GripperGrab:
-                    // This only logs a warning. The grab call and the state change below still run
-                    // when the payload is not initialized.
-                    if(!Initialized) log.Warn("GripperGrab ignored, payload not initialized.");
+                    if(!Initialized)
+                        {
+                        log.Warn("GripperGrab ignored, payload not initialized.");
+                        break;
+                        }
                     Taldalix.GetInstance().arcsoft.arc_system.gripper_grab();
                     State = GripperState.Grabbed;
                     break;
                 case SensorCommands.GripperRelease:
-                    // This only logs a warning. The release call and the state change below still
-                    // run when the payload is not initialized.
-                    if(!Initialized) log.Warn("GripperRelease ignored, payload not initialized.");
+                    if(!Initialized)
+                        {
+                        log.Warn("GripperRelease ignored, payload not initialized.");
+                        break;
+                        }
                     Taldalix.GetInstance().arcsoft.arc_system.gripper_release();
                     State= GripperState.Released;
                     break;
@@ -68,7 +72,7 @@ namespace miriRel
 
         public override void Shutdown()
             {
-           
+            Initialized = false;
             }
 
         public override void StartSensor()
@@ -81,8 +85,7 @@ namespace miriRel
 
         public override bool IsShutdown()
             {
-            // The payload counts as shut down exactly when it is not initialized. Shutdown() here
-            // does not clear Initialized.
+            // The payload counts as shut down exactly when it is not initialized, as after Shutdown().
             return !Initialized;
             }
 
@@ -109,13 +112,14 @@ namespace miriRel
                     state = (sbyte)((State == GripperState.Released) ? 0 : 1)
                     };
 
-                // The hash is computed after the message is built. A null hash is only logged, and
-                // the message is still returned and sent.
+                // The hash is computed after the message is built. A null hash is logged and the
+                // message is skipped.
                 gripper_msg.param_hash = ParameterHash();
 
                 if(gripper_msg.param_hash == null)
                     {
                     log.Warn("Invalid Parm hash for Gripper, skipping sensor message");
+                    return null;
                     }
 
                 var msg = new TaldalixMessage()

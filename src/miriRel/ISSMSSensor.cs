@@ -44,7 +44,7 @@ namespace miriRel
 
         public override void Shutdown()
             {
-           
+            Initialized = false;
             }
         public override bool IsShutdown()
             {
@@ -89,12 +89,13 @@ namespace miriRel
                     rq_peak_vert = 321
                     };
 
-                // A null hash is only logged, and the message is still sent.
+                // A null hash is logged and the message is skipped.
                 issms_msg.param_hash = ParameterHash();
 
                 if(issms_msg.param_hash == null)
                     {
                     log.Warn("Invalid Param hash for ISSMS, skipping sensor message");
+                    return null;
                     }
                 
                 var msg = new TaldalixMessage()

@@ -25,9 +25,8 @@ class NextVision
     {
         taldalixConfig cfg = taldalixConfig.GetInstance();
 
-        // Convert.ToInt16 throws OverflowException for ports above 32767, so configured data ports
-        // must fit in a signed 16-bit value.
-        int GimbalDataPort = Convert.ToInt16(cfg.appConfig["GIMBAL_DATA_PORT"]);
+        // Any UDP port, 0 to 65535, fits.
+        int GimbalDataPort = Convert.ToUInt16(cfg.appConfig["GIMBAL_DATA_PORT"]);
         string GimbalServerIP = cfg.appConfig["GIMBAL_IP"];
         log.Info($"Opening port for NextVision data at {GimbalDataPort}");
         //Create a listner for the Gimbal info port

@@ -115,6 +115,7 @@ namespace miriRel
 			// Acquisition stops and the flags reset before StopSensor runs.
 			DisableMLPayload();
 			StopSensor();
+			Initialized = false;
 		}
 		public override bool IsShutdown()
 		{
@@ -179,6 +180,7 @@ namespace miriRel
 				sensor_msg.param_hash = ParameterHash();
 				if (sensor_msg.param_hash == null) {
 					log.Warn("Invalid Param hash for PRIVERIO, skipping sensor message");
+					return null;
 				}
 
 				return new TaldalixMessage

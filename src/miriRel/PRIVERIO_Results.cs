@@ -221,6 +221,7 @@ namespace miriRel
 							if( item.Center_Y < MinInferenceTopPixel) 
 							{
 								Logging.WriteWarn( string.Format("PRIVERIO_Results: Skipping detection near top of image.. ({0},{1})", item.Center_X, item.Center_Y) );
+								counter++;
 								continue;
 							}
 

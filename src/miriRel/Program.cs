@@ -663,24 +663,24 @@ namespace miriRel
             {
                 case streamStatus.ALL:
                     if (losConnection == connectionType.UNICAST || losConnection == connectionType.BCAST)
-                        los_udp.Send(buffer);
+                        los_udp?.Send(buffer);
                     else if (losConnection == connectionType.MCAST)
                         los_udp_mcast?.SendMulticast(buffer);
 
                     if (backupConnection == connectionType.UNICAST || backupConnection == connectionType.BCAST)
-                        backup_udp.Send(buffer);
+                        backup_udp?.Send(buffer);
                     else if (backupConnection == connectionType.MCAST)
                         backup_udp_mcast?.SendMulticast(buffer);
                     break;
                 case streamStatus.LOS_ONLY:
                     if (losConnection == connectionType.UNICAST || losConnection == connectionType.BCAST)
-                        los_udp.Send(buffer);
+                        los_udp?.Send(buffer);
                     else if (losConnection == connectionType.MCAST)
                         los_udp_mcast?.SendMulticast(buffer);
                     break;
                 case streamStatus.CELL_ONLY:
                     if (backupConnection == connectionType.UNICAST || backupConnection == connectionType.BCAST)
-                        backup_udp.Send(buffer);
+                        backup_udp?.Send(buffer);
                     else if (backupConnection == connectionType.MCAST)
                         backup_udp_mcast?.SendMulticast(buffer);
                     break;
@@ -1235,11 +1235,12 @@ namespace miriRel
             IConfigurationRoot config = taldalixConfig.GetInstance().appConfig;
 
             // Create the ATAK endpoint
-            if (config["ATAK_HOST"] != null && IPAddress.TryParse(config["ATAK_HOST"], out IPAddress? atakAddress) && !atakAddress.Equals(IPAddress.Any))
+            if (config["ATAK_HOST"] != null && IPAddress.TryParse(config["ATAK_HOST"], out IPAddress? atakAddress) && !atakAddress.Equals(IPAddress.Any)
+                && int.TryParse(config["ATAK_PORT"], out int atakPort))
             {
                 atakCOT = new ATAKCoT(new IPEndPoint(
                     atakAddress,
-                    int.Parse(config["ATAK_PORT"])));
+                    atakPort));
             }
         }
 
@@ -1711,9 +1712,7 @@ namespace miriRel
                         }
                     }
 
-                    // Only the image with this exact base name is processed; all others fall
-                    // through without output.
-                    if (Path.GetFileNameWithoutExtension(file).Equals("P0430048"))
+                    // Every image of the folder is processed.
                     {
                         logger.Info("Processing image {0}", file);
                         FileInfo image = new FileInfo(file);

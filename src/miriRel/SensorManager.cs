@@ -82,11 +82,11 @@ namespace miriRel
             {
             try
                 {
-                // GetInstance is called before taking the lock because it takes the same lock
-                // itself. The lock is re-entrant on one thread, so this is harmless.
-                GetInstance();
                 lock(_padlock)
                     {
+                    // After ShutdownSensors a late tick (or a held reference) sends nothing: no
+                    // fresh manager is built and the disposed timer is not re-armed.
+                    if(!_initialized) return;
                     foreach(KeyValuePair<int, ISensor> kvp in sensors)
                         {
                         // A failure in one payload's send is swallowed, so the remaining payloads
@@ -106,7 +106,10 @@ namespace miriRel
                 {
                 // The timer is re-armed even after a failure, so a single bad tick never stops
                 // reporting.
-                SensorStateTimer.Enabled = true;//restart when done!
+                lock(_padlock)
+                    {
+                    if(_initialized) SensorStateTimer.Enabled = true;//restart when done!
+                    }
                 }
             }
 
@@ -123,12 +126,15 @@ namespace miriRel
 
         public ISensor? GetSensorByType(SensorType t)
             {
-            // This and GetSensorByCompId walk the dictionary without the lock, and return the
-            // first match or null.
-            foreach(KeyValuePair<int, ISensor> kvp in sensors)
+            // This and GetSensorByCompId walk the dictionary under the lock, so Shutdown cannot
+            // clear it meanwhile, and return the first match or null.
+            lock(_padlock)
                 {
-                if(kvp.Value.Type == t)
-                    return kvp.Value;
+                foreach(KeyValuePair<int, ISensor> kvp in sensors)
+                    {
+                    if(kvp.Value.Type == t)
+                        return kvp.Value;
+                    }
                 }
 
             return null;
@@ -136,10 +142,13 @@ namespace miriRel
 
         public ISensor? GetSensorByCompId(int id)
             {
-            foreach(var sensor in sensors)
+            lock(_padlock)
                 {
-                if(sensor.Value.ComponentId == id)
-                    return sensor.Value;
+                foreach(var sensor in sensors)
+                    {
+                    if(sensor.Value.ComponentId == id)
+                        return sensor.Value;
+                    }
                 }
 
             return null;
@@ -230,9 +239,8 @@ namespace miriRel
                 throw (new Exception("Can not call StartSensors more than once!"));
             
             var tmp = taldalixConfig.GetInstance().GetConfigString("OnboardSensors", "");
-            // Names are not trimmed. With "GRIPPER, SWITCH", the second entry " SWITCH" fails to
-            // match and is logged as unknown. An empty config value yields one empty name, which
-            // fails the same way.
+            // Names are trimmed, so "GRIPPER, SWITCH" names two payloads. An empty config value
+            // yields one empty name, which is logged as unknown.
             string[] names = tmp.Split(",");
 
             try
@@ -242,7 +250,7 @@ namespace miriRel
                     int componentId = NextComponentId();
                     try
                         {
-                        switch(name.ToUpper())
+                        switch(name.Trim().ToUpper())
                             {
                             case "GRIPPER":
                                 AddSensor(new GripperPayload(componentId));
@@ -297,7 +305,14 @@ namespace miriRel
                 // Payloads are started only after every configured name has been tried.
                 foreach(var x in sensors)
                     {
-                    x.Value.StartSensor();
+                    try
+                        {
+                        x.Value.StartSensor();
+                        }
+                    catch(Exception e)
+                        {
+                        log.Error("Ignoring Unhandled {0} starting sensor {1}. {2}", e.GetType(), x.Value.Type, e.Message);
+                        }
                     }
 
                 this._initialized = true;
@@ -325,6 +340,7 @@ namespace miriRel
                 // The timer is stopped inside the lock, so no tick can send while the payloads are
                 // being shut down and cleared.
                 SensorStateTimer.Stop();
+                _initialized = false;
 
                 foreach(var x in sensors)
                     {
@@ -389,8 +405,12 @@ namespace miriRel
             {
             ISensor? s = GetSensorByCompId(componentId);
 
-            // An unknown component id gives null here, and the call then throws a
-            // NullReferenceException to the caller.
+            // An unknown component id gives null here: the message is logged and dropped.
+            if(s == null)
+                {
+                log.Warn("Sensor not found to process param message for component {0}.", componentId);
+                return;
+                }
             s.process_param_message(arc_params_msg);
             }
 

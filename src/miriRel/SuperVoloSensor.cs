@@ -68,6 +68,7 @@ namespace miriRel
 
         public override void Shutdown()
             {
+            Initialized = false;
             }
 
         public override void StartSensor()
@@ -134,9 +135,9 @@ namespace miriRel
 
                     if(batt != null)
                         {
-                        // A battery message with id 1 updates the fuel cache. Any other id reports
-                        // the last cached fuel level.
-                        if(batt.id == 1)
+                        // A battery message with id 1 and a known remaining (not -1) updates the
+                        // fuel cache. Anything else reports the last cached fuel level.
+                        if(batt.id == 1 && batt.battery_remaining >= 0)
                             {//fuel battery status
                             svolo_msg.fuel_level = (byte)batt.battery_remaining;
                             ParamDictionary["FUEL_LEVEL"].UpdateParam((float)batt.battery_remaining);
@@ -147,32 +148,41 @@ namespace miriRel
                             }
 
                         // A battery message with id 0 carries consumption. The value is cast to
-                        // short and then negated, so 120 is sent as -120.
+                        // short and then negated, so 120 is sent as -120. Any other id reports the
+                        // last cached consumption, negated the same way.
                         if(batt.id == 0)
                             {//battery current battery status
                             ParamDictionary["BATTERY_CONSUMED"].UpdateParam((float)batt.current_consumed);
                             svolo_msg.current_consumed = (short)batt.current_consumed;
                             svolo_msg.current_consumed *= -1;
                             }
+                        else
+                            {
+                            svolo_msg.current_consumed = (short)Math.Round(ParamDictionary["BATTERY_CONSUMED"].value);
+                            svolo_msg.current_consumed *= -1;
+                            }
                         }
                     else
                         {
                         // With no battery message, fuel and consumption fall back to the last
-                        // cached values, which are 0 before any update.
+                        // cached values, which are 0 before any update; consumption is negated as
+                        // above.
                         svolo_msg.fuel_level = (byte)Math.Round(ParamDictionary["FUEL_LEVEL"].value);
 
                         svolo_msg.current_consumed = (short)Math.Round(ParamDictionary["BATTERY_CONSUMED"].value);
+                        svolo_msg.current_consumed *= -1;
                         }
 
 
                     }
 
-                // A null hash is only logged, and the message is still sent.
+                // A null hash is logged and the message is skipped.
                 svolo_msg.param_hash = ParameterHash();
 
                 if(svolo_msg.param_hash == null)
                     {
                     log.Warn("Invalid Param hash for SuperVolo, skipping sensor message");
+                    return null;
                     }
 
 

@@ -59,15 +59,19 @@ namespace miriRel
             switch(cmd)
                 {
                 case SensorCommands.SensorStateOn:
-                    // This only logs a warning. The switch is still set when the payload is not
-                    // initialized.
-                    if(!Initialized) log.Warn("SensorStateOn ignored, payload not initialized.");
+                    if(!Initialized)
+                        {
+                        log.Warn("SensorStateOn ignored, payload not initialized.");
+                        break;
+                        }
                     SetSwitchState(true);
                     break;
                 case SensorCommands.SensorStateOff:
-                    // This only logs a warning. The switch is still set when the payload is not
-                    // initialized.
-                    if(!Initialized) log.Warn("SensorStateOff ignored, payload not initialized.");
+                    if(!Initialized)
+                        {
+                        log.Warn("SensorStateOff ignored, payload not initialized.");
+                        break;
+                        }
                     SetSwitchState(false);
                     break;
                 default:
@@ -77,6 +81,7 @@ namespace miriRel
 
         public override void Shutdown()
             {
+            Initialized = false;
             }
 
         public override void StartSensor()
@@ -120,6 +125,7 @@ namespace miriRel
                 if(switch_msg.param_hash == null)
                     {
                     log.Warn("Invalid Parm hash for Switch, skipping sensor message");
+                    return null;
                     }
 
                 var msg = new TaldalixMessage()

@@ -67,6 +67,7 @@ namespace miriRel
         public override void Shutdown()
             {
             StopSensor();
+            Initialized = false;
             }
 
         public override void StartSensor()
@@ -104,6 +105,7 @@ namespace miriRel
                 if(camera_msg.param_hash == null)
                     {
                     log.Warn("Invalid Param hash for VideoCamera, skipping sensor message");
+                    return null;
                     }
 
                 return new TaldalixMessage()

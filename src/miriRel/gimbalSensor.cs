@@ -387,9 +387,8 @@ namespace miriRel
                 bool gndRptMissing = false;
                 LosReport losRpt = new();
 
-                // When no system report has arrived, sRpt stays all zero. The mode cast below then
-                // yields NvSystemModes value 0, and is_recording keeps the locally tracked
-                // isRecording.
+                // When no system report has arrived, sRpt stays all zero. The camera mode is then
+                // left as it is, and is_recording keeps the locally tracked isRecording.
                 if (report_buffer.ContainsKey("0"))
                 {
                     MavlinkParseSysReport(report_buffer["0"].toBytes(), ref sRpt);
@@ -432,9 +431,9 @@ namespace miriRel
 
                 try
                 {
-                    // Runs even when sysRptMissing is true, so CurrentCameraMode is overwritten
-                    // from a zeroed report in that case.
-                    CurrentCameraMode = (NvSystemModes)sRpt.systemMode;
+                    // Only a received report sets the camera mode.
+                    if (!sysRptMissing)
+                        CurrentCameraMode = (NvSystemModes)sRpt.systemMode;
                     // Update last manual Position
                     lastManualPosition.UpdatePosition(sRpt, CurrentMode);
                    
@@ -463,11 +462,11 @@ namespace miriRel
                 }
 
                 payload.param_hash = ParameterHash();
-                // A null hash is only logged. The message is still built and returned with
-                // param_hash null.
+                // A null hash is logged and the message is skipped.
                 if (payload.param_hash == null)
                 {
                     log.Warn("Invalid Param hash for GimbalSensor, skipping sensor message");
+                    return null;
                 }
 
                 return new()
@@ -741,9 +740,8 @@ namespace miriRel
                         break;
                     case SENSOR_CAMERAGIMBAL_MODE_FLAG.SENSOR_CAMERAGIMBAL_MODE_MANUAL:
 
-                        // CurrentMode is set before point_gimbal because point_gimbal throws
-                        // KeyNotFoundException when no system report ("0") has arrived yet. The
-                        // mode is then still recorded as manual.
+                        // CurrentMode is set before point_gimbal, so a failed send still records
+                        // the mode as manual.
                         CurrentMode = SENSOR_CAMERAGIMBAL_MODE_FLAG.SENSOR_CAMERAGIMBAL_MODE_MANUAL;
                         point_gimbal(lastManualPosition);
                         break;
@@ -840,9 +838,10 @@ namespace miriRel
             log.Debug("SettingGimbal Position to {0}", newPosition.ToString());
 
             SysReport SReport = new SysReport();
-            // Throws KeyNotFoundException when no system report is buffered. The parsed report is
-            // not used afterwards.
-            MavlinkParseSysReport(report_buffer["0"].toBytes(), ref SReport);
+            // Parsed only when a system report is buffered. The parsed report is not used
+            // afterwards.
+            if (report_buffer.ContainsKey("0"))
+                MavlinkParseSysReport(report_buffer["0"].toBytes(), ref SReport);
 
             // Update pitch and yaw
             SendDigiCamCtrlMsg(0, 4, newPosition.Pitch, newPosition.Pan, /*os_p4*/ 0, /*os_p5*/ 0, /*os_p6*/ 0);
@@ -1007,7 +1006,7 @@ namespace miriRel
                         param4 = (float)0,
                         param5 = (float)pos.lat,
                         param6 = (float)pos.lon,
-                        param7 = (float)(double.IsNaN(pos.GroundASL) ? pos.alt : pos.GroundASL * 1e6),// if we have ASL send it instead of ellipsoid alt
+                        param7 = (float)(double.IsNaN(pos.GroundASL) ? pos.alt : pos.GroundASL),// if we have ASL send it instead of ellipsoid alt
                         target_system = (byte)gimbal_component_id,
                         target_component = 0
                     }, (byte)taldalix.MiriRelGCSId, 0);
@@ -1118,7 +1117,7 @@ namespace miriRel
             int rawsize = Marshal.SizeOf(obj);
             IntPtr buffer = Marshal.AllocHGlobal(rawsize);
             // Clear out RAM using 64-bit addresses for better performance
-            for (int i = 0; i < rawsize; i += 8)
+            for (int i = 0; i < rawsize - (rawsize % 8); i += 8)
             {
                 Marshal.WriteInt64(buffer, i, 0);
             }
@@ -1129,10 +1128,16 @@ namespace miriRel
 
 
             // Throws ArgumentException if bytearray holds fewer than startoffset + payloadlength
-            // bytes. The buffer is then not freed, because FreeHGlobal is not in a finally block.
-            Marshal.Copy(bytearray, startoffset, buffer, payloadlength);
-            obj = Marshal.PtrToStructure(buffer, obj.GetType());
-            Marshal.FreeHGlobal(buffer);
+            // bytes; the buffer is still freed.
+            try
+            {
+                Marshal.Copy(bytearray, startoffset, buffer, payloadlength);
+                obj = Marshal.PtrToStructure(buffer, obj.GetType());
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
         }
 
         /// <summary>

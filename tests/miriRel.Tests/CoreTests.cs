@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.CommandLine;
 using System.CommandLine.IO;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -171,6 +172,36 @@ namespace miriRel.Tests
             Program.cancellationSource.Cancel();
             Assert.Equal(0, await start.WaitAsync(wait));
             Assert.Null(Taldalix.GetInstance());
+        }
+
+        /// <summary>
+        /// Ctrl+C reaches both the console's and the SIGINT handler: start ends cleanly with 0.
+        /// </summary>
+        [Fact]
+        public void ctrl_c_ends_start_with_its_cleanup()
+        {
+            FileInfo[] files = settings(
+                proxy: new { FMU_SERIAL = "15250", TELEM_LOS = "lo,127.0.0.1:15251", TELEM_BACKUP = "lo,127.0.0.1:15252", ATAK_PORT = 15253, OnboardSensors = "" },
+                taldalix: new { TALDALIX_SERVER_PORT = 15254 });
+            var info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "miriRel"))
+            {
+                WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            foreach (string arg in new[] { "-p", files[0].FullName, "-m", files[1].FullName, "-v", files[2].FullName, "start" })
+                info.ArgumentList.Add(arg);
+            using Process start = Process.Start(info);
+            Task<string> errors = start.StandardError.ReadToEndAsync();
+            string line;
+            while ((line = start.StandardOutput.ReadLine()) != null && !line.StartsWith("Listening for other keyboard commands"))
+                ;
+
+            Process.Start("kill", "-INT " + start.Id).WaitForExit();
+            string output = start.StandardOutput.ReadToEnd();
+
+            Assert.True(start.WaitForExit((int)wait.TotalMilliseconds));
+            Assert.Equal(0, start.ExitCode);
+            Assert.Contains("Program exiting with code 0", output);
+            Assert.DoesNotContain("Unhandled exception", errors.Result);
         }
 
         [Theory]

@@ -188,14 +188,14 @@ namespace miriRel.Tests
         public void upload_procimage_dir_prints_each_item_and_its_computed_position()
         {
             FileInfo[] files = settings(15643);
-            string dir = Path.GetDirectoryName(image("P0430048.JPG"));
+            string dir = Path.GetDirectoryName(image("P0430048.JPG", "IMG_0001.JPG"));
             log_lines.Clear();
 
             console(() => Program.UploadProcessedImageDirectory(files[0], files[1], files[2], dir, "Pre"));
             Assert.Contains(log_lines, l => l == "Labels directory is missing!");
 
             Directory.CreateDirectory(Path.Combine(dir, "labels"));
-            File.WriteAllText(Path.Combine(dir, "labels", "P0430048.txt"), "0 0.5 0.5 0.05 0.5 0.87\n4 0.75 0.5 0.1 0.1 0.6\n");
+            File.WriteAllText(Path.Combine(dir, "labels", "IMG_0001.txt"), "0 0.5 0.5 0.05 0.5 0.87\n4 0.75 0.5 0.1 0.1 0.6\n");
             string output = console(() => Program.UploadProcessedImageDirectory(files[0], files[1], files[2], dir, "Pre"));
 
             // 60 m up, the right quarter of the frame is 60 * tan(31.1 deg) / 2 = 18.1 m east

@@ -140,6 +140,14 @@ namespace miriRel.Tests
         }
 
         [Fact]
+        public void EverySerializerReturnsJustItsPayload()
+        {
+            // Not the MemoryStream's whole buffer, whose zero tail would be taken for payload.
+            foreach (message_info info in MAVLINK_MESSAGE_INFOS.Where(i => i.serializer != null))
+                Assert.True(info.serializer(Activator.CreateInstance(info.type)).Length == info.length, info.name);
+        }
+
+        [Fact]
         public void CrcExtraFollowsTheMavlinkRule()
         {
             // A known value of the MAVLink definition: the rule that seeds the taldalix messages

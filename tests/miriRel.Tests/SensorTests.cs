@@ -159,6 +159,22 @@ namespace miriRel.Tests
         }
 
         [Fact]
+        public void payloads_ignore_commands_until_initialized_and_are_shut_down_after_shutdown()
+        {
+            start("PRIVERIO, ISSMS");
+            var payloads = new[] { SensorType.PRIVERIO, SensorType.ISSMS }.Select(t => SensorManager.GetInstance().GetSensorByType(t)).ToList();
+            SensorManager.Shutdown();
+            Assert.All(payloads, p => Assert.True(p.IsShutdown()));
+
+            // Made but not initialized: an on command neither sets the switch nor moves the FMU's servo.
+            var plain = new SwitchSensor(90);
+            var firebird = new FirebirdSwitchSensor(91);
+            plain.ProcessCommand(SensorCommands.SensorStateOn);
+            firebird.ProcessCommand(SensorCommands.SensorStateOn);
+            Assert.False(plain.State || firebird.State);
+        }
+
+        [Fact]
         public void priverio_turns_on_pauses_unpauses_and_off()
         {
             start("PRIVERIO");
@@ -191,6 +207,10 @@ namespace miriRel.Tests
             server.Send(frame(MAVLINK_MSG_ID.TALDALIX_PARAM_REQUEST_READ, new mavlink_taldalix_param_request_read_t { target_system = 42, target_component = comp }), link);
             var param = (mavlink_taldalix_param_sensor_cameragimbal_t)receive(server, m => m.payload is mavlink_taldalix_param_sensor_cameragimbal_t).payload;
             Assert.Equal((1, 1, 50), (param.auto_acquire, param.auto_upload, param.image_dist));
+
+            // A parameter message for a component with no payload is logged and dropped.
+            SensorManager.GetInstance().process_param_message(250, new mavlink_taldalix_param_sensor_switch_t());
+            Assert.Contains(log_lines, l => l.Contains("Sensor not found to process param message for component 250."));
         }
 
         [Fact]
@@ -252,10 +272,30 @@ namespace miriRel.Tests
             // Roll and pitch 0: a zoom step in, sent as the new FOV (65 less one step) alone.
             command(TALDALIX_CMD.SET_CAMERAGIMBAL_POSITION, 0, 0, 1);
             Assert.NotNull(receive(gimbal, m => digicam(m, (float)NvCommands.Set_FOV, 60)));
+            // A roll step points the gimbal in manual mode (pitch/pan), though no system report came yet.
+            command(TALDALIX_CMD.SET_CAMERAGIMBAL_POSITION, 1, 0, 0);
+            Assert.NotNull(receive(gimbal, m => digicam(m, 0, 4)));
+            // A region of interest with a known ground height aims at that height in metres.
+            SensorManager.GetInstance().GetSensorByType(SensorType.CameraGimbal).ProcessCommand(SensorCommands.TrackROI,
+                new taldalixPosition(35.085, -106.65, 100) { GroundASL = 1500 });
+            Assert.NotNull(receive(gimbal, m => m.payload is mavlink_command_long_t c && c.command == MAV_CMD.DO_SET_ROI_LOCATION && c.param7 == 1500));
 
             fmu.Send(frame(MAVLINK_MSG_ID.CAMERA_FEEDBACK, new mavlink_camera_feedback_t { lat = 473977000, lng = 85456000, alt_rel = 50, img_idx = 3 }, 1, 1),
                 new IPEndPoint(IPAddress.Loopback, FmuPort));
             Assert.NotNull(receive(gimbal, m => digicam(m, (float)NvCommands.Take_Snapshot, 0)));
+        }
+
+        [Fact]
+        public void supervolo_keeps_its_consumption_when_the_fuel_battery_reports()
+        {
+            start("SUPERVOLO");
+            var to_miriRel = new IPEndPoint(IPAddress.Loopback, FmuPort);
+
+            fmu.Send(frame(MAVLINK_MSG_ID.BATTERY_STATUS, new mavlink_battery_status_t { id = 0, current_consumed = 120 }, 1, 1), to_miriRel);
+            Assert.NotNull(receive(server, m => (m.payload as mavlink_taldalix_sensor_supervolo_t)?.current_consumed == -120));
+            fmu.Send(frame(MAVLINK_MSG_ID.BATTERY_STATUS, new mavlink_battery_status_t { id = 1, battery_remaining = 40 }, 1, 1), to_miriRel);
+            var state = (mavlink_taldalix_sensor_supervolo_t)receive(server, m => (m.payload as mavlink_taldalix_sensor_supervolo_t)?.fuel_level == 40).payload;
+            Assert.Equal(-120, state.current_consumed);
         }
 
         [Fact]

@@ -42,8 +42,8 @@ namespace IxneMex.Mavlink
 
             var str = (MAVLink.mavlink_taldalix_sensor_waes_t)o;
             using var memoryStream = new MemoryStream();
-            // The writer is disposed before the buffer is read, but that does not close the stream
-            // for GetBuffer, which still works on a closed MemoryStream.
+            // The writer is disposed before the bytes are read, which closes the stream; ToArray
+            // still works on a closed MemoryStream.
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
                 binaryWriter.Write((long)(str.state_sequence));
@@ -76,10 +76,8 @@ namespace IxneMex.Mavlink
             // MemoryStream holds every byte in memory; the contents are complete once the using
             // block ends.
             memoryStream.Flush();
-            // GetBuffer returns the stream's whole internal array, which can be longer than the
-            // bytes written; the tail past Length is zero padding, so the array length is not the
-            // payload length.
-            return memoryStream.GetBuffer();
+            // ToArray copies only the bytes written, so the array length is the payload length.
+            return memoryStream.ToArray();
         }
 
         /// <summary>
@@ -141,7 +139,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         /// <summary>
@@ -189,7 +187,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
 		/// <summary>
@@ -236,7 +234,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
 		/// <summary>
@@ -287,7 +285,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
 		/// <summary>
@@ -336,7 +334,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         /// <summary>
@@ -375,7 +373,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         /// <summary>
@@ -408,7 +406,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_param_sensor_battery_t Deserialize_taldalix_param_sensor_battery(ReadOnlySpan<byte> spanBuf)
@@ -437,7 +435,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_param_sensor_waes_t Deserialize_taldalix_param_sensor_waes(ReadOnlySpan<byte> spanBuf)
@@ -466,7 +464,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_param_sensor_ac_current_t Deserialize_taldalix_param_sensor_ac_current(ReadOnlySpan<byte> spanBuf)
@@ -495,7 +493,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_param_sensor_dc_current_t Deserialize_taldalix_param_sensor_dc_current(ReadOnlySpan<byte> spanBuf)
@@ -540,7 +538,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         /// <summary>
@@ -585,7 +583,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_param_sensor_radeye_t Deserialize_taldalix_param_sensor_radeye(ReadOnlySpan<byte> spanBuf)
@@ -627,7 +625,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         /// <summary>
@@ -668,7 +666,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_param_sensor_kromek_t Deserialize_taldalix_param_sensor_kromek(ReadOnlySpan<byte> spanBuf)
@@ -709,7 +707,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         /// <summary>
@@ -750,7 +748,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_param_sensor_temp_t Deserialize_taldalix_param_sensor_temp(ReadOnlySpan<byte> spanBuf)
@@ -787,7 +785,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         public static MAVLink.mavlink_taldalix_sensor_gammatracer_t Deserialize_taldalix_sensor_gammatracer(ReadOnlySpan<byte> spanBuf)
@@ -836,7 +834,7 @@ namespace IxneMex.Mavlink
 			}
 
             memoryStream.Flush();
-            return memoryStream.GetBuffer();
+            return memoryStream.ToArray();
         }
 
         /// <summary>

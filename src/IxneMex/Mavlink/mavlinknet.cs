@@ -101,10 +101,8 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.battery_remaining);
                 binaryWriter.Write(d.system_mode);
                 memoryStream.Flush();
-                // GetBuffer returns the stream's internal array. Its length is the buffer
-                // capacity, not the number of bytes written, so any bytes after offset 113 are
-                // zero and are not part of the message.
-                return memoryStream.GetBuffer();
+                // ToArray copies only the bytes written, offsets 0 to 113.
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -167,7 +165,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(serialize_array(d.IMEI, 15, 1));
                 binaryWriter.Write(serialize_array(d.payload, 64, 1));
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -221,7 +219,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.batt_num_cells);
                 binaryWriter.Write(d.mavlink_enable);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -289,7 +287,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.batt_num_cells);
                 binaryWriter.Write(d.mavlink_enable);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -360,7 +358,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.batt_num_cells);
                 binaryWriter.Write(d.mavlink_enable);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -415,7 +413,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.fs_batt_enable);
                 binaryWriter.Write(d.batt_num_cells);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -450,7 +448,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.fs_batt_enable);
                 binaryWriter.Write(d.batt_num_cells);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -485,7 +483,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.fs_batt_enable);
                 binaryWriter.Write(d.batt_num_cells);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -522,7 +520,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(serialize_array(d.serial_num, 12, 1));
                 binaryWriter.Write(d.camera_index);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -559,7 +557,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.auto_upload);
                 binaryWriter.Write(d.image_dist);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -596,7 +594,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.target_component);
                 binaryWriter.Write(serialize_array(d.serial_num, 12, 1));
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -628,7 +626,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.target_component);
                 binaryWriter.Write(serialize_array(d.serial_num, 12, 1));
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -676,7 +674,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.alarm);
                 binaryWriter.Write(d.alarm_reason);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -726,7 +724,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(d.cycle_count);
                 binaryWriter.Write(serialize_array(d.param_hash, 16, 1));
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -768,7 +766,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(serialize_array(d.param_hash, 16, 1));
                 binaryWriter.Write(d.status);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -812,7 +810,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(serialize_array(d.param_hash, 16, 1));
                 binaryWriter.Write(d.status);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         /// <summary>
@@ -858,7 +856,7 @@ namespace IxneMex.Mavlink
                 binaryWriter.Write(serialize_array(d.param_hash, 16, 1));
                 binaryWriter.Write(d.status);
                 memoryStream.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
     }
