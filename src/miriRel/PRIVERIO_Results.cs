@@ -53,10 +53,10 @@ namespace miriRel
 				PRIVERIO_ARDUCAM_ImgPixelTrans pixel_translator = new PRIVERIO_ARDUCAM_ImgPixelTrans();
 
 				// Convert from Ratio to X/Y
-				double TargetX = Center_X * 1920.0;
+				double TargetX = Center_X * PRIVERIO_ARDUCAM_ImgPixelTrans.ImageWidth;
 				// Centre ratios in 0..1 scale to a 1920x1080 frame, e.g. (0.5, 0.25) -> (960,
 				// 270).
-				double TargetY = Center_Y * 1080.0;
+				double TargetY = Center_Y * PRIVERIO_ARDUCAM_ImgPixelTrans.ImageHeight;
 
 				log.Info("Using ARDUCAM Image Translator for Target:({0},{1})", TargetX, TargetY);
 
