@@ -195,9 +195,8 @@ namespace miriRel
 						// skip empty lines
 					if (line.Length > 0)
 					{
-						char[] lineList = line.ToCharArray();
 						// skip lines starting with a hash,  they are comments
-						if ( !lineList[0].Equals('#') )
+						if ( !line[0].Equals('#') )
 						{
 							// split the line by space delimeters
 							string[] pieces = line.Split(" ");
