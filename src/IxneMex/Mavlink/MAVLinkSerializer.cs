@@ -26,9 +26,9 @@ namespace IxneMex.Mavlink
                 voltage = BitConverter.ToUInt32(data, 24),
                 serial_num = spanBuf.Slice(28, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[40],
-                cycle_count = (byte)data[41],
+                cycle_count = data[41],
                 param_hash = spanBuf.Slice(42, 16).ToArray(),
-                status = (byte)data[58],
+                status = data[58],
             };
         }
 
@@ -108,10 +108,10 @@ namespace IxneMex.Mavlink
                 wind_direction = BitConverter.ToUInt32(data, 60),
                 serial_num = spanBuf.Slice(64, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[76],
-                cycle_count = (byte)data[77],
+                cycle_count = data[77],
                 param_hash = spanBuf.Slice(78, 16).ToArray(),
-                status = (byte)data[94],
-                wind_status = (byte)data[95],
+                status = data[94],
+                wind_status = data[95],
             };
         }
 
@@ -156,9 +156,9 @@ namespace IxneMex.Mavlink
                 command_sequence = BitConverter.ToUInt32(data, 16),
                 serial_num = spanBuf.Slice(20, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[32],
-                cycle_count = (byte)data[33],
+                cycle_count = data[33],
                 param_hash = spanBuf.Slice(34, 16).ToArray(),
-                camera_id = (byte)data[50],
+                camera_id = data[50],
                 camera_flags = (MAVLink.SENSOR_CAMERA_FLAG)data[51],
             };
         }
@@ -206,7 +206,7 @@ namespace IxneMex.Mavlink
                 num_items_detected = BitConverter.ToUInt32(data, 24),
                 serial_num = spanBuf.Slice(28, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[40],
-                cycle_count = (byte)data[41],
+                cycle_count = data[41],
                 param_hash = spanBuf.Slice(42, 16).ToArray(),
                 state = (sbyte)data[58],
             };
@@ -250,7 +250,7 @@ namespace IxneMex.Mavlink
                 command_sequence = BitConverter.ToUInt32(data, 16),
                 serial_num = spanBuf.Slice(20, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[32],
-                cycle_count = (byte)data[33],
+                cycle_count = data[33],
                 param_hash = spanBuf.Slice(34, 16).ToArray(),
                 state = (sbyte)data[50],
             };
@@ -310,7 +310,7 @@ namespace IxneMex.Mavlink
                 amb_temp = BitConverter.ToInt16(data, 38),
                 serial_num = spanBuf.Slice(40, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[52],
-                cycle_count = (byte)data[53],
+                cycle_count = data[53],
                 param_hash = spanBuf.Slice(54, 16).ToArray(),
             };
         }
@@ -348,8 +348,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_switch_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -386,8 +386,8 @@ namespace IxneMex.Mavlink
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
                 setpoint = BitConverter.ToInt32(data, 4),
-                target_system = (byte)data[8],
-                target_component = (byte)data[9],
+                target_system = data[8],
+                target_component = data[9],
                 serial_num = spanBuf.Slice(10, 12).ToArray(),
             };
         }
@@ -415,8 +415,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_battery_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -444,8 +444,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_waes_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -473,8 +473,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_ac_current_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -502,8 +502,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_dc_current_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -563,9 +563,9 @@ namespace IxneMex.Mavlink
                 temperature_avg = BitConverter.ToInt16(data, 46),
                 serial_num = spanBuf.Slice(48, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[60],
-                cycle_count = (byte)data[61],
+                cycle_count = data[61],
                 param_hash = spanBuf.Slice(62, 16).ToArray(),
-                voltage_battery_avg = (byte)data[78],
+                voltage_battery_avg = data[78],
             };
         }
 
@@ -592,8 +592,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_radeye_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -646,9 +646,9 @@ namespace IxneMex.Mavlink
                 count_rate_peak = BitConverter.ToUInt16(data, 32),
                 serial_num = spanBuf.Slice(34, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[46],
-                cycle_count = (byte)data[47],
+                cycle_count = data[47],
                 param_hash = spanBuf.Slice(48, 16).ToArray(),
-                battery_level = (byte)data[64],
+                battery_level = data[64],
             };
         }
 
@@ -675,8 +675,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_kromek_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -729,7 +729,7 @@ namespace IxneMex.Mavlink
                 temperature_5 = BitConverter.ToInt16(data, 28),
                 serial_num = spanBuf.Slice(30, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[42],
-                cycle_count = (byte)data[43],
+                cycle_count = data[43],
                 param_hash = spanBuf.Slice(44, 16).ToArray(),
             };
         }
@@ -757,8 +757,8 @@ namespace IxneMex.Mavlink
             return new MAVLink.mavlink_taldalix_param_sensor_temp_t
             {
                 command_sequence = BitConverter.ToUInt32(data, 0),
-                target_system = (byte)data[4],
-                target_component = (byte)data[5],
+                target_system = data[4],
+                target_component = data[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -799,7 +799,7 @@ namespace IxneMex.Mavlink
                 dose_rate = BitConverter.ToUInt32(data, 20),
                 serial_num = spanBuf.Slice(24, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[36],
-                cycle_count = (byte)data[37],
+                cycle_count = data[37],
                 param_hash = spanBuf.Slice(38, 16).ToArray(),
             };
         }
@@ -854,14 +854,14 @@ namespace IxneMex.Mavlink
                 ground_cross_altitude_msl = BitConverter.ToInt32(data, 28),
                 serial_num = spanBuf.Slice(32, 12).ToArray(),
                 flags = (MAVLink.TALDALIX_SENSOR_FLAG)data[44],
-                cycle_count = (byte)data[45],
+                cycle_count = data[45],
                 param_hash = spanBuf.Slice(46, 16).ToArray(),
-                camera_id = (byte)data[62],
+                camera_id = data[62],
                 camera_flags = (MAVLink.SENSOR_CAMERA_FLAG)data[63],
                 pointing_mode = (MAVLink.SENSOR_CAMERAGIMBAL_MODE_FLAG)data[64],
                 video_mode = (MAVLink.SENSOR_CAMERAGIMBAL_VIDEO_FLAG)data[65],
-                is_recording = (byte)data[66],
-                streaming = (byte)data[67],
+                is_recording = data[66],
+                streaming = data[67],
             };
         }
 	}
