@@ -21,7 +21,7 @@ namespace IxneMex.Mavlink
             // shorter than the layout, the reads past its end throw instead of returning a partial
             // record.
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_state_beacon_t()
+            return new mavlink_taldalix_state_beacon_t()
             {
                 state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
@@ -45,7 +45,6 @@ namespace IxneMex.Mavlink
                 gps_state = (GPS_STATE)buf[72],
                 battery_remaining = (sbyte)buf[73],
             };
-            return ret;
         }
         /// <summary>
         /// Writes a weatherpak state report in the same field order that
@@ -112,7 +111,7 @@ namespace IxneMex.Mavlink
         {
             // A span shorter than 114 bytes makes one of the indexed reads below throw.
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_state_weatherpak_t()
+            return new mavlink_taldalix_state_weatherpak_t()
             {
                 state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
@@ -147,7 +146,6 @@ namespace IxneMex.Mavlink
                 battery_remaining = (sbyte)buf[112],
                 system_mode = (System.Byte)buf[113],
             };
-            return ret;
         }
         /// <summary>
         /// Writes the compact frnd record: 1 type byte, then a 15-byte IMEI, then a 64-byte
@@ -175,13 +173,12 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_state_frnd_compact_t Deserialize_taldalix_state_frnd_compact(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_state_frnd_compact_t()
+            return new mavlink_taldalix_state_frnd_compact_t()
             {
                 system_type = (MAV_TYPE)buf[0],
                 IMEI = (System.Byte[])spanBuf.Slice(1, 15).ToArray(),
                 payload = (System.Byte[])spanBuf.Slice(16, 64).ToArray(),
             };
-            return ret;
         }
         /// <summary>
         /// Writes copter parameters as 4-byte fields, then 2-byte fields, then single bytes, for 50
@@ -229,7 +226,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_copter_t Deserialize_taldalix_param_copter(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_copter_t()
+            return new mavlink_taldalix_param_copter_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 tether_length_max = (System.UInt32)BitConverter.ToUInt32(buf, 4),
@@ -255,7 +252,6 @@ namespace IxneMex.Mavlink
                 batt_num_cells = (System.Byte)buf[48],
                 mavlink_enable = (System.Byte)buf[49],
             };
-            return ret;
         }
         /// <summary>
         /// Writes rover parameters, which have no tether_length_max, fence_alt_max, rtl_alt or
@@ -297,7 +293,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_rover_t Deserialize_taldalix_param_rover(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_rover_t()
+            return new mavlink_taldalix_param_rover_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 rally_point_1_latitude = (System.Int32)BitConverter.ToInt32(buf, 4),
@@ -318,7 +314,6 @@ namespace IxneMex.Mavlink
                 batt_num_cells = (System.Byte)buf[37],
                 mavlink_enable = (System.Byte)buf[38],
             };
-            return ret;
         }
         /// <summary>
         /// Writes plane parameters. This is the copter layout with vtol_transition_alt inserted
@@ -367,7 +362,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_plane_t Deserialize_taldalix_param_plane(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_plane_t()
+            return new mavlink_taldalix_param_plane_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 tether_length_max = (System.UInt32)BitConverter.ToUInt32(buf, 4),
@@ -394,7 +389,6 @@ namespace IxneMex.Mavlink
                 batt_num_cells = (System.Byte)buf[50],
                 mavlink_enable = (System.Byte)buf[51],
             };
-            return ret;
         }
         /// <summary>
         /// Writes the relay parameters as a 9-byte layout: a 4-byte sequence, a 2-byte voltage,
@@ -422,7 +416,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_relay_t Deserialize_taldalix_param_relay(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_relay_t()
+            return new mavlink_taldalix_param_relay_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 4),
@@ -430,7 +424,6 @@ namespace IxneMex.Mavlink
                 fs_batt_enable = (System.Byte)buf[7],
                 batt_num_cells = (System.Byte)buf[8],
             };
-            return ret;
         }
         /// <summary>
         /// Writes beacon parameters using the same 9-byte layout as the relay and weatherpak
@@ -457,7 +450,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_beacon_t Deserialize_taldalix_param_beacon(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_beacon_t()
+            return new mavlink_taldalix_param_beacon_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 4),
@@ -465,7 +458,6 @@ namespace IxneMex.Mavlink
                 fs_batt_enable = (System.Byte)buf[7],
                 batt_num_cells = (System.Byte)buf[8],
             };
-            return ret;
         }
         /// <summary>
         /// Writes weatherpak parameters using the same 9-byte layout as the relay and beacon
@@ -492,7 +484,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_weatherpak_t Deserialize_taldalix_param_weatherpak(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_weatherpak_t()
+            return new mavlink_taldalix_param_weatherpak_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 4),
@@ -500,7 +492,6 @@ namespace IxneMex.Mavlink
                 fs_batt_enable = (System.Byte)buf[7],
                 batt_num_cells = (System.Byte)buf[8],
             };
-            return ret;
         }
         /// <summary>
         /// Writes the priverio sensor parameters, 19 bytes in all: sequence, two target bytes, a
@@ -529,7 +520,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_sensor_priverio_t Deserialize_taldalix_param_sensor_priverio(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_sensor_priverio_t()
+            return new mavlink_taldalix_param_sensor_priverio_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
@@ -537,7 +528,6 @@ namespace IxneMex.Mavlink
                 serial_num = (System.Byte[])spanBuf.Slice(6, 12).ToArray(),
                 camera_index = (System.Byte)buf[18],
             };
-            return ret;
         }
         /// <summary>
         /// Writes camera sensor parameters. These use the same 18-byte header as priverio, followed by
@@ -567,7 +557,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_sensor_camera_t Deserialize_taldalix_param_sensor_camera(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_sensor_camera_t()
+            return new mavlink_taldalix_param_sensor_camera_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
@@ -577,7 +567,6 @@ namespace IxneMex.Mavlink
                 auto_upload = (sbyte)buf[19],
                 image_dist = (System.Byte)buf[20],
             };
-            return ret;
         }
         /// <summary>
         /// Writes gripper parameters, which consist only of the shared 18-byte header: sequence,
@@ -603,14 +592,13 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_sensor_gripper_t Deserialize_taldalix_param_sensor_gripper(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_sensor_gripper_t()
+            return new mavlink_taldalix_param_sensor_gripper_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
                 target_component = (System.Byte)buf[5],
                 serial_num = (System.Byte[])spanBuf.Slice(6, 12).ToArray(),
             };
-            return ret;
         }
         /// <summary>
         /// Writes issms parameters, which use the same 18-byte header layout as the gripper.
@@ -635,14 +623,13 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_param_sensor_issms_t Deserialize_taldalix_param_sensor_issms(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_param_sensor_issms_t()
+            return new mavlink_taldalix_param_sensor_issms_t()
             {
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
                 target_component = (System.Byte)buf[5],
                 serial_num = (System.Byte[])spanBuf.Slice(6, 12).ToArray(),
             };
-            return ret;
         }
         /// <summary>
         /// Writes a battery sensor report of 68 bytes. It starts with the 20-byte
@@ -684,7 +671,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_sensor_battery_t Deserialize_taldalix_sensor_battery(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_sensor_battery_t()
+            return new mavlink_taldalix_sensor_battery_t()
             {
                 state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
@@ -703,7 +690,6 @@ namespace IxneMex.Mavlink
                 alarm = (System.Byte)buf[66],
                 alarm_reason = (System.Byte)buf[67],
             };
-            return ret;
         }
         /// <summary>
         /// Writes a flow sensor report of 54 bytes: the 20-byte header, the 4-byte actual value, a
@@ -734,7 +720,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_sensor_flow_t Deserialize_taldalix_sensor_flow(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_sensor_flow_t()
+            return new mavlink_taldalix_sensor_flow_t()
             {
                 state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
@@ -745,7 +731,6 @@ namespace IxneMex.Mavlink
                 cycle_count = (System.Byte)buf[37],
                 param_hash = (System.Byte[])spanBuf.Slice(38, 16).ToArray(),
             };
-            return ret;
         }
         /// <summary>
         /// Writes a switch sensor report of 51 bytes. It has no measurement field, so the serial
@@ -776,7 +761,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_sensor_switch_t Deserialize_taldalix_sensor_switch(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_sensor_switch_t()
+            return new mavlink_taldalix_sensor_switch_t()
             {
                 state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
@@ -787,7 +772,6 @@ namespace IxneMex.Mavlink
                 param_hash = (System.Byte[])spanBuf.Slice(34, 16).ToArray(),
                 status = (System.Byte)buf[50],
             };
-            return ret;
         }
         /// <summary>
         /// Writes an AC current report of 59 bytes. current is signed and voltage is unsigned, both
@@ -820,7 +804,7 @@ namespace IxneMex.Mavlink
         public static mavlink_taldalix_sensor_ac_current_t Deserialize_taldalix_sensor_ac_current(ReadOnlySpan<byte> spanBuf)
         {
             byte[] buf = spanBuf.ToArray();
-            var ret = new mavlink_taldalix_sensor_ac_current_t()
+            return new mavlink_taldalix_sensor_ac_current_t()
             {
                 state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
@@ -833,7 +817,6 @@ namespace IxneMex.Mavlink
                 param_hash = (System.Byte[])spanBuf.Slice(42, 16).ToArray(),
                 status = (System.Byte)buf[58],
             };
-            return ret;
         }
         /// <summary>
         /// Writes a DC current report with the same field order and widths as the AC current
