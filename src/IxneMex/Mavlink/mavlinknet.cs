@@ -37,7 +37,7 @@ namespace IxneMex.Mavlink
                 system_temperature = (System.Int16)BitConverter.ToInt16(buf, 48),
                 system_type = (MAV_TYPE)buf[50],
                 subscription = (System.Byte)buf[51],
-                param_hash = (System.Byte[])spanBuf.Slice(52, 16).ToArray(),
+                param_hash = spanBuf.Slice(52, 16).ToArray(),
                 transmit_interface = (COMM_INTERFACE)(sbyte)buf[68],
                 los_rssi = (sbyte)buf[69],
                 cellular_rssi = (sbyte)buf[70],
@@ -132,11 +132,11 @@ namespace IxneMex.Mavlink
                 press_abs = (float)BitConverter.ToSingle(buf, 72),
                 relative_humidity = (float)BitConverter.ToSingle(buf, 76),
                 voltage_battery = (System.UInt16)BitConverter.ToUInt16(buf, 80),
-                system_temperature = (System.Int16[])parse_array<System.Int16>(buf, 82, 4, 2),
+                system_temperature = parse_array<System.Int16>(buf, 82, 4, 2),
                 temperature = (System.Int16)BitConverter.ToInt16(buf, 86),
                 system_type = (MAV_TYPE)buf[88],
                 subscription = (System.Byte)buf[89],
-                param_hash = (System.Byte[])spanBuf.Slice(90, 16).ToArray(),
+                param_hash = spanBuf.Slice(90, 16).ToArray(),
                 transmit_interface = (COMM_INTERFACE)(sbyte)buf[106],
                 los_rssi = (sbyte)buf[107],
                 cellular_rssi = (sbyte)buf[108],
@@ -176,8 +176,8 @@ namespace IxneMex.Mavlink
             return new mavlink_taldalix_state_frnd_compact_t()
             {
                 system_type = (MAV_TYPE)buf[0],
-                IMEI = (System.Byte[])spanBuf.Slice(1, 15).ToArray(),
-                payload = (System.Byte[])spanBuf.Slice(16, 64).ToArray(),
+                IMEI = spanBuf.Slice(1, 15).ToArray(),
+                payload = spanBuf.Slice(16, 64).ToArray(),
             };
         }
         /// <summary>
@@ -525,7 +525,7 @@ namespace IxneMex.Mavlink
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
                 target_component = (System.Byte)buf[5],
-                serial_num = (System.Byte[])spanBuf.Slice(6, 12).ToArray(),
+                serial_num = spanBuf.Slice(6, 12).ToArray(),
                 camera_index = (System.Byte)buf[18],
             };
         }
@@ -562,7 +562,7 @@ namespace IxneMex.Mavlink
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
                 target_component = (System.Byte)buf[5],
-                serial_num = (System.Byte[])spanBuf.Slice(6, 12).ToArray(),
+                serial_num = spanBuf.Slice(6, 12).ToArray(),
                 auto_acquire = (sbyte)buf[18],
                 auto_upload = (sbyte)buf[19],
                 image_dist = (System.Byte)buf[20],
@@ -597,7 +597,7 @@ namespace IxneMex.Mavlink
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
                 target_component = (System.Byte)buf[5],
-                serial_num = (System.Byte[])spanBuf.Slice(6, 12).ToArray(),
+                serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
         /// <summary>
@@ -628,7 +628,7 @@ namespace IxneMex.Mavlink
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
                 target_system = (System.Byte)buf[4],
                 target_component = (System.Byte)buf[5],
-                serial_num = (System.Byte[])spanBuf.Slice(6, 12).ToArray(),
+                serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
         /// <summary>
@@ -681,10 +681,10 @@ namespace IxneMex.Mavlink
                 temp = (System.Int16)BitConverter.ToInt16(buf, 28),
                 voltage = (System.UInt16)BitConverter.ToUInt16(buf, 30),
                 current = (System.Int16)BitConverter.ToInt16(buf, 32),
-                serial_num = (System.Byte[])spanBuf.Slice(34, 12).ToArray(),
+                serial_num = spanBuf.Slice(34, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[46],
                 cycle_count = (System.Byte)buf[47],
-                param_hash = (System.Byte[])spanBuf.Slice(48, 16).ToArray(),
+                param_hash = spanBuf.Slice(48, 16).ToArray(),
                 soc = (System.Byte)buf[64],
                 error = (sbyte)buf[65],
                 alarm = (System.Byte)buf[66],
@@ -726,10 +726,10 @@ namespace IxneMex.Mavlink
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
                 actual = (System.Int32)BitConverter.ToInt32(buf, 20),
-                serial_num = (System.Byte[])spanBuf.Slice(24, 12).ToArray(),
+                serial_num = spanBuf.Slice(24, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[36],
                 cycle_count = (System.Byte)buf[37],
-                param_hash = (System.Byte[])spanBuf.Slice(38, 16).ToArray(),
+                param_hash = spanBuf.Slice(38, 16).ToArray(),
             };
         }
         /// <summary>
@@ -766,10 +766,10 @@ namespace IxneMex.Mavlink
                 state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
                 time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
-                serial_num = (System.Byte[])spanBuf.Slice(20, 12).ToArray(),
+                serial_num = spanBuf.Slice(20, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[32],
                 cycle_count = (System.Byte)buf[33],
-                param_hash = (System.Byte[])spanBuf.Slice(34, 16).ToArray(),
+                param_hash = spanBuf.Slice(34, 16).ToArray(),
                 status = (System.Byte)buf[50],
             };
         }
@@ -811,10 +811,10 @@ namespace IxneMex.Mavlink
                 command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
                 current = (System.Int32)BitConverter.ToInt32(buf, 20),
                 voltage = (System.UInt32)BitConverter.ToUInt32(buf, 24),
-                serial_num = (System.Byte[])spanBuf.Slice(28, 12).ToArray(),
+                serial_num = spanBuf.Slice(28, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[40],
                 cycle_count = (System.Byte)buf[41],
-                param_hash = (System.Byte[])spanBuf.Slice(42, 16).ToArray(),
+                param_hash = spanBuf.Slice(42, 16).ToArray(),
                 status = (System.Byte)buf[58],
             };
         }
