@@ -160,7 +160,7 @@ namespace miriRel.Tests
             // REQUEST_MESSAGE(VIDEO_STREAM_INFORMATION) for component 191: COMMAND_ACK, then the LOS stream.
             los.Send(frame(MAVLINK_MSG_ID.COMMAND_LONG, new mavlink_command_long_t
             {
-                command = MAV_CMD.REQUEST_MESSAGE, param1 = 269, param3 = 5600, target_system = 1, target_component = 191
+                command = MAV_CMD.REQUEST_MESSAGE, param1 = (float)MAVLINK_MSG_ID.VIDEO_STREAM_INFORMATION, param3 = 5600, target_system = 1, target_component = 191
             }), relay);
             var order = new List<TaldalixMessage>();
             receive(los, m => { if (m.payload is mavlink_command_ack_t || m.payload is mavlink_video_stream_information_t) order.Add(m); return m.payload is mavlink_video_stream_information_t; });

@@ -230,7 +230,7 @@ namespace miriRel.Tests
             byte[] report = new byte[59];
             BitConverter.GetBytes(30f).CopyTo(report, 8);
             report[13] = 1;
-            report[16] = 4;
+            report[16] = (byte)NvSystemModes.Pilot;
             BitConverter.GetBytes(-99f).CopyTo(report, 51);
             var ext = new mavlink_v2_extension_t { message_type = 0, target_network = report[0], target_system = report[1], target_component = report[2], payload = new byte[249] };
             Array.Copy(report, 3, ext.payload, 0, 56);
