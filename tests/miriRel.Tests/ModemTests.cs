@@ -38,28 +38,28 @@ namespace miriRel.Tests
                 for (int i = 0; i < 200 && !File.Exists(link); i++)
                     Thread.Sleep(100);
 
-                IridiumModemDriver s = new IridiumModemDriver();
-                s.SetSerialPort(link);
-                s.SetBaudRate(19200);
-                s.SetParity(BuildHelpers.SetParityHelper("N"));
-                s.SetDataBits(8);
-                s.SetStopBits(BuildHelpers.SetStopBitsHelper("One"));
-                s.SetModemHardware(new HardwareController(), false);
-                s.Start();
+                IridiumModemDriver driver = new IridiumModemDriver();
+                driver.SetSerialPort(link);
+                driver.SetBaudRate(19200);
+                driver.SetParity(BuildHelpers.SetParityHelper("N"));
+                driver.SetDataBits(8);
+                driver.SetStopBits(BuildHelpers.SetStopBitsHelper("One"));
+                driver.SetModemHardware(new HardwareController(), false);
+                driver.Start();
 
-                s.GetDeviceInfo();
-                Assert.Equal("300434060001234", s.GetImei());
-                Assert.Equal("Iridium", s.GetManufacturer());
-                Assert.Contains("Call Processor Version", s.GetRevision());
+                driver.GetDeviceInfo();
+                Assert.Equal("300434060001234", driver.GetImei());
+                Assert.Equal("Iridium", driver.GetManufacturer());
+                Assert.Contains("Call Processor Version", driver.GetRevision());
 
-                s.ReadSatelliteStatus();
-                Assert.Equal(3, s.GetRssi());
-                Assert.Equal(2, s.GetMtPendingMessages());
-                s.CheckBufferActions();
-                Assert.Equal(1, s.GetMtPendingMessages());
-                s.ReadSatelliteStatus();
-                s.CheckBufferActions();
-                Assert.Equal(0, s.GetMtPendingMessages());
+                driver.ReadSatelliteStatus();
+                Assert.Equal(3, driver.GetRssi());
+                Assert.Equal(2, driver.GetMtPendingMessages());
+                driver.CheckBufferActions();
+                Assert.Equal(1, driver.GetMtPendingMessages());
+                driver.ReadSatelliteStatus();
+                driver.CheckBufferActions();
+                Assert.Equal(0, driver.GetMtPendingMessages());
             }
             finally
             {
