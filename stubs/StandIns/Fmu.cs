@@ -111,34 +111,34 @@ namespace StandIns
         static void Handle(TaldalixMessage msg)
         {
             Mav.Print("got " + Mav.Describe(msg));
-            JObject f = Mav.Fields(msg);
+            JObject fields = Mav.Fields(msg);
             byte gcsSys = msg.system_id, gcsComp = msg.component_id;
             switch (msg.message_name)
             {
                 case "PARAM_SET":
-                    string id = (string)f["param_id"];
-                    parameters[id] = (float)f["param_value"];
-                    Send("PARAM_VALUE", new { param_id = id, param_value = parameters[id], param_type = f["param_type"], param_count = parameters.Count, param_index = 0 });
+                    string id = (string)fields["param_id"];
+                    parameters[id] = (float)fields["param_value"];
+                    Send("PARAM_VALUE", new { param_id = id, param_value = parameters[id], param_type = fields["param_type"], param_count = parameters.Count, param_index = 0 });
                     break;
                 case "PARAM_REQUEST_READ":
-                    string name = (string)f["param_id"];
+                    string name = (string)fields["param_id"];
                     if (parameters.ContainsKey(name))
                         Send("PARAM_VALUE", new { param_id = name, param_value = parameters[name], param_type = 9, param_count = parameters.Count, param_index = parameters.Keys.ToList().IndexOf(name) });
                     break;
                 case "COMMAND_LONG":
-                    Send("COMMAND_ACK", new { command = f["command"], result = 0, target_system = gcsSys, target_component = gcsComp });
+                    Send("COMMAND_ACK", new { command = fields["command"], result = 0, target_system = gcsSys, target_component = gcsComp });
                     break;
                 case "MISSION_CLEAR_ALL":
                     missionCount = 0;
                     Send("MISSION_ACK", new { target_system = gcsSys, target_component = gcsComp, type = 0 });
                     break;
                 case "MISSION_COUNT":
-                    missionCount = (int)f["count"];
+                    missionCount = (int)fields["count"];
                     RequestItem(0, gcsSys, gcsComp);
                     break;
                 case "MISSION_ITEM":
                 case "MISSION_ITEM_INT":
-                    int seq = (int)f["seq"];
+                    int seq = (int)fields["seq"];
                     if (seq + 1 < missionCount)
                         RequestItem(seq + 1, gcsSys, gcsComp);
                     else

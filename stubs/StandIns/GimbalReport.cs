@@ -21,17 +21,17 @@ namespace StandIns
         public static byte[] Build(JObject fields, byte sysid, byte compid)
         {
             var body = new MemoryStream();
-            var w = new BinaryWriter(body);
+            var writer = new BinaryWriter(body);
             foreach (var (name, kind) in Layout)
             {
-                JToken v = fields[name] ?? (name.EndsWith("_temp") ? -99 : 0);
+                JToken value = fields[name] ?? (name.EndsWith("_temp") ? -99 : 0);
                 switch (kind)
                 {
-                    case 'f': w.Write((float)v); break;
-                    case 'b': w.Write((byte)v); break;
-                    case 's': w.Write((short)v); break;
-                    case 'i': w.Write((int)v); break;
-                    default: w.Write((ushort)v); break;
+                    case 'f': writer.Write((float)value); break;
+                    case 'b': writer.Write((byte)value); break;
+                    case 's': writer.Write((short)value); break;
+                    case 'i': writer.Write((int)value); break;
+                    default: writer.Write((ushort)value); break;
                 }
             }
             byte[] report = body.ToArray();
