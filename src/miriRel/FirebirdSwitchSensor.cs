@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using NLog;
 using IxneMex.Mavlink;
 using miriRel.Devices;
-using miriRel.Devices.Interface;
 
 namespace miriRel 
 {

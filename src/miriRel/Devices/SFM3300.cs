@@ -68,7 +68,3 @@ namespace miriRel.Devices
 		}
 	}
 }
-
-namespace miriRel.Devices.Interface
-{
-}
