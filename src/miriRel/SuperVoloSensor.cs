@@ -113,8 +113,8 @@ namespace miriRel
                 // and 3600 as the rpm.
                 if(OperatingSystem.IsWindows())
                     {
-                    svolo_msg.fuel_level = (byte)15;
-                    svolo_msg.charge_rate = (short)-500;
+                    svolo_msg.fuel_level = 15;
+                    svolo_msg.charge_rate = -500;
                     svolo_msg.motor_rpm = 3600;
                     }
                 else//linux only - processor is there on the box, simulated elsewhere
@@ -130,7 +130,7 @@ namespace miriRel
                         {
                         ParamDictionary["BATTERY_VOLTAGE"].UpdateParam((float)sys_status.voltage_battery);
                         ParamDictionary["BATTERY_SOC"].UpdateParam((float)sys_status.battery_remaining);
-                        svolo_msg.charge_rate = (short)sys_status.current_battery;
+                        svolo_msg.charge_rate = sys_status.current_battery;
                         }
 
                     if(batt != null)
