@@ -122,15 +122,13 @@ namespace miriRel
                     return null;
                     }
 
-                var msg = new TaldalixMessage()
+                return new TaldalixMessage()
                     {
                     component_id = (byte) ComponentId,
                     payload = gripper_msg,
                     system_id = sensorMgr.GetSysID(),
                     message_id = gripper_msg.MsgID
                     };
-
-                return msg;
                 }
             catch(Exception e)
                 {

@@ -98,15 +98,13 @@ namespace miriRel
                     return null;
                     }
                 
-                var msg = new TaldalixMessage()
+                return new TaldalixMessage()
                     {
                     component_id = (byte) ComponentId,
                     payload = issms_msg,
                     system_id = sensorMgr.GetSysID(),
                     message_id =issms_msg.MsgID
                     };
-
-                return msg;
                 }
             catch(Exception e)
                 {

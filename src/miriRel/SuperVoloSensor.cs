@@ -186,15 +186,13 @@ namespace miriRel
                     }
 
 
-                var msg = new TaldalixMessage()
+                return new TaldalixMessage()
                     {
                     component_id = (byte)ComponentId,
                     payload = svolo_msg,
                     system_id = sensorMgr.GetSysID(),
                     message_id = svolo_msg.MsgID
                     };
-
-                return msg;
                 }
             catch(Exception e)
                 {

@@ -128,15 +128,13 @@ namespace miriRel
                     return null;
                     }
 
-                var msg = new TaldalixMessage()
+                return new TaldalixMessage()
                     {
                     component_id = (byte) ComponentId,
                     payload = switch_msg,
                     system_id = sensorMgr.GetSysID(),
                     message_id = switch_msg.MsgID
                     };
-
-                return msg;
                 }
             catch(Exception e)
                 {
