@@ -255,7 +255,7 @@ namespace miriRel
 
 					// Workflow id "PRIVERIOWorkflow_Id" and version 1 must match the registered
 					// definition. The image starts with Upload false.
-					var workflowID = WorkflowManager.GetInstance().host.StartWorkflow("PRIVERIOWorkflow_Id", 1, priverio_image);
+					WorkflowManager.GetInstance().host.StartWorkflow("PRIVERIOWorkflow_Id", 1, priverio_image);
 				}
 			}
 			catch( Exception ex ) 
