@@ -169,52 +169,52 @@ namespace miriRel
                         bool processed = false;
                         var val = msg.payload;
                         switch (val) {
-                            case mavlink_taldalix_param_copter_t type1 when type1.target_system == taldalix.MySysID:
+                            case mavlink_taldalix_param_copter_t param when param.target_system == taldalix.MySysID:
                                 arc_system.process_param_message(msg);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_rover_t type1 when type1.target_system == taldalix.MySysID:
+                            case mavlink_taldalix_param_rover_t param when param.target_system == taldalix.MySysID:
                                 arc_system.process_param_message(msg);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_plane_t type1 when type1.target_system == taldalix.MySysID:
+                            case mavlink_taldalix_param_plane_t param when param.target_system == taldalix.MySysID:
                                 arc_system.process_param_message(msg);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_camera_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_camera_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_priverio_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_priverio_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_gripper_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_gripper_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_issms_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_issms_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_switch_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_switch_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_flow_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_flow_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_battery_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_battery_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_cameragimbal_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_cameragimbal_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
-                            case mavlink_taldalix_param_sensor_supervolo_t type1:
-                                SensorManager.GetInstance().process_param_message(type1.target_component, msg.payload);
+                            case mavlink_taldalix_param_sensor_supervolo_t param:
+                                SensorManager.GetInstance().process_param_message(param.target_component, msg.payload);
                                 processed = true;
                                 break;
                         }
