@@ -138,9 +138,8 @@ namespace miriRel
                         process_mission_transfer(taldalix, msg);
                     }
                     if (msg.payload is mavlink_taldalix_param_request_read_t) {
-                        byte targetsystem = 0;
                         mavlink_taldalix_param_request_read_t pmsg = msg.payload as mavlink_taldalix_param_request_read_t;
-                        targetsystem = pmsg.target_system;
+                        byte targetsystem = pmsg.target_system;
                         if (targetsystem == taldalix.MySysID && arc_system != null) {
                             if (pmsg.target_component == 0) {
                                 log.Debug("Received mavlink_taldalix_param_request_read_t");
@@ -167,8 +166,7 @@ namespace miriRel
 
                     if (arc_system != null) {
                         bool processed = false;
-                        var val = msg.payload;
-                        switch (val) {
+                        switch (msg.payload) {
                             case mavlink_taldalix_param_copter_t param when param.target_system == taldalix.MySysID:
                                 arc_system.process_param_message(msg);
                                 processed = true;
@@ -351,15 +349,13 @@ namespace miriRel
                 log.Debug("SET_CAMERAGIMBAL_MODE called for new mode {0}", arc_command.param1);
                 ISensor sensor = SensorManager.GetInstance().GetSensorByType(SensorType.CameraGimbal);
                 if (sensor is GimbalSensor) {
-                    int responseMode = arc_command.param1;
-                    (sensor as GimbalSensor).set_gimbal_mode((SENSOR_CAMERAGIMBAL_MODE_FLAG) responseMode);
+                    (sensor as GimbalSensor).set_gimbal_mode((SENSOR_CAMERAGIMBAL_MODE_FLAG) arc_command.param1);
                 }
             } else if (arc_command.command == TALDALIX_CMD.SET_CAMERAGIMBAL_VIDEO) {
                 log.Debug("SET_CAMERAGIMBAL_VIDEO called for new mode {0}", arc_command.param1);
                 ISensor sensor = SensorManager.GetInstance().GetSensorByType(SensorType.CameraGimbal);
                 if (sensor is GimbalSensor) {
-                    int responseMode = arc_command.param1;
-                    (sensor as GimbalSensor).set_gimbal_videomode((SENSOR_CAMERAGIMBAL_VIDEO_FLAG) responseMode);
+                    (sensor as GimbalSensor).set_gimbal_videomode((SENSOR_CAMERAGIMBAL_VIDEO_FLAG) arc_command.param1);
                 }
             } else if (arc_command.command == TALDALIX_CMD.SET_CAMERAGIMBAL_POSITION) {
                 log.Debug("SET_CAMERAGIMBAL_POSITION called Roll:{0} Pitch:{1} Zoom:{2}", arc_command.param1,
