@@ -256,15 +256,15 @@ namespace miriRel
 
         private void process_mission_ack(TaldalixMessage msg, GoalState goal_state)
         {
-            var val = msg.payload as mavlink_mission_ack_t;
-            if (val == null)
+            var ack = msg.payload as mavlink_mission_ack_t;
+            if (ack == null)
                 return;
-            log.Debug("process_mission_ack() - Type:{0} Result:{1} ",val.mission_type,val.type);
+            log.Debug("process_mission_ack() - Type:{0} Result:{1} ",ack.mission_type,ack.type);
             string ok_msg = null;
             
-            switch (val.type) {
+            switch (ack.type) {
                 case MAV_MISSION_RESULT.MAV_MISSION_ACCEPTED:
-                    apm_mission_manager.Process_mission_ack(val);
+                    apm_mission_manager.Process_mission_ack(ack);
                     break;
                 case MAV_MISSION_RESULT.MAV_MISSION_DENIED:  
                     log.Warn("MAV_MISSION_DENIED");
@@ -282,7 +282,7 @@ namespace miriRel
                     break;
                 default:
                     if (apm_mission_manager.current_state == APMMissionState.LOADING) {
-                        ok_msg = "Mission (LOADING): " + val.type.ToString();
+                        ok_msg = "Mission (LOADING): " + ack.type.ToString();
                         apm_mission_manager.current_state = APMMissionState.CLEAR;
                     }
                     break;
@@ -295,10 +295,10 @@ namespace miriRel
         }
         private void process_mission_request(TaldalixMessage msg)
         {
-            mavlink_mission_request_t val = msg.payload as mavlink_mission_request_t;
-            if (val.target_system != taldalix.MiriRelGCSId)
+            mavlink_mission_request_t request = msg.payload as mavlink_mission_request_t;
+            if (request.target_system != taldalix.MiriRelGCSId)
                 return;
-            apm_mission_manager.Process_mission_request(val);
+            apm_mission_manager.Process_mission_request(request);
         }
 
         private void process_arc_command(string source, TaldalixMessage msg)
