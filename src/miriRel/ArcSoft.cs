@@ -260,7 +260,7 @@ namespace miriRel
             if (ack == null)
                 return;
             log.Debug("process_mission_ack() - Type:{0} Result:{1} ",ack.mission_type,ack.type);
-            string ok_msg = null;
+            string warning = null;
             
             switch (ack.type) {
                 case MAV_MISSION_RESULT.MAV_MISSION_ACCEPTED:
@@ -268,30 +268,30 @@ namespace miriRel
                     break;
                 case MAV_MISSION_RESULT.MAV_MISSION_DENIED:  
                     log.Warn("MAV_MISSION_DENIED");
-                    ok_msg = "Mission: Denied";
+                    warning = "Mission: Denied";
                     break;
                 case MAV_MISSION_RESULT.MAV_MISSION_ERROR:   // Position breach?
                     log.Warn("MAV_MISSION_ERROR");
                     if (goal_state.fly && goal_state.destination != null) {
-                        ok_msg = "Geofence Position Breach";
+                        warning = "Geofence Position Breach";
                     } else if (goal_state.fly && (int)(goal_state.immediate_alt * 1000) > 0) {
-                        ok_msg = "Take-off Failure or Geofence Altitude Breach";
+                        warning = "Take-off Failure or Geofence Altitude Breach";
                     } else {
-                        ok_msg = "Mission: Error";
+                        warning = "Mission: Error";
                     }
                     break;
                 default:
                     if (apm_mission_manager.current_state == APMMissionState.LOADING) {
-                        ok_msg = "Mission (LOADING): " + ack.type.ToString();
+                        warning = "Mission (LOADING): " + ack.type.ToString();
                         apm_mission_manager.current_state = APMMissionState.CLEAR;
                     }
                     break;
             }
             
-            if(!string.IsNullOrEmpty(ok_msg) ) 
-                taldalix.SendArcMessage(MAV_SEVERITY.WARNING, ok_msg);
-            if (!string.IsNullOrEmpty(ok_msg))
-                log.Warn(ok_msg);
+            if(!string.IsNullOrEmpty(warning) ) 
+                taldalix.SendArcMessage(MAV_SEVERITY.WARNING, warning);
+            if (!string.IsNullOrEmpty(warning))
+                log.Warn(warning);
         }
         private void process_mission_request(TaldalixMessage msg)
         {
