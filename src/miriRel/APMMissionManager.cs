@@ -91,7 +91,7 @@ namespace miriRel
         {
             // MAV_CMD_NAV_WAYPOINT (16) in MAV_FRAME_GLOBAL_RELATIVE_ALT_INT (6)
             return new mavlink_mission_item_int_t() {
-                seq = seq, command = (MAV_CMD)16, frame = 6, autocontinue = 1,
+                seq = seq, command = MAV_CMD.NAV_WAYPOINT, frame = 6, autocontinue = 1,
                 x = latitude, y = longitude, z = altitude, target_system = target_system, target_component = 0
             };
         }
