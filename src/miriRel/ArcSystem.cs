@@ -148,9 +148,9 @@ namespace miriRel
         private byte[] param_hash()
         {
             object param = get_param_message().payload;
-            var d = param_map.Keys.ToDictionary(k => k, k => param.GetType().GetField(k).GetValue(param));
-            d.Add("mavpackettype", param_msgid.ToString());
-            return TaldalixParams.ArcParameters.hashParameter(d);
+            var values = param_map.Keys.ToDictionary(k => k, k => param.GetType().GetField(k).GetValue(param));
+            values.Add("mavpackettype", param_msgid.ToString());
+            return TaldalixParams.ArcParameters.hashParameter(values);
         }
 
         /// TALDALIX_STATE_COPTER/_ROVER/_PLANE from the latest FMU messages, the goal and the mission.
