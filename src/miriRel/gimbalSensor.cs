@@ -628,7 +628,7 @@ namespace miriRel
                     {
                         byte[] heatbeat = msg.GenerateMAVLinkPacket(MAVLink.MAVLINK_MSG_ID.HEARTBEAT, new mavlink_heartbeat_t
                         {
-                            custom_mode = (uint)msg.component_id,
+                            custom_mode = msg.component_id,
                             type = MAV_TYPE.GENERIC,
                             autopilot = MAV_AUTOPILOT.ARDUPILOTMEGA,
                             base_mode = (MAV_MODE_FLAG)0,
@@ -853,12 +853,12 @@ namespace miriRel
         public void set_stream_mode()
         {
             log.Debug("Sending Stream_Control message");
-            float os_p1 = (float)1; // 0 = stop streaming  1 = start streaming  
+            float os_p1 = 1; // 0 = stop streaming  1 = start streaming  
 
-            float os_p2 = (float)0; // bits  0-23: 16777215 is streaming target id
+            float os_p2 = 0; // bits  0-23: 16777215 is streaming target id
                                    // bits 24-31: 0 is ip streaming command
                                    //             1 is atsc streaming command
-            float os_p3 = (float)0; // not used  
+            float os_p3 = 0; // not used  
 
             SendDigiCamCtrlMsg(/*os_cmd*/ 57, os_p1, os_p2, os_p3, /*os_p4*/ 0, /*os_p5*/ 0, /*os_p6*/ 0);
         }
@@ -1000,10 +1000,10 @@ namespace miriRel
                     {
                         command = MAV_CMD.DO_SET_ROI_LOCATION,
                         confirmation = 0,
-                        param1 = (float)0,
-                        param2 = (float)0,
-                        param3 = (float)0,
-                        param4 = (float)0,
+                        param1 = 0,
+                        param2 = 0,
+                        param3 = 0,
+                        param4 = 0,
                         param5 = (float)pos.lat,
                         param6 = (float)pos.lon,
                         param7 = (float)(double.IsNaN(pos.GroundASL) ? pos.alt : pos.GroundASL),// if we have ASL send it instead of ellipsoid alt
@@ -1018,13 +1018,13 @@ namespace miriRel
                     {
                         command = MAV_CMD.DO_SET_ROI_NONE,
                         confirmation = 0,
-                        param1 = (float)0,
-                        param2 = (float)0,
-                        param3 = (float)0,
-                        param4 = (float)0,
-                        param5 = (float)0,
-                        param6 = (float)0,
-                        param7 = (float)0,
+                        param1 = 0,
+                        param2 = 0,
+                        param3 = 0,
+                        param4 = 0,
+                        param5 = 0,
+                        param6 = 0,
+                        param7 = 0,
                         target_system = (byte)gimbal_component_id,
                         target_component = 0
                     }, (byte)taldalix.MiriRelGCSId, 0);
