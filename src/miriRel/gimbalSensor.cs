@@ -168,7 +168,7 @@ namespace miriRel
         public MAV_MOUNT_MODE mode { get; private set; }
         public mavlink_mount_orientation_t orientation { get; private set; }
         public Dictionary<string, ParamValues> ArduParams = new Dictionary<string, ParamValues>();
-        private int gimbal_component_id = 1;
+        private int gimbal_system_id = 1;
         public SENSOR_CAMERAGIMBAL_MODE_FLAG CurrentMode { get; private set; } = SENSOR_CAMERAGIMBAL_MODE_FLAG.SENSOR_CAMERAGIMBAL_MODE_STOWED;
         public SENSOR_CAMERAGIMBAL_VIDEO_FLAG CurrentVideoMode { get; private set; } = SENSOR_CAMERAGIMBAL_VIDEO_FLAG.SENSOR_CAMERAGIMBAL_VIDEO_EO;
         public NvSystemModes CurrentCameraMode { get; private set; } 
@@ -962,7 +962,7 @@ namespace miriRel
                     param5 = os_p4,
                     param6 = os_p5,
                     param7 = os_p6,
-                    target_system = (byte)gimbal_component_id,
+                    target_system = (byte)gimbal_system_id,
                     target_component = 0
                 }, 1, 0);
 
@@ -1007,7 +1007,7 @@ namespace miriRel
                         param5 = (float)pos.lat,
                         param6 = (float)pos.lon,
                         param7 = (float)(double.IsNaN(pos.GroundASL) ? pos.alt : pos.GroundASL),// if we have ASL send it instead of ellipsoid alt
-                        target_system = (byte)gimbal_component_id,
+                        target_system = (byte)gimbal_system_id,
                         target_component = 0
                     }, (byte)taldalix.MiriRelGCSId, 0);
                     CurrentMode = SENSOR_CAMERAGIMBAL_MODE_FLAG.SENSOR_CAMERAGIMBAL_MODE_PTC;
@@ -1025,7 +1025,7 @@ namespace miriRel
                         param5 = 0,
                         param6 = 0,
                         param7 = 0,
-                        target_system = (byte)gimbal_component_id,
+                        target_system = (byte)gimbal_system_id,
                         target_component = 0
                     }, (byte)taldalix.MiriRelGCSId, 0);
                     CurrentMode = SENSOR_CAMERAGIMBAL_MODE_FLAG.SENSOR_CAMERAGIMBAL_MODE_MANUAL;
