@@ -1040,9 +1040,9 @@ namespace miriRel
             }
         }
 
-        private void gimbal_UDPMavlinkPacketReceived(System.Net.IPEndPoint sender, byte[] e)
+        private void gimbal_UDPMavlinkPacketReceived(System.Net.IPEndPoint sender, byte[] packet)
         {
-            GimbalMavlink.ParseBytes(e);
+            GimbalMavlink.ParseBytes(packet);
         }
 
         private void serialPort_DataReceived(object sender, System.IO.Ports.SerialDataReceivedEventArgs e)
