@@ -779,13 +779,13 @@ namespace miriRel
                 switch (new_mode)
                 {
                     case SENSOR_CAMERAGIMBAL_VIDEO_FLAG.SENSOR_CAMERAGIMBAL_VIDEO_EO:
-                        SendDigiCamCtrlMsg( /*os_cmd*/ 3 /* value lw_eo_ir */, /*os_p1*/ 0 /*value for EO*/, /*os_p2*/  0, /*os_p3*/ 0, /*os_p4*/ 0, /*os_p5*/ 0, /*os_p6*/ 0);
+                        SendDigiCamCtrlMsg( /*os_cmd*/ (float)NvCommands.Set_Sensor /* value lw_eo_ir */, /*os_p1*/ 0 /*value for EO*/, /*os_p2*/  0, /*os_p3*/ 0, /*os_p4*/ 0, /*os_p5*/ 0, /*os_p6*/ 0);
                         break;
                     case SENSOR_CAMERAGIMBAL_VIDEO_FLAG.SENSOR_CAMERAGIMBAL_VIDEO_PIP:
                         SendDigiCamCtrlMsg( /*os_cmd*/ 57, /*os_p1*/ 0, /*os_p2*/  4, /*os_p3*/ 4, /*os_p4*/ 0, /*os_p5*/ 0, /*os_p6*/ 0);
                         break;
                     case SENSOR_CAMERAGIMBAL_VIDEO_FLAG.SENSOR_CAMERAGIMBAL_VIDEO_THERMAL:
-                        SendDigiCamCtrlMsg( /*os_cmd*/ 3 /* value lw_eo_ir */, /*os_p1*/ 1 /*value for IR*/, /*os_p2*/ 0, /*os_p3*/ 0, /*os_p4*/ 0, /*os_p5*/ 0, /*os_p6*/ 0);
+                        SendDigiCamCtrlMsg( /*os_cmd*/ (float)NvCommands.Set_Sensor /* value lw_eo_ir */, /*os_p1*/ 1 /*value for IR*/, /*os_p2*/ 0, /*os_p3*/ 0, /*os_p4*/ 0, /*os_p5*/ 0, /*os_p6*/ 0);
                         break;
                     default:
                         return;
