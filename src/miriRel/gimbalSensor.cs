@@ -222,8 +222,6 @@ namespace miriRel
 
                 try
                 {
-                    taldalixConfig config = taldalixConfig.GetInstance();
-
                     // IPEndPoint.Parse accepts an address with or without a port. Only the address
                     // part is used; the port comes from GimbalPort.
                     String ip = taldalixConfig.GetInstance().GetConfigString("CameraGimbal_Address", "172.20.157.68");
@@ -597,7 +595,7 @@ namespace miriRel
                     log.Debug("SetVideoState Cmd:" + cmdline.FileName + " " + string.Join(" ", cmdline.ArgumentList));
                     // The process is started without waiting for it, so its exit code is never
                     // checked.
-                    var p = Process.Start(cmdline);
+                    Process.Start(cmdline);
                 }
                 else
                 {
@@ -1183,8 +1181,7 @@ namespace miriRel
             byte[]packet = msg.toBytes();
 
             try {
-                System.UInt16 mtype = ext.message_type;
-                switch (mtype)
+                switch (ext.message_type)
                 {
                     case (ushort)GimbalSensor.MavReportType.SystemReport:
                         object entry = new GimbalSensor.SysReport();
