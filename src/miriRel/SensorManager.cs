@@ -238,10 +238,9 @@ namespace miriRel
             if(sensors.Count != 0 )
                 throw (new Exception("Can not call StartSensors more than once!"));
             
-            var tmp = taldalixConfig.GetInstance().GetConfigString("OnboardSensors", "");
             // Names are trimmed, so "GRIPPER, SWITCH" names two payloads. An empty config value
             // yields one empty name, which is logged as unknown.
-            string[] names = tmp.Split(",");
+            string[] names = taldalixConfig.GetInstance().GetConfigString("OnboardSensors", "").Split(",");
 
             try
                 {
@@ -388,7 +387,7 @@ namespace miriRel
                 // Only inHash parameters are copied. TryAdd keeps the first value when a key
                 // repeats.
                 if(arcParams[key].inHash)
-                    d.TryAdd(key, (object)arcParams[key].value);
+                    d.TryAdd(key, arcParams[key].value);
                 }
 
             // This is a placeholder only. ParameterHash replaces it with the payload's packet
