@@ -83,10 +83,10 @@ class NextVision
     /// <summary>
     /// Sends Message to gimbal
     /// </summary>
-    /// <param name="b">Message to send to Next Vision</param>
-    public void sendUDP(byte[] b)
+    /// <param name="bytes">Message to send to Next Vision</param>
+    public void sendUDP(byte[] bytes)
     {
-        this.nextVisionUDPSender.Send(b);
+        this.nextVisionUDPSender.Send(bytes);
     }
 
 
