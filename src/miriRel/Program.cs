@@ -568,32 +568,32 @@ namespace miriRel
 
         // Various UDP Callbacks
         // From Ground Control Station swith type based routing
-        private static void udpPacketFromGCS(IPEndPoint sender, byte[] e)
+        private static void udpPacketFromGCS(IPEndPoint sender, byte[] data)
         {
-            HandleNetworkData(sender, e);
+            HandleNetworkData(sender, data);
         }
 
         // From Ground Control Station swith type based routing
-        private static void udpPacketFromGCSTelemLOS(IPEndPoint sender, byte[] e)
+        private static void udpPacketFromGCSTelemLOS(IPEndPoint sender, byte[] data)
         {
-            HandleNetworkData(sender, e);
+            HandleNetworkData(sender, data);
         }
 
         /// <summary>
         /// A serial port takes priority over UDP when both are set. Data is silently dropped if the
         /// serial port is closed. The async write is not awaited.
         /// </summary>
-        public static void WriteDatatoFMU(byte[] e)
+        public static void WriteDatatoFMU(byte[] packet)
         {
 
             if (mySerialPort != null)
             {
                 if (!mySerialPort.IsOpen) return;
-                mySerialPort.BaseStream.WriteAsync(e);
+                mySerialPort.BaseStream.WriteAsync(packet);
             }
             else if (fmu_in_udp != null)
             {
-                fmu_in_udp.Send(e);
+                fmu_in_udp.Send(packet);
             }
         }
 
@@ -601,17 +601,17 @@ namespace miriRel
         /// The FMU link is over UDP here, but its bytes go through the serial parser. FMU traffic
         /// always uses taldalixParserSerial, whatever the transport.
         /// </summary>
-        private static void onReceivedFmuUdp(IPEndPoint sender, byte[] e)
+        private static void onReceivedFmuUdp(IPEndPoint sender, byte[] data)
         {
             Logger logger = LogManager.GetCurrentClassLogger();
 
             // Ignore any bad data caught in the pipeline, log it, continue
             try
             {
-                taldalixParserSerial.ParseBytes(e);
+                taldalixParserSerial.ParseBytes(data);
 
                 // Process this on a different thread
-                Task.Run(() => Taldalix.GetInstance()?.Udp_client_PacketReceived(e));
+                Task.Run(() => Taldalix.GetInstance()?.Udp_client_PacketReceived(data));
             }
             catch (Exception ex)
             {
