@@ -101,13 +101,13 @@ namespace miriRel
         /// byte, so an ID above 255 is compared by its low byte only.
         /// </summary>
         private static List<byte> gimbalPassThruMessages = new List<byte> { 
-            (byte) 1,  // MAVLink1 HEARTBEAT
-            (byte) 2,  // MAVLink1 SYS_STATUS
-            (byte) 30, // MAVLINK1 ATTITUDE
-            (byte) 33, // MAVLINK1 GLOBAL_POSITION_INT
-            (byte) 24, // MAVLINK1 GPS_RAW_INT
-            (byte) 0,  // MAVLINK2 HEARTBEAT
-            (byte) 74  // MAVLINK2 VFR_HUD
+            1,  // MAVLink1 HEARTBEAT
+            2,  // MAVLink1 SYS_STATUS
+            30, // MAVLINK1 ATTITUDE
+            33, // MAVLINK1 GLOBAL_POSITION_INT
+            24, // MAVLINK1 GPS_RAW_INT
+            0,  // MAVLINK2 HEARTBEAT
+            74  // MAVLINK2 VFR_HUD
         };
 
         // Called when the TaldaLix shim is pushed NO=default, LOS_ONLY, or CELL_ONLY
