@@ -127,12 +127,12 @@ namespace miriRel
                     ),
                 new Option<string>(
                     new string[] { "--taldalix-config", "-m" },
-                    () => new string("./taldalix.conf"),
+                    () => "./taldalix.conf",
                     "The taldalix configuration file"
                     ),
                 new Option<string>(
                     new string[] { "--video-config", "-v" },
-                    () => new string("./video.conf"),
+                    () => "./video.conf",
                     "The video configuration file"
                     )
         };
