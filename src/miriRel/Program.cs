@@ -761,7 +761,7 @@ namespace miriRel
 
                 // 269 is the MAVLink message ID of VIDEO_STREAM_INFORMATION. param3 carries the
                 // video port the GCS wants.
-                if (cmdMsg.param1 == 269 && // Request message ID
+                if (cmdMsg.param1 == (uint)MAVLINK_MSG_ID.VIDEO_STREAM_INFORMATION && // Request message ID
                     cmdMsg.command == MAV_CMD.REQUEST_MESSAGE)
                 {
                     // reqId is read but not used further.
