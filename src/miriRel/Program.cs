@@ -771,8 +771,7 @@ namespace miriRel
                     Utils.WriteLog("Got updated video port of " + newPort.ToString(), true);
 
                     // Ack the incoming request
-                    TaldalixMessage m = new TaldalixMessage();
-                    byte[] ack = m.GenerateMAVLinkPacket(MAVLink.MAVLINK_MSG_ID.COMMAND_ACK,
+                    byte[] ack = new TaldalixMessage().GenerateMAVLinkPacket(MAVLink.MAVLINK_MSG_ID.COMMAND_ACK,
                         new mavlink_command_ack_t
                         {
                             command = MAV_CMD.REQUEST_MESSAGE,
@@ -824,8 +823,7 @@ namespace miriRel
                     bitrate = Convert.ToUInt32(config["MAVPN_BITRATE"]);
                 }
 
-                TaldalixMessage m = new TaldalixMessage();
-                byte[] vidinfo = m.GenerateMAVLinkPacket(
+                byte[] vidinfo = new TaldalixMessage().GenerateMAVLinkPacket(
                     MAVLink.MAVLINK_MSG_ID.VIDEO_STREAM_INFORMATION,
                     new mavlink_video_stream_information_t()
                     {
