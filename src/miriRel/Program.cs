@@ -611,7 +611,7 @@ namespace miriRel
                 taldalixParserSerial.ParseBytes(data);
 
                 // Process this on a different thread
-                Task.Run(() => Taldalix.GetInstance()?.Udp_client_PacketReceived(data));
+                Task.Run(() => Taldalix.GetInstance()?.FromFMU(data));
             }
             catch (Exception ex)
             {
@@ -643,7 +643,7 @@ namespace miriRel
                 HandleSerialData(myBytes);
 
                 // Process this on a different thread
-                Task.Run(() => Taldalix.GetInstance()?.Udp_client_PacketReceived(myBytes));
+                Task.Run(() => Taldalix.GetInstance()?.FromFMU(myBytes));
             }
             catch (Exception ex)
             {

@@ -185,7 +185,7 @@ namespace miriRel
         /// <summary>
         /// Bytes from the FMU (UDP or serial), parsed for ArcSoft with the source "apm".
         /// </summary>
-        public void Udp_client_PacketReceived(byte[] data)
+        public void FromFMU(byte[] data)
         {
             lock (fmuParser)
             {
