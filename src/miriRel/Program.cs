@@ -1420,7 +1420,7 @@ namespace miriRel
                 logger.Trace("Testing Satellite Interface");
                 taldalixConfig config = taldalixConfig.GetInstance();
 
-                SatelliteManager.HardwareController h = new SatelliteManager.HardwareController();
+                SatelliteManager.HardwareController hardware = new SatelliteManager.HardwareController();
                 bool use_hardware = config.GetConfigBool("SatelliteUseHardware", false);
 
                 // GPIO pins are only set up when SatelliteUseHardware is true. The defaults are
@@ -1432,39 +1432,39 @@ namespace miriRel
                     hardwareList.Add("Sleep", (int)config.GetConfigInteger("SatelliteSleepGPIO", 267));
                     hardwareList.Add("Ring", (int)config.GetConfigInteger("SatelliteRingGPIO", 264));
                     hardwareList.Add("NA", (int)config.GetConfigInteger("SatelliteNAGPIO", 244));
-                    h.SetUpPinHardware(hardwareList);
+                    hardware.SetUpPinHardware(hardwareList);
                 }
 
-                SatelliteManager.IridiumModemDriver s = new SatelliteManager.IridiumModemDriver();
+                SatelliteManager.IridiumModemDriver modem = new SatelliteManager.IridiumModemDriver();
 
                 // Setup Hardware we know
-                s.SetSerialPort(config.GetConfigString("SatellitePort", "/dev/iridium"));
-                s.SetBaudRate((int)config.GetConfigInteger("SatelliteBaud", 19200));
-                s.SetParity(SatelliteManager.BuildHelpers.SetParityHelper(config.GetConfigString("SatelliteParity", "N")));
-                s.SetDataBits((int)config.GetConfigInteger("SatelliteDataBits", 8));
-                s.SetStopBits(SatelliteManager.BuildHelpers.SetStopBitsHelper(config.GetConfigString("SatelliteStopBits", "One")));
+                modem.SetSerialPort(config.GetConfigString("SatellitePort", "/dev/iridium"));
+                modem.SetBaudRate((int)config.GetConfigInteger("SatelliteBaud", 19200));
+                modem.SetParity(SatelliteManager.BuildHelpers.SetParityHelper(config.GetConfigString("SatelliteParity", "N")));
+                modem.SetDataBits((int)config.GetConfigInteger("SatelliteDataBits", 8));
+                modem.SetStopBits(SatelliteManager.BuildHelpers.SetStopBitsHelper(config.GetConfigString("SatelliteStopBits", "One")));
 
                 // Setup the Hardware Interface
-                s.SetModemHardware(h, use_hardware);
+                modem.SetModemHardware(hardware, use_hardware);
                 // Start the thread
-                s.Start();
+                modem.Start();
 
                 // Polls device info and status every ten seconds without end. Exit is by exception
                 // or by killing the process.
                 while (true)
                 {
-                    s.GetDeviceInfo();
-                    logger.Info("Satellite GetImei: {0}", s.GetImei());
-                    logger.Info("Satellite GetRevision: {0}", s.GetRevision());
-                    logger.Info("Satellite GetManufacturer: {0}", s.GetManufacturer());
+                    modem.GetDeviceInfo();
+                    logger.Info("Satellite GetImei: {0}", modem.GetImei());
+                    logger.Info("Satellite GetRevision: {0}", modem.GetRevision());
+                    logger.Info("Satellite GetManufacturer: {0}", modem.GetManufacturer());
 
                     // Update Modem status unless we want to control the frequency, timing explicitly
-                    s.ReadSatelliteStatus();
-                    s.CheckBufferActions();
+                    modem.ReadSatelliteStatus();
+                    modem.CheckBufferActions();
 
                     // Test
-                    logger.Info("Satellite RSSI: {0}", s.GetRssi());
-                    logger.Info("Satellite Pending Msgs: {0}", s.GetMtPendingMessages());
+                    logger.Info("Satellite RSSI: {0}", modem.GetRssi());
+                    logger.Info("Satellite Pending Msgs: {0}", modem.GetMtPendingMessages());
 
                     System.Threading.Thread.Sleep(10000);
                 }
