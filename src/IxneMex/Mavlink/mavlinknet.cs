@@ -23,20 +23,20 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_state_beacon_t()
             {
-                state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
-                time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
-                interval_cell = (System.Int32)BitConverter.ToInt32(buf, 20),
-                interval_sat = (System.Int32)BitConverter.ToInt32(buf, 24),
-                latitude = (System.Int32)BitConverter.ToInt32(buf, 28),
-                longitude = (System.Int32)BitConverter.ToInt32(buf, 32),
-                altitude_amsl = (System.Int32)BitConverter.ToInt32(buf, 36),
-                groundspeed = (float)BitConverter.ToSingle(buf, 40),
-                heading = (System.Int16)BitConverter.ToInt16(buf, 44),
-                voltage_battery = (System.UInt16)BitConverter.ToUInt16(buf, 46),
-                system_temperature = (System.Int16)BitConverter.ToInt16(buf, 48),
+                state_sequence = BitConverter.ToInt64(buf, 0),
+                time_usec = BitConverter.ToUInt64(buf, 8),
+                command_sequence = BitConverter.ToUInt32(buf, 16),
+                interval_cell = BitConverter.ToInt32(buf, 20),
+                interval_sat = BitConverter.ToInt32(buf, 24),
+                latitude = BitConverter.ToInt32(buf, 28),
+                longitude = BitConverter.ToInt32(buf, 32),
+                altitude_amsl = BitConverter.ToInt32(buf, 36),
+                groundspeed = BitConverter.ToSingle(buf, 40),
+                heading = BitConverter.ToInt16(buf, 44),
+                voltage_battery = BitConverter.ToUInt16(buf, 46),
+                system_temperature = BitConverter.ToInt16(buf, 48),
                 system_type = (MAV_TYPE)buf[50],
-                subscription = (System.Byte)buf[51],
+                subscription = buf[51],
                 param_hash = spanBuf.Slice(52, 16).ToArray(),
                 transmit_interface = (COMM_INTERFACE)(sbyte)buf[68],
                 los_rssi = (sbyte)buf[69],
@@ -113,38 +113,38 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_state_weatherpak_t()
             {
-                state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
-                time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
-                estimated_run_time = (System.UInt32)BitConverter.ToUInt32(buf, 20),
-                interval_cell = (System.Int32)BitConverter.ToInt32(buf, 24),
-                interval_sat = (System.Int32)BitConverter.ToInt32(buf, 28),
-                latitude = (System.Int32)BitConverter.ToInt32(buf, 32),
-                longitude = (System.Int32)BitConverter.ToInt32(buf, 36),
-                altitude_amsl = (System.Int32)BitConverter.ToInt32(buf, 40),
-                h_acc = (System.UInt32)BitConverter.ToUInt32(buf, 44),
-                v_acc = (System.UInt32)BitConverter.ToUInt32(buf, 48),
-                serial_number = (System.UInt32)BitConverter.ToUInt32(buf, 52),
-                wind_speed = (float)BitConverter.ToSingle(buf, 56),
-                wind_direction = (float)BitConverter.ToSingle(buf, 60),
-                wind_std_dev = (float)BitConverter.ToSingle(buf, 64),
-                magnet_heading = (float)BitConverter.ToSingle(buf, 68),
-                press_abs = (float)BitConverter.ToSingle(buf, 72),
-                relative_humidity = (float)BitConverter.ToSingle(buf, 76),
-                voltage_battery = (System.UInt16)BitConverter.ToUInt16(buf, 80),
+                state_sequence = BitConverter.ToInt64(buf, 0),
+                time_usec = BitConverter.ToUInt64(buf, 8),
+                command_sequence = BitConverter.ToUInt32(buf, 16),
+                estimated_run_time = BitConverter.ToUInt32(buf, 20),
+                interval_cell = BitConverter.ToInt32(buf, 24),
+                interval_sat = BitConverter.ToInt32(buf, 28),
+                latitude = BitConverter.ToInt32(buf, 32),
+                longitude = BitConverter.ToInt32(buf, 36),
+                altitude_amsl = BitConverter.ToInt32(buf, 40),
+                h_acc = BitConverter.ToUInt32(buf, 44),
+                v_acc = BitConverter.ToUInt32(buf, 48),
+                serial_number = BitConverter.ToUInt32(buf, 52),
+                wind_speed = BitConverter.ToSingle(buf, 56),
+                wind_direction = BitConverter.ToSingle(buf, 60),
+                wind_std_dev = BitConverter.ToSingle(buf, 64),
+                magnet_heading = BitConverter.ToSingle(buf, 68),
+                press_abs = BitConverter.ToSingle(buf, 72),
+                relative_humidity = BitConverter.ToSingle(buf, 76),
+                voltage_battery = BitConverter.ToUInt16(buf, 80),
                 system_temperature = parse_array<System.Int16>(buf, 82, 4, 2),
-                temperature = (System.Int16)BitConverter.ToInt16(buf, 86),
+                temperature = BitConverter.ToInt16(buf, 86),
                 system_type = (MAV_TYPE)buf[88],
-                subscription = (System.Byte)buf[89],
+                subscription = buf[89],
                 param_hash = spanBuf.Slice(90, 16).ToArray(),
                 transmit_interface = (COMM_INTERFACE)(sbyte)buf[106],
                 los_rssi = (sbyte)buf[107],
                 cellular_rssi = (sbyte)buf[108],
                 satellite_rssi = (sbyte)buf[109],
                 gps_fix_type = (GPS_FIX_TYPE)buf[110],
-                gps_satellites_visible = (System.Byte)buf[111],
+                gps_satellites_visible = buf[111],
                 battery_remaining = (sbyte)buf[112],
-                system_mode = (System.Byte)buf[113],
+                system_mode = buf[113],
             };
         }
         /// <summary>
@@ -228,29 +228,29 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_copter_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                tether_length_max = (System.UInt32)BitConverter.ToUInt32(buf, 4),
-                rally_point_1_latitude = (System.Int32)BitConverter.ToInt32(buf, 8),
-                rally_point_1_longitude = (System.Int32)BitConverter.ToInt32(buf, 12),
-                rally_point_2_latitude = (System.Int32)BitConverter.ToInt32(buf, 16),
-                rally_point_2_longitude = (System.Int32)BitConverter.ToInt32(buf, 20),
-                wp_radius = (System.UInt16)BitConverter.ToUInt16(buf, 24),
-                fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 26),
-                fence_alt_max = (System.UInt16)BitConverter.ToUInt16(buf, 28),
-                fence_radius = (System.UInt16)BitConverter.ToUInt16(buf, 30),
-                rtl_alt = (System.UInt16)BitConverter.ToUInt16(buf, 32),
-                wpnav_speed = (System.UInt16)BitConverter.ToUInt16(buf, 34),
-                fs_rangefinder_alt = (System.UInt16)BitConverter.ToUInt16(buf, 36),
-                rally_point_1_ahl = (System.Int16)BitConverter.ToInt16(buf, 38),
-                rally_point_2_ahl = (System.Int16)BitConverter.ToInt16(buf, 40),
-                target_system = (System.Byte)buf[42],
-                fs_batt_enable = (System.Byte)buf[43],
-                fence_enable = (System.Byte)buf[44],
-                fs_thr_enable = (System.Byte)buf[45],
-                fs_ekf_action = (System.Byte)buf[46],
-                fs_rangefinder = (System.Byte)buf[47],
-                batt_num_cells = (System.Byte)buf[48],
-                mavlink_enable = (System.Byte)buf[49],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                tether_length_max = BitConverter.ToUInt32(buf, 4),
+                rally_point_1_latitude = BitConverter.ToInt32(buf, 8),
+                rally_point_1_longitude = BitConverter.ToInt32(buf, 12),
+                rally_point_2_latitude = BitConverter.ToInt32(buf, 16),
+                rally_point_2_longitude = BitConverter.ToInt32(buf, 20),
+                wp_radius = BitConverter.ToUInt16(buf, 24),
+                fs_batt_voltage = BitConverter.ToUInt16(buf, 26),
+                fence_alt_max = BitConverter.ToUInt16(buf, 28),
+                fence_radius = BitConverter.ToUInt16(buf, 30),
+                rtl_alt = BitConverter.ToUInt16(buf, 32),
+                wpnav_speed = BitConverter.ToUInt16(buf, 34),
+                fs_rangefinder_alt = BitConverter.ToUInt16(buf, 36),
+                rally_point_1_ahl = BitConverter.ToInt16(buf, 38),
+                rally_point_2_ahl = BitConverter.ToInt16(buf, 40),
+                target_system = buf[42],
+                fs_batt_enable = buf[43],
+                fence_enable = buf[44],
+                fs_thr_enable = buf[45],
+                fs_ekf_action = buf[46],
+                fs_rangefinder = buf[47],
+                batt_num_cells = buf[48],
+                mavlink_enable = buf[49],
             };
         }
         /// <summary>
@@ -295,24 +295,24 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_rover_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                rally_point_1_latitude = (System.Int32)BitConverter.ToInt32(buf, 4),
-                rally_point_1_longitude = (System.Int32)BitConverter.ToInt32(buf, 8),
-                rally_point_2_latitude = (System.Int32)BitConverter.ToInt32(buf, 12),
-                rally_point_2_longitude = (System.Int32)BitConverter.ToInt32(buf, 16),
-                wp_radius = (System.UInt16)BitConverter.ToUInt16(buf, 20),
-                fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 22),
-                fence_radius = (System.UInt16)BitConverter.ToUInt16(buf, 24),
-                wpnav_speed = (System.UInt16)BitConverter.ToUInt16(buf, 26),
-                rally_point_1_ahl = (System.Int16)BitConverter.ToInt16(buf, 28),
-                rally_point_2_ahl = (System.Int16)BitConverter.ToInt16(buf, 30),
-                target_system = (System.Byte)buf[32],
-                fs_batt_enable = (System.Byte)buf[33],
-                fence_enable = (System.Byte)buf[34],
-                fs_thr_enable = (System.Byte)buf[35],
-                fs_ekf_action = (System.Byte)buf[36],
-                batt_num_cells = (System.Byte)buf[37],
-                mavlink_enable = (System.Byte)buf[38],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                rally_point_1_latitude = BitConverter.ToInt32(buf, 4),
+                rally_point_1_longitude = BitConverter.ToInt32(buf, 8),
+                rally_point_2_latitude = BitConverter.ToInt32(buf, 12),
+                rally_point_2_longitude = BitConverter.ToInt32(buf, 16),
+                wp_radius = BitConverter.ToUInt16(buf, 20),
+                fs_batt_voltage = BitConverter.ToUInt16(buf, 22),
+                fence_radius = BitConverter.ToUInt16(buf, 24),
+                wpnav_speed = BitConverter.ToUInt16(buf, 26),
+                rally_point_1_ahl = BitConverter.ToInt16(buf, 28),
+                rally_point_2_ahl = BitConverter.ToInt16(buf, 30),
+                target_system = buf[32],
+                fs_batt_enable = buf[33],
+                fence_enable = buf[34],
+                fs_thr_enable = buf[35],
+                fs_ekf_action = buf[36],
+                batt_num_cells = buf[37],
+                mavlink_enable = buf[38],
             };
         }
         /// <summary>
@@ -364,30 +364,30 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_plane_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                tether_length_max = (System.UInt32)BitConverter.ToUInt32(buf, 4),
-                rally_point_1_latitude = (System.Int32)BitConverter.ToInt32(buf, 8),
-                rally_point_1_longitude = (System.Int32)BitConverter.ToInt32(buf, 12),
-                rally_point_2_latitude = (System.Int32)BitConverter.ToInt32(buf, 16),
-                rally_point_2_longitude = (System.Int32)BitConverter.ToInt32(buf, 20),
-                wp_radius = (System.UInt16)BitConverter.ToUInt16(buf, 24),
-                fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 26),
-                fence_alt_max = (System.UInt16)BitConverter.ToUInt16(buf, 28),
-                fence_radius = (System.UInt16)BitConverter.ToUInt16(buf, 30),
-                rtl_alt = (System.UInt16)BitConverter.ToUInt16(buf, 32),
-                wpnav_speed = (System.UInt16)BitConverter.ToUInt16(buf, 34),
-                fs_rangefinder_alt = (System.UInt16)BitConverter.ToUInt16(buf, 36),
-                rally_point_1_ahl = (System.Int16)BitConverter.ToInt16(buf, 38),
-                rally_point_2_ahl = (System.Int16)BitConverter.ToInt16(buf, 40),
-                vtol_transition_alt = (System.UInt16)BitConverter.ToUInt16(buf, 42),
-                target_system = (System.Byte)buf[44],
-                fs_batt_enable = (System.Byte)buf[45],
-                fence_enable = (System.Byte)buf[46],
-                fs_thr_enable = (System.Byte)buf[47],
-                fs_ekf_action = (System.Byte)buf[48],
-                fs_rangefinder = (System.Byte)buf[49],
-                batt_num_cells = (System.Byte)buf[50],
-                mavlink_enable = (System.Byte)buf[51],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                tether_length_max = BitConverter.ToUInt32(buf, 4),
+                rally_point_1_latitude = BitConverter.ToInt32(buf, 8),
+                rally_point_1_longitude = BitConverter.ToInt32(buf, 12),
+                rally_point_2_latitude = BitConverter.ToInt32(buf, 16),
+                rally_point_2_longitude = BitConverter.ToInt32(buf, 20),
+                wp_radius = BitConverter.ToUInt16(buf, 24),
+                fs_batt_voltage = BitConverter.ToUInt16(buf, 26),
+                fence_alt_max = BitConverter.ToUInt16(buf, 28),
+                fence_radius = BitConverter.ToUInt16(buf, 30),
+                rtl_alt = BitConverter.ToUInt16(buf, 32),
+                wpnav_speed = BitConverter.ToUInt16(buf, 34),
+                fs_rangefinder_alt = BitConverter.ToUInt16(buf, 36),
+                rally_point_1_ahl = BitConverter.ToInt16(buf, 38),
+                rally_point_2_ahl = BitConverter.ToInt16(buf, 40),
+                vtol_transition_alt = BitConverter.ToUInt16(buf, 42),
+                target_system = buf[44],
+                fs_batt_enable = buf[45],
+                fence_enable = buf[46],
+                fs_thr_enable = buf[47],
+                fs_ekf_action = buf[48],
+                fs_rangefinder = buf[49],
+                batt_num_cells = buf[50],
+                mavlink_enable = buf[51],
             };
         }
         /// <summary>
@@ -418,11 +418,11 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_relay_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 4),
-                target_system = (System.Byte)buf[6],
-                fs_batt_enable = (System.Byte)buf[7],
-                batt_num_cells = (System.Byte)buf[8],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                fs_batt_voltage = BitConverter.ToUInt16(buf, 4),
+                target_system = buf[6],
+                fs_batt_enable = buf[7],
+                batt_num_cells = buf[8],
             };
         }
         /// <summary>
@@ -452,11 +452,11 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_beacon_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 4),
-                target_system = (System.Byte)buf[6],
-                fs_batt_enable = (System.Byte)buf[7],
-                batt_num_cells = (System.Byte)buf[8],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                fs_batt_voltage = BitConverter.ToUInt16(buf, 4),
+                target_system = buf[6],
+                fs_batt_enable = buf[7],
+                batt_num_cells = buf[8],
             };
         }
         /// <summary>
@@ -486,11 +486,11 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_weatherpak_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                fs_batt_voltage = (System.UInt16)BitConverter.ToUInt16(buf, 4),
-                target_system = (System.Byte)buf[6],
-                fs_batt_enable = (System.Byte)buf[7],
-                batt_num_cells = (System.Byte)buf[8],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                fs_batt_voltage = BitConverter.ToUInt16(buf, 4),
+                target_system = buf[6],
+                fs_batt_enable = buf[7],
+                batt_num_cells = buf[8],
             };
         }
         /// <summary>
@@ -522,11 +522,11 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_sensor_priverio_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                target_system = (System.Byte)buf[4],
-                target_component = (System.Byte)buf[5],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                target_system = buf[4],
+                target_component = buf[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
-                camera_index = (System.Byte)buf[18],
+                camera_index = buf[18],
             };
         }
         /// <summary>
@@ -559,13 +559,13 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_sensor_camera_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                target_system = (System.Byte)buf[4],
-                target_component = (System.Byte)buf[5],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                target_system = buf[4],
+                target_component = buf[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
                 auto_acquire = (sbyte)buf[18],
                 auto_upload = (sbyte)buf[19],
-                image_dist = (System.Byte)buf[20],
+                image_dist = buf[20],
             };
         }
         /// <summary>
@@ -594,9 +594,9 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_sensor_gripper_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                target_system = (System.Byte)buf[4],
-                target_component = (System.Byte)buf[5],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                target_system = buf[4],
+                target_component = buf[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -625,9 +625,9 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_param_sensor_issms_t()
             {
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 0),
-                target_system = (System.Byte)buf[4],
-                target_component = (System.Byte)buf[5],
+                command_sequence = BitConverter.ToUInt32(buf, 0),
+                target_system = buf[4],
+                target_component = buf[5],
                 serial_num = spanBuf.Slice(6, 12).ToArray(),
             };
         }
@@ -673,22 +673,22 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_sensor_battery_t()
             {
-                state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
-                time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
-                current_consumed = (System.Int32)BitConverter.ToInt32(buf, 20),
-                ttg = (System.Int32)BitConverter.ToInt32(buf, 24),
-                temp = (System.Int16)BitConverter.ToInt16(buf, 28),
-                voltage = (System.UInt16)BitConverter.ToUInt16(buf, 30),
-                current = (System.Int16)BitConverter.ToInt16(buf, 32),
+                state_sequence = BitConverter.ToInt64(buf, 0),
+                time_usec = BitConverter.ToUInt64(buf, 8),
+                command_sequence = BitConverter.ToUInt32(buf, 16),
+                current_consumed = BitConverter.ToInt32(buf, 20),
+                ttg = BitConverter.ToInt32(buf, 24),
+                temp = BitConverter.ToInt16(buf, 28),
+                voltage = BitConverter.ToUInt16(buf, 30),
+                current = BitConverter.ToInt16(buf, 32),
                 serial_num = spanBuf.Slice(34, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[46],
-                cycle_count = (System.Byte)buf[47],
+                cycle_count = buf[47],
                 param_hash = spanBuf.Slice(48, 16).ToArray(),
-                soc = (System.Byte)buf[64],
+                soc = buf[64],
                 error = (sbyte)buf[65],
-                alarm = (System.Byte)buf[66],
-                alarm_reason = (System.Byte)buf[67],
+                alarm = buf[66],
+                alarm_reason = buf[67],
             };
         }
         /// <summary>
@@ -722,13 +722,13 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_sensor_flow_t()
             {
-                state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
-                time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
-                actual = (System.Int32)BitConverter.ToInt32(buf, 20),
+                state_sequence = BitConverter.ToInt64(buf, 0),
+                time_usec = BitConverter.ToUInt64(buf, 8),
+                command_sequence = BitConverter.ToUInt32(buf, 16),
+                actual = BitConverter.ToInt32(buf, 20),
                 serial_num = spanBuf.Slice(24, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[36],
-                cycle_count = (System.Byte)buf[37],
+                cycle_count = buf[37],
                 param_hash = spanBuf.Slice(38, 16).ToArray(),
             };
         }
@@ -763,14 +763,14 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_sensor_switch_t()
             {
-                state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
-                time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
+                state_sequence = BitConverter.ToInt64(buf, 0),
+                time_usec = BitConverter.ToUInt64(buf, 8),
+                command_sequence = BitConverter.ToUInt32(buf, 16),
                 serial_num = spanBuf.Slice(20, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[32],
-                cycle_count = (System.Byte)buf[33],
+                cycle_count = buf[33],
                 param_hash = spanBuf.Slice(34, 16).ToArray(),
-                status = (System.Byte)buf[50],
+                status = buf[50],
             };
         }
         /// <summary>
@@ -806,16 +806,16 @@ namespace IxneMex.Mavlink
             byte[] buf = spanBuf.ToArray();
             return new mavlink_taldalix_sensor_ac_current_t()
             {
-                state_sequence = (System.Int64)BitConverter.ToInt64(buf, 0),
-                time_usec = (System.UInt64)BitConverter.ToUInt64(buf, 8),
-                command_sequence = (System.UInt32)BitConverter.ToUInt32(buf, 16),
-                current = (System.Int32)BitConverter.ToInt32(buf, 20),
-                voltage = (System.UInt32)BitConverter.ToUInt32(buf, 24),
+                state_sequence = BitConverter.ToInt64(buf, 0),
+                time_usec = BitConverter.ToUInt64(buf, 8),
+                command_sequence = BitConverter.ToUInt32(buf, 16),
+                current = BitConverter.ToInt32(buf, 20),
+                voltage = BitConverter.ToUInt32(buf, 24),
                 serial_num = spanBuf.Slice(28, 12).ToArray(),
                 flags = (TALDALIX_SENSOR_FLAG)buf[40],
-                cycle_count = (System.Byte)buf[41],
+                cycle_count = buf[41],
                 param_hash = spanBuf.Slice(42, 16).ToArray(),
-                status = (System.Byte)buf[58],
+                status = buf[58],
             };
         }
         /// <summary>
