@@ -46,30 +46,30 @@ namespace IxneMex.Mavlink
             // still works on a closed MemoryStream.
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((int)(str.current_one));
-				binaryWriter.Write((uint)(str.voltage_one));
-				binaryWriter.Write((int)(str.current_two));
-				binaryWriter.Write((uint)(str.voltage_two));
-				binaryWriter.Write((uint)(str.fan));
-				binaryWriter.Write((uint)(str.flow));
-				binaryWriter.Write((uint)(str.ambient_temp));
-				binaryWriter.Write((uint)(str.barometric_pressure));
-				binaryWriter.Write((uint)(str.relative_humidity));
-				binaryWriter.Write((uint)(str.wind_speed));
-				binaryWriter.Write((uint)(str.wind_direction));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.current_one);
+				binaryWriter.Write(str.voltage_one);
+				binaryWriter.Write(str.current_two);
+				binaryWriter.Write(str.voltage_two);
+				binaryWriter.Write(str.fan);
+				binaryWriter.Write(str.flow);
+				binaryWriter.Write(str.ambient_temp);
+				binaryWriter.Write(str.barometric_pressure);
+				binaryWriter.Write(str.relative_humidity);
+				binaryWriter.Write(str.wind_speed);
+				binaryWriter.Write(str.wind_direction);
 				// serialize_array is called with a length of 12 and an element size of 1, so
 				// serial_num always takes 12 bytes here; the reader takes bytes 64 to 75 for it.
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				// param_hash takes a fixed 16 bytes, so flags at 76 and cycle_count at 77 come
 				// right before it and status lands at 94.
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
-				binaryWriter.Write((byte)(str.status));
-				binaryWriter.Write((byte)(str.wind_status));
+				binaryWriter.Write(str.status);
+				binaryWriter.Write(str.wind_status);
 			}
 
             // Flush has nothing to push here, because the writer was already disposed and
@@ -127,14 +127,14 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
-				binaryWriter.Write((byte)(str.camera_id));
+				binaryWriter.Write(str.camera_id);
 				binaryWriter.Write((byte)(str.camera_flags));
 			}
 
@@ -174,16 +174,16 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((uint)(str.num_images_processed));
-				binaryWriter.Write((uint)(str.num_items_detected));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.num_images_processed);
+				binaryWriter.Write(str.num_items_detected);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
-				binaryWriter.Write((sbyte)(str.state));
+				binaryWriter.Write(str.state);
 			}
 
             memoryStream.Flush();
@@ -223,14 +223,14 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
-				binaryWriter.Write((sbyte)(str.state));
+				binaryWriter.Write(str.state);
 			}
 
             memoryStream.Flush();
@@ -267,20 +267,20 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((int)(str.latitude));
-				binaryWriter.Write((int)(str.longitude));
-				binaryWriter.Write((short)(str.rq_peak_vert));
-				binaryWriter.Write((short)(str.rq_peak_long));
-				binaryWriter.Write((short)(str.rq_peak_lat));
-				binaryWriter.Write((short)(str.peak_roll_avg));
-				binaryWriter.Write((short)(str.peak_roll));
-				binaryWriter.Write((short)(str.amb_temp));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.latitude);
+				binaryWriter.Write(str.longitude);
+				binaryWriter.Write(str.rq_peak_vert);
+				binaryWriter.Write(str.rq_peak_long);
+				binaryWriter.Write(str.rq_peak_lat);
+				binaryWriter.Write(str.peak_roll_avg);
+				binaryWriter.Write(str.peak_roll);
+				binaryWriter.Write(str.amb_temp);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
 			}
 
@@ -327,9 +327,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -365,10 +365,10 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((int)(str.setpoint));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.setpoint);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -399,9 +399,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -428,9 +428,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -457,9 +457,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -486,9 +486,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -519,22 +519,22 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((uint)(str.dose_rate_q1));
-				binaryWriter.Write((uint)(str.dose_rate_q2));
-				binaryWriter.Write((uint)(str.dose_rate_q3));
-				binaryWriter.Write((uint)(str.dose_rate_min));
-				binaryWriter.Write((uint)(str.dose_rate_max));
-				binaryWriter.Write((uint)(str.dose_max_time));
-				binaryWriter.Write((ushort)(str.count_rate_avg));
-				binaryWriter.Write((short)(str.temperature_avg));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.dose_rate_q1);
+				binaryWriter.Write(str.dose_rate_q2);
+				binaryWriter.Write(str.dose_rate_q3);
+				binaryWriter.Write(str.dose_rate_min);
+				binaryWriter.Write(str.dose_rate_max);
+				binaryWriter.Write(str.dose_max_time);
+				binaryWriter.Write(str.count_rate_avg);
+				binaryWriter.Write(str.temperature_avg);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
-				binaryWriter.Write((byte)(str.voltage_battery_avg));
+				binaryWriter.Write(str.voltage_battery_avg);
 			}
 
             memoryStream.Flush();
@@ -576,9 +576,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -609,19 +609,19 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((uint)(str.dose_rate));
-				binaryWriter.Write((uint)(str.dose_rate_peak));
-				binaryWriter.Write((short)(str.unit_temperature));
-				binaryWriter.Write((ushort)(str.count_rate));
-				binaryWriter.Write((ushort)(str.count_rate_peak));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.dose_rate);
+				binaryWriter.Write(str.dose_rate_peak);
+				binaryWriter.Write(str.unit_temperature);
+				binaryWriter.Write(str.count_rate);
+				binaryWriter.Write(str.count_rate_peak);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
-				binaryWriter.Write((byte)(str.battery_level));
+				binaryWriter.Write(str.battery_level);
 			}
 
             memoryStream.Flush();
@@ -659,9 +659,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -692,17 +692,17 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((short)(str.temperature_1));
-				binaryWriter.Write((short)(str.temperature_2));
-				binaryWriter.Write((short)(str.temperature_3));
-				binaryWriter.Write((short)(str.temperature_4));
-				binaryWriter.Write((short)(str.temperature_5));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.temperature_1);
+				binaryWriter.Write(str.temperature_2);
+				binaryWriter.Write(str.temperature_3);
+				binaryWriter.Write(str.temperature_4);
+				binaryWriter.Write(str.temperature_5);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
 			}
 
@@ -741,9 +741,9 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((byte)(str.target_system));
-				binaryWriter.Write((byte)(str.target_component));
+                binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.target_system);
+				binaryWriter.Write(str.target_component);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 			}
 
@@ -774,13 +774,13 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((uint)(str.dose_rate));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.dose_rate);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
 			}
 
@@ -815,22 +815,22 @@ namespace IxneMex.Mavlink
             using var memoryStream = new MemoryStream();
             using (var binaryWriter = new BinaryWriter(memoryStream))
             {
-                binaryWriter.Write((long)(str.state_sequence));
-				binaryWriter.Write((ulong)(str.time_usec));
-				binaryWriter.Write((uint)(str.command_sequence));
-				binaryWriter.Write((int)(str.ground_cross_latitude));
-				binaryWriter.Write((int)(str.ground_cross_longitude));
-				binaryWriter.Write((int)(str.ground_cross_altitude_msl));
+                binaryWriter.Write(str.state_sequence);
+				binaryWriter.Write(str.time_usec);
+				binaryWriter.Write(str.command_sequence);
+				binaryWriter.Write(str.ground_cross_latitude);
+				binaryWriter.Write(str.ground_cross_longitude);
+				binaryWriter.Write(str.ground_cross_altitude_msl);
 				binaryWriter.Write(serialize_array<byte>(str.serial_num, 12, 1));
 				binaryWriter.Write((byte)(str.flags));
-				binaryWriter.Write((byte)(str.cycle_count));
+				binaryWriter.Write(str.cycle_count);
 				binaryWriter.Write(serialize_array<byte>(str.param_hash, 16, 1));
-				binaryWriter.Write((byte)(str.camera_id));
+				binaryWriter.Write(str.camera_id);
 				binaryWriter.Write((byte)(str.camera_flags));
 				binaryWriter.Write((byte)(str.pointing_mode));
 				binaryWriter.Write((byte)(str.video_mode));
-				binaryWriter.Write((byte)(str.is_recording));
-				binaryWriter.Write((byte)(str.streaming));
+				binaryWriter.Write(str.is_recording);
+				binaryWriter.Write(str.streaming);
 			}
 
             memoryStream.Flush();
